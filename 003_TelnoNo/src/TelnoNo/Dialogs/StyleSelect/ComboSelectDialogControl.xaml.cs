@@ -1,0 +1,17 @@
+using System.Windows.Controls;
+using TelnoNo.Helpers;
+
+namespace TelnoNo.Dialogs.StyleSelect
+{
+    /// <summary>
+    /// Interaction logic for ComboSelectDialogControl.xaml
+    /// </summary>
+    public partial class UserControl1 : UserControl
+    {
+        public UserControl1()
+        {
+            // Loads the paired XAML markup, which holds only an empty Grid.
+            InitializeComponent();
+        }
+    }
+}
