@@ -255,7 +255,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         /// <summary>A deep copy that belongs to no database.</summary>
         public virtual object Clone()
         {
-            var copy = (DBObject)DrawingFile.DeepCopy(this);
+            var copy = (DBObject)DrawingJson.DeepCopy(this);
             copy.database = null;
             copy.handle = 0;
             copy.ownerId = ObjectId.Null;
@@ -438,7 +438,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         private void ReadDwgFile(string fileName)
         {
             if (!File.Exists(fileName)) throw new Runtime.Exception(ErrorStatus.FileNotFound, fileName);
-            DrawingFile.Load(this, fileName);
+            DrawingJson.Load(this, fileName);
             filename = fileName;
             originalFileName = fileName;
         }
@@ -447,18 +447,18 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void SaveAs(string fileName, DwgVersion version) => SaveAs(fileName, false, version, null);
         public void SaveAs(string fileName, bool bBakAndRename, DwgVersion version, object security)
         {
-            DrawingFile.Save(this, fileName);
+            DrawingJson.Save(this, fileName);
             filename = fileName;
         }
         public void Save() => SaveAs(filename, DwgVersion.Current);
-        public void DxfOut(string fileName, int precision, DwgVersion version) => DrawingFile.Save(this, fileName);
-        public void DxfOut(string fileName, int precision, bool saveThumbnailImage) => DrawingFile.Save(this, fileName);
-        public void DxfIn(string fileName, string logFilename) => DrawingFile.Load(this, fileName);
+        public void DxfOut(string fileName, int precision, DwgVersion version) => DrawingJson.Save(this, fileName);
+        public void DxfOut(string fileName, int precision, bool saveThumbnailImage) => DrawingJson.Save(this, fileName);
+        public void DxfIn(string fileName, string logFilename) => DrawingJson.Load(this, fileName);
 
         /// <summary>A new database holding copies of the objects (and their owners' tables entries they use).</summary>
         public Database Wblock()
         {
-            var copy = DrawingFile.CopyDatabase(this);
+            var copy = DrawingJson.CopyDatabase(this);
             copy.filename = "";
             return copy;
         }
@@ -517,7 +517,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                         if (cloning == DuplicateRecordCloning.Replace)
                         {
                             var fresh = (SymbolTableRecord)src.Clone();
-                            DrawingFile.CopyFields(fresh, existing.Target, keepIdentity: true);
+                            DrawingJson.CopyFields(fresh, existing.Target, keepIdentity: true);
                             mapping.Add(new IdPair(sid, existing, true));
                         }
                         else mapping.Add(new IdPair(sid, existing, false));
@@ -554,7 +554,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         /// <summary>Drops from ids those objects something else in the drawing refers to, as the host's Purge does.</summary>
         public void Purge(ObjectIdCollection ids)
         {
-            var used = DrawingFile.ReferencedHandles(this);
+            var used = DrawingJson.ReferencedHandles(this);
             foreach (ObjectId id in ids.Cast<ObjectId>().ToList())
             {
                 var o = id.Target;
@@ -720,7 +720,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal void Snapshot(DBObject obj)
         {
             if (ended || obj.database == null || snapshots.ContainsKey(obj) || added.Contains(obj)) return;
-            snapshots[obj] = DrawingFile.Serialize(obj);
+            snapshots[obj] = DrawingJson.Serialize(obj);
         }
 
         public virtual void Commit()
@@ -742,7 +742,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (ended) return;
             ended = true;
             foreach (var o in added.AsEnumerable().Reverse()) o.database?.RemoveObject(o);
-            foreach (var s in snapshots) DrawingFile.Restore(s.Key, s.Value);
+            foreach (var s in snapshots) DrawingJson.Restore(s.Key, s.Value);
             manager.Ended(this);
         }
 

@@ -26,29 +26,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public enum AnnotativeStates { NotApplicable = 0, True = 1, False = 2 }
     public enum Poly3dType { SimplePoly = 0, QuadSplinePoly = 1, CubicSplinePoly = 2 }
     public enum Poly2dType { SimplePoly = 0, FitCurvePoly = 1, QuadSplinePoly = 2, CubicSplinePoly = 3 }
-    public enum Visibility { Visible = 0, Invisible = 1 }
-
-    public class DoubleCollection : IEnumerable<double>
-    {
-        private readonly List<double> items = new List<double>();
-        public DoubleCollection() { }
-        public DoubleCollection(double[] values) { items.AddRange(values); }
-        public int Count => items.Count;
-        public double this[int i] { get => items[i]; set => items[i] = value; }
-        public int Add(double d) { items.Add(d); return items.Count - 1; }
-        public IEnumerator<double> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
-
-    public class IntegerCollection : IEnumerable<int>
-    {
-        private readonly List<int> items = new List<int>();
-        public int Count => items.Count;
-        public int this[int i] => items[i];
-        public int Add(int d) { items.Add(d); return items.Count - 1; }
-        public IEnumerator<int> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
 
     public abstract class Entity : DBObject
     {

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Autodesk.AutoCAD.Geometry
 {
@@ -327,4 +328,27 @@ namespace Autodesk.AutoCAD.Geometry
         public Vector3d Direction => StartPoint.GetVectorTo(EndPoint).GetNormal();
         public Point3d MidPoint => new Point3d((StartPoint.X + EndPoint.X) / 2, (StartPoint.Y + EndPoint.Y) / 2, (StartPoint.Z + EndPoint.Z) / 2);
     }
+
+    public class DoubleCollection : IEnumerable<double>
+    {
+        private readonly List<double> items = new List<double>();
+        public DoubleCollection() { }
+        public DoubleCollection(double[] values) { items.AddRange(values); }
+        public int Count => items.Count;
+        public double this[int i] { get => items[i]; set => items[i] = value; }
+        public int Add(double d) { items.Add(d); return items.Count - 1; }
+        public IEnumerator<double> GetEnumerator() => items.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class IntegerCollection : IEnumerable<int>
+    {
+        private readonly List<int> items = new List<int>();
+        public int Count => items.Count;
+        public int this[int i] => items[i];
+        public int Add(int d) { items.Add(d); return items.Count - 1; }
+        public IEnumerator<int> GetEnumerator() => items.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
 }

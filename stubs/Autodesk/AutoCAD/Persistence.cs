@@ -14,7 +14,7 @@ using Newtonsoft.Json.Serialization;
 namespace Autodesk.AutoCAD.DatabaseServices
 {
     /// <summary>Reads and writes databases and objects as JSON: every field of a stand-in type, ObjectIds as handles.</summary>
-    public static class DrawingFile
+    internal static class DrawingJson
     {
         [ThreadStatic] internal static Database Loading;
 
@@ -53,14 +53,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (keepIdentity) { to.database = db; to.handle = h; to.ownerId = owner; }
         }
 
-        public static void Save(Database db, string path)
+        internal static void Save(Database db, string path)
         {
             string dir = Path.GetDirectoryName(Path.GetFullPath(path));
             if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
             File.WriteAllText(path, JsonConvert.SerializeObject(db, settings));
         }
 
-        public static void Load(Database db, string path)
+        internal static void Load(Database db, string path)
         {
             string json = File.ReadAllText(path);
             try
@@ -121,7 +121,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (value is IDictionary dict) { foreach (DictionaryEntry e in dict) { Collect(e.Key, result, depth + 1); Collect(e.Value, result, depth + 1); } return; }
             if (value is IEnumerable list) { foreach (var item in list) Collect(item, result, depth + 1); return; }
             if (value is DBObject) return;
-            if (value.GetType().Assembly != typeof(DrawingFile).Assembly) return;
+            if (value.GetType().Assembly != typeof(DrawingJson).Assembly) return;
             foreach (var f in FieldsResolver.FieldsOf(value.GetType())) Collect(f.GetValue(value), result, depth + 1);
         }
 
@@ -145,7 +145,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 }
             }
 
-            private static bool IsStandIn(Type t) => t.Assembly == typeof(DrawingFile).Assembly;
+            private static bool IsStandIn(Type t) => t.Assembly == typeof(DrawingJson).Assembly;
 
             protected override List<MemberInfo> GetSerializableMembers(Type objectType) =>
                 IsStandIn(objectType) ? FieldsOf(objectType).Cast<MemberInfo>().ToList() : base.GetSerializableMembers(objectType);
@@ -208,7 +208,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
             long h = reader.TokenType == JsonToken.Null ? 0 : Convert.ToInt64(reader.Value);
-            return h == 0 || DrawingFile.Loading == null ? ObjectId.Null : new ObjectId(DrawingFile.Loading, h);
+            return h == 0 || DrawingJson.Loading == null ? ObjectId.Null : new ObjectId(DrawingJson.Loading, h);
         }
     }
 
@@ -238,7 +238,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             int code = arr[0].Value<int>();
             string typeName = arr[1].Type == JTokenType.Null ? null : arr[1].Value<string>();
             if (typeName == null) return new TypedValue(code);
-            Type t = Type.GetType(typeName) ?? typeof(DrawingFile).Assembly.GetType(typeName) ?? typeof(object);
+            Type t = Type.GetType(typeName) ?? typeof(DrawingJson).Assembly.GetType(typeName) ?? typeof(object);
             return new TypedValue(code, arr[2].ToObject(t, serializer));
         }
     }

@@ -139,18 +139,18 @@ namespace Autodesk.AutoCAD.Windows
     }
 }
 
-namespace Autodesk.AutoCAD.Windows.Data { }
-namespace Autodesk.AutoCAD.Windows.ToolPalette { }
-namespace Autodesk.AutoCAD.Publishing { }
-namespace Autodesk.AutoCAD.PlottingServices { }
-namespace Autodesk.AutoCAD.LayerManager { }
-namespace Autodesk.AutoCAD.GraphicsSystem { }
-namespace Autodesk.AutoCAD.IO { }
-namespace Autodesk.AutoCAD.Gis.Map { }
-namespace Autodesk.AutoCAD.DatabaseServices.Filters { }
-namespace Autodesk.Aec.DatabaseServices { }
-namespace Autodesk.Aec.ApplicationServices { }
-namespace Autodesk.Aec.PropertyData { }
-namespace Autodesk.Aec.PropertyData.DatabaseServices { }
-namespace Autodesk.Aec.Geometry { }
-namespace Autodesk.Civil.DataShortcuts { }
+namespace Autodesk.AutoCAD.Windows.Data { internal static class NamespaceMarker { } }
+namespace Autodesk.AutoCAD.Windows.ToolPalette { internal static class NamespaceMarker { } }
+namespace Autodesk.AutoCAD.Publishing { internal static class NamespaceMarker { } }
+namespace Autodesk.AutoCAD.PlottingServices { internal static class NamespaceMarker { } }
+namespace Autodesk.AutoCAD.LayerManager { internal static class NamespaceMarker { } }
+namespace Autodesk.AutoCAD.GraphicsSystem { internal static class NamespaceMarker { } }
+namespace Autodesk.AutoCAD.IO { internal static class NamespaceMarker { } }
+namespace Autodesk.AutoCAD.Gis.Map { internal static class NamespaceMarker { } }
+namespace Autodesk.AutoCAD.DatabaseServices.Filters { internal static class NamespaceMarker { } }
+namespace Autodesk.Aec.DatabaseServices { internal static class NamespaceMarker { } }
+namespace Autodesk.Aec.ApplicationServices { internal static class NamespaceMarker { } }
+namespace Autodesk.Aec.PropertyData { internal static class NamespaceMarker { } }
+namespace Autodesk.Aec.PropertyData.DatabaseServices { internal static class NamespaceMarker { } }
+namespace Autodesk.Aec.Geometry { internal static class NamespaceMarker { } }
+namespace Autodesk.Civil.DataShortcuts { internal static class NamespaceMarker { } }

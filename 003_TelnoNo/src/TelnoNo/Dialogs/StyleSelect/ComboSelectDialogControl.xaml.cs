@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using TelnoNo.Helpers;
 
 namespace TelnoNo.Dialogs.StyleSelect
 {
