@@ -138,6 +138,16 @@ namespace DaldaVel
 
 
         /// <summary>
+        /// The plain AutoCAD twin of lineConnector: the picks already take only AutoCAD lines, polylines
+        /// and 3D polylines, and the join uses the AutoCAD helpers, so it runs the same steps.
+        /// </summary>
+        public void lineConnectorACAD()
+        {
+            lineConnector();
+        }
+
+
+        /// <summary>
         /// Merges overlapping 3D polylines in the selection into new polylines and erases the
         /// originals once any merge result exists.
         /// </summary>

@@ -121,4 +121,29 @@ public class C3Dcalc
             return new Point2d(x, y);
         }
     }
+
+    /// <summary>
+    /// The 3D length of a 3D polyline: the sum of the distances between its vertices in order, and
+    /// from the last back to the first when it is closed.
+    /// </summary>
+    public static double Get3DPolylineLength(Polyline3d polyline)
+    {
+        Point3dCollection vertices = new Point3dCollection();
+        foreach (ObjectId vertexId in polyline)
+        {
+            PolylineVertex3d vertex = (PolylineVertex3d)vertexId.GetObject(OpenMode.ForRead);
+            vertices.Add(vertex.Position);
+        }
+
+        double length = 0;
+        for (int i = 1; i < vertices.Count; i++)
+        {
+            length += vertices[i - 1].DistanceTo(vertices[i]);
+        }
+        if (polyline.Closed && vertices.Count > 1)
+        {
+            length += vertices[vertices.Count - 1].DistanceTo(vertices[0]);
+        }
+        return length;
+    }
 }

@@ -12,7 +12,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
-using CYVOTOR;
+using CYVOTORRoadwayDesigner.CogoPoints;
 using Exception = Autodesk.AutoCAD.Runtime.Exception;
 
 public class ToolsAcad
