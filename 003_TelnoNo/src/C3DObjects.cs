@@ -724,11 +724,9 @@ public class C3Dobjects
                 {
                     Autodesk.Civil.DatabaseServices.Styles.PointStyle style = trans.GetObject(point.StyleId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Styles.PointStyle;
                     LayerTableRecord layer = trans.GetObject(point.LayerId, OpenMode.ForRead) as LayerTableRecord;
-                    // The point label style id is opened as a text style record. If that cast
-                    // fails, labelStyle is null and the Handle read below throws.
-                    Autodesk.AutoCAD.DatabaseServices.TextStyleTableRecord labelStyle = trans.GetObject(point.PointLabelStyleId, OpenMode.ForRead) as Autodesk.AutoCAD.DatabaseServices.TextStyleTableRecord;
+                    Autodesk.Civil.DatabaseServices.Styles.LabelStyle labelStyle = trans.GetObject(point.PointLabelStyleId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Styles.LabelStyle;
                     CogoPointStatic pointData = new CogoPointStatic(point.ObjectId, point.Handle, point.Name, point.StyleId, style.Handle, point.StyleName, layer.ObjectId, layer.Handle, layer.Name, layer.Color, layer.IsOff,
-                    layer.IsFrozen, false, point.Easting, point.Northing, point.Elevation, point.RawDescription, point.Station, point.PointLabelStyleId, labelStyle.Handle, labelStyle.Name);
+                    layer.IsFrozen, false, point.PointNumber, point.RawDescription, point.PointLabelStyleId, labelStyle.Handle, labelStyle.Name);
                     pointList.Add(pointData);
                 }
             }
@@ -757,7 +755,8 @@ public class C3Dobjects
                 {
                     Autodesk.Civil.DatabaseServices.Styles.PointGroupStyle style = trans.GetObject(point.StyleId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Styles.PointGroupStyle;
 
-                    CogoPointGroupStatic pointData = new CogoPointGroupStatic(point.ObjectId, point.Handle, point.Name, point.StyleId, style.Handle, point.StyleName, point.PointNumbers);
+                    Autodesk.Civil.DatabaseServices.Styles.LabelStyle labelStyle = trans.GetObject(point.PointLabelStyleId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Styles.LabelStyle;
+                    CogoPointGroupStatic pointData = new CogoPointGroupStatic(point.ObjectId, point.Handle, point.Name, point.StyleId, style.Handle, point.StyleName, false, point.PointLabelStyleId, labelStyle.Handle, labelStyle.Name);
                     pointList.Add(pointData);
                 }
             }

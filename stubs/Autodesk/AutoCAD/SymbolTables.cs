@@ -291,6 +291,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public DBDictionary IncludingErased => this;
     }
 
+    public class Material : DBObject
+    {
+        public string Name { get; set; } = "";
+    }
+
     public class Group : DBObject
     {
         public string Name { get; set; }

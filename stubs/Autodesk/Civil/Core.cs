@@ -15,11 +15,8 @@ using AcEntity = Autodesk.AutoCAD.DatabaseServices.Entity;
 namespace Autodesk.Civil
 {
     public enum StyleConflictResolverType { Ignore = 0, Override = 1, Rename = 2, UseDestinationStyle = 3 }
-    public enum SubassemblyLogicalNameType { Surface = 0, Alignment = 1, Profile = 2, Elevation = 3, Offset = 4 }
     public enum SurfaceBoundaryType { Outer = 0, Hide = 1, Show = 2, DataClip = 3 }
     public enum AlignmentType { Centerline = 0, Offset = 1, CurbReturn = 2, Utility = 3, Rail = 4 }
-    public enum DomainType { Pipe = 0, Structure = 1 }
-    public enum PartType { Pipe = 0, Structure = 1 }
 
     /// <summary>Stand-in only: raised where the host reports that a Civil object cannot be given a name.</summary>
     public class CivilException : System.ArgumentException
@@ -96,6 +93,9 @@ namespace Autodesk.Civil.ApplicationServices
 
 namespace Autodesk.Civil.DatabaseServices
 {
+    public enum SubassemblyLogicalNameType { Surface = 0, Alignment = 1, Profile = 2, Elevation = 3, Offset = 4 }
+    public enum DomainType { Pipe = 0, Structure = 1 }
+    public enum PartType { Pipe = 0, Structure = 1 }
     public enum SectionSourceType { Undefined = 0, TinSurface = 1, Corridor = 2, Pipe = 3, Material = 4, Structure = 5, Surface = 6, SurfaceProjection = 7, Both = 8 }
     public enum ProfileEntityType { None = 0, Tangent = 1, Circular = 2, ParabolaSymmetric = 3, ParabolaAsymmetric = 4 }
     public enum ProfileType { EG = 0, FG = 1, File = 2, CorridorFeature = 3, OffsetProfile = 4, QuickProfile = 5, SuperimposedProfile = 6, StaticProfile = 7 }

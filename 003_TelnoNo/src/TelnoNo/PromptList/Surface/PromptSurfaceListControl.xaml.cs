@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.Civil.DatabaseServices;
+using Assembly = System.Reflection.Assembly;
 
 
 namespace TelnoNo.PromptList.Surface
