@@ -324,13 +324,20 @@ namespace Autodesk.AutoCAD.ApplicationServices
             Type[] types;
             try { types = assembly.GetTypes(); }
             catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
-            var apps = attr != null ? new[] { attr.Type } : types.Where(t => typeof(IExtensionApplication).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface).OrderBy(t => t.FullName).ToArray();
+            var apps = attr != null ? new[] { attr.Type } : types.Where(IsExtensionApplication).OrderBy(t => t.FullName).ToArray();
             foreach (var t in apps)
             {
                 var app = (IExtensionApplication)Activator.CreateInstance(t, true);
                 Extensions.Add(app);
                 app.Initialize();
             }
+        }
+
+        private static bool IsExtensionApplication(Type t)
+        {
+            // A type whose fields need assemblies this machine lacks (WPF under Mono) cannot be loaded: it is no extension application.
+            try { return typeof(IExtensionApplication).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface; }
+            catch (System.Exception) { return false; }
         }
 
         public static void Register(Assembly assembly)
@@ -344,8 +351,13 @@ namespace Autodesk.AutoCAD.ApplicationServices
                 try { methods = t.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static); }
                 catch (System.Exception) { continue; }
                 foreach (var m in methods)
-                    foreach (CommandMethodAttribute a in m.GetCustomAttributes(typeof(CommandMethodAttribute), false))
+                {
+                    object[] attributes;
+                    try { attributes = m.GetCustomAttributes(typeof(CommandMethodAttribute), false); }
+                    catch (System.Exception) { continue; }
+                    foreach (CommandMethodAttribute a in attributes)
                         commands[a.GlobalName] = new Entry { Method = m, Attribute = a };
+                }
             }
         }
 

@@ -36,6 +36,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         private readonly Database database;
         private readonly long handle;
         internal ObjectId(Database db, long h) { database = db; handle = h; }
+        /// <summary>An id from its raw value (OldIdPtr), in the working drawing.</summary>
+        public ObjectId(IntPtr value) { database = HostApplicationServices.WorkingDatabase; handle = value.ToInt64(); }
         public static ObjectId Null => default;
         public Database Database => database;
         public Handle Handle => new Handle(handle);

@@ -58,6 +58,7 @@ namespace Autodesk.AutoCAD.GraphicsInterface
         public bool EraseTransient(Drawable drawable, IntegerCollection viewportNumbers) => Shown.Remove(drawable);
         public void EraseTransients(TransientDrawingMode mode, int subDrawingMode, IntegerCollection viewportNumbers) => Shown.Clear();
         public void UpdateTransient(Drawable drawable, IntegerCollection viewportNumbers) { }
+        public void Dispose() { }
     }
 }
 

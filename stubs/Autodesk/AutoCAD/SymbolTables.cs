@@ -393,7 +393,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class ObjectContext : RXObject
     {
         public string Name { get; set; }
-        public long UniqueIdentifier { get; internal set; }
+        public IntPtr UniqueIdentifier { get; internal set; }
         public string CollectionName { get; internal set; }
     }
 
@@ -417,7 +417,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             Dict.Select(e => (e.Value.Target as Xrecord)).Where(x => x != null).Select(x =>
             {
                 var d = x.data;
-                return new AnnotationScale { Name = (string)d[0].Value, PaperUnits = Convert.ToDouble(d[1].Value), DrawingUnits = Convert.ToDouble(d[2].Value), UniqueIdentifier = x.handle, CollectionName = Name };
+                return new AnnotationScale { Name = (string)d[0].Value, PaperUnits = Convert.ToDouble(d[1].Value), DrawingUnits = Convert.ToDouble(d[2].Value), UniqueIdentifier = new IntPtr(x.handle), CollectionName = Name };
             });
 
         public ObjectContext CurrentContext
