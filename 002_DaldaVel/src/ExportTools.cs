@@ -1,9 +1,12 @@
 using System.Drawing;
+using System.IO;
 using Autodesk.AutoCAD.Runtime;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Windows;
 using Autodesk.AutoCAD.ApplicationServices;
-using static DaldaVel.Data.ControlXamlData;
-using DaldaVel.SectionExporter;
+using TordeLor.SectionExporter;
+using TordeLor.FinalExporter;
 
 
 namespace DaldaVel
@@ -61,6 +64,61 @@ namespace DaldaVel
                     BatchExportSectionsPalette = themeManager;
                     BatchExportSectionsPalette.Visible = true;
                 }
+            }
+        }
+
+        private static LanleLin.PaletteSetWithCloseEvent FinalExporterPalette = null;
+
+        /// <summary>
+        /// Toggles the final exporter palette as BatchExportSections toggles its own.
+        /// </summary>
+        public void FinalExporter()
+        {
+            if (!Tools.CheckEntitlements())
+            {
+                return;
+            }
+            if (FinalExporterPalette != null && FinalExporterPalette.Visible)
+            {
+                FinalExporterPalette.Visible = false;
+                FinalExporterPalette.Dispose();
+                FinalExporterPalette = null;
+            }
+            else
+            {
+                FinalExporterPalette = new FinalExporterPaletteSet { Size = new Size(800, 600) };
+                FinalExporterPalette.Visible = true;
+            }
+        }
+
+        /// <summary>
+        /// Writes each paper space layout of the active drawing to its own file in the drawing's
+        /// folder, named after the drawing and the layout. It works on a copy of the drawing, so
+        /// unsaved changes are exported and the open drawing is left as it is.
+        /// </summary>
+        public void ExportLayouts()
+        {
+            if (!Tools.CheckEntitlements())
+            {
+                return;
+            }
+            Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            Editor ed = doc.Editor;
+            string folder = (string)Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("DWGPREFIX");
+            try
+            {
+                // A session command runs outside the drawing's command context, so it locks the
+                // drawing itself.
+                using (doc.LockDocument())
+                using (Database copy = doc.Database.Wblock())
+                {
+                    var exporter = new DrawingExporter(folder, message => ed.WriteMessage("\n" + message));
+                    exporter.SaveAsMultipleLayoutFiles(copy, new DrawingFile(Path.Combine(folder, Path.GetFileName(doc.Name))));
+                }
+            }
+            catch (System.Exception ex)
+            {
+                ed.WriteMessage($"\nError exporting layouts: {ex.Message}");
             }
         }
 

@@ -1,5 +1,3 @@
-using TelnoNo.Logging;
-
 namespace TordeLor.FinalExporter
 {
     /// <summary>

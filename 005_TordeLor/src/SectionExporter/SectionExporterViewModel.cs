@@ -54,7 +54,7 @@ namespace TordeLor.SectionExporter
         private bool extractProfiles = true;
         private bool keepProfileViewExaggeration = false;
         private bool deleteExtractedObjects = true;
-        private ExtractProfileLayerSettings profileLayerSettings = ExtractProfileLayerSettings.C3DBuiltInLayers;
+        private ExtractProfileLayerSettings profileLayerSettings = ExtractProfileLayerSettings.Style;
         private string statusMessage = "No Profiles Views to Export!";
 
 
@@ -578,11 +578,11 @@ namespace TordeLor.SectionExporter
                         // For the built-in layer setting, the frame takes the Frame layer from the
                         // profile view style. Any other setting leaves the new polyline on its
                         // default layer.
-                        if (profileLayerSettings == ExtractProfileLayerSettings.SourceProfileLayers)
+                        if (profileLayerSettings == ExtractProfileLayerSettings.SourceName)
                         {
                             polyline.Layer = newpvexport.ProfileView.LayerName;
                         }
-                        else if (profileLayerSettings == ExtractProfileLayerSettings.C3DBuiltInLayers)
+                        else if (profileLayerSettings == ExtractProfileLayerSettings.Style)
                         {
                             ProfileViewStyle profileViewStyle = tr.GetObject(
                                 newpvexport.ProfileView.StyleId, OpenMode.ForRead) as ProfileViewStyle;
@@ -952,6 +952,8 @@ namespace TordeLor.SectionExporter
                         }
                         foreach (ObjectId id in profileIDs)
                         {
+                            // Profiles that joined the region boundaries were erased just above.
+                            if (id.IsErased) { continue; }
                             var ent = tr.GetObject(id, OpenMode.ForWrite) as Entity;
                             ent.Erase();
                         }

@@ -329,7 +329,9 @@ namespace Autodesk.AutoCAD.ApplicationServices
             {
                 var app = (IExtensionApplication)Activator.CreateInstance(t, true);
                 Extensions.Add(app);
-                app.Initialize();
+                // As the host does, a failing Initialize is reported and the assembly's commands stay loaded.
+                try { app.Initialize(); }
+                catch (System.Exception e) { Editor.Write("\n" + t.FullName + ".Initialize failed: " + e.Message + "\n"); }
             }
         }
 

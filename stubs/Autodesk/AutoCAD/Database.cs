@@ -474,12 +474,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public void Wblock(Database outputDatabase, ObjectIdCollection outObjIds, Point3d basePoint, DuplicateRecordCloning cloning)
         {
-            var mapping = new IdMapping();
-            outputDatabase.CloneInto(this, outObjIds, SymbolUtilityServices.GetBlockModelSpaceId(outputDatabase), mapping, cloning);
-            var move = Matrix3d.Displacement(Point3d.Origin - basePoint);
-            foreach (var pair in mapping)
-                if (pair.Value.Target is Entity e && pair.Value.Target.ownerId == SymbolUtilityServices.GetBlockModelSpaceId(outputDatabase))
-                    e.TransformBy(move);
+            // The base point is the new drawing's insertion base; the copies keep their coordinates.
+            outputDatabase.CloneInto(this, outObjIds, SymbolUtilityServices.GetBlockModelSpaceId(outputDatabase), new IdMapping(), cloning);
         }
 
         public Database Wblock(ObjectId blockId)
@@ -573,7 +569,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public void ResolveXrefs(bool useThreadEngine, bool doNewOnly)
         {
-            foreach (var btr in objects.Values.OfType<BlockTableRecord>().Where(b => b.IsFromExternalReference))
+            foreach (var btr in objects.Values.OfType<BlockTableRecord>().Where(b => (b.IsFromExternalReference || b.IsFromOverlayReference) && !b.IsUnloaded))
                 btr.xrefStatus = File.Exists(btr.PathName) ? XrefStatus.Resolved : XrefStatus.FileNotFound;
         }
 

@@ -1212,7 +1212,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             nodes.Add(new XrefGraphNode { Name = System.IO.Path.GetFileNameWithoutExtension(db.Filename), Database = db, BlockTableRecordId = ObjectId.Null, XrefStatus = XrefStatus.NotAnXref });
             foreach (var btr in db.Objects.Values.OfType<BlockTableRecord>().Where(b => !b.IsErased && (b.IsFromExternalReference || b.IsFromOverlayReference)))
-                nodes.Add(new XrefGraphNode { Name = btr.Name, BlockTableRecordId = btr.ObjectId, Database = XrefSupport.Load(btr), XrefStatus = btr.XrefStatus });
+                nodes.Add(new XrefGraphNode { Name = btr.Name, BlockTableRecordId = btr.ObjectId, Database = LoadOrNull(btr), XrefStatus = btr.XrefStatus });
+        }
+        // A node whose file cannot be read has no database.
+        private static Database LoadOrNull(BlockTableRecord btr)
+        {
+            try { return XrefSupport.Load(btr); }
+            catch (Runtime.Exception) { return null; }
         }
         public int NumNodes => nodes.Count;
         public XrefGraphNode GetXrefNode(int index) => nodes[index];

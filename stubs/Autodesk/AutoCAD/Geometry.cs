@@ -291,6 +291,7 @@ namespace Autodesk.AutoCAD.Geometry
         public Point2d StartPoint { get; }
         public Point2d EndPoint { get; }
         public LineSegment2d(Point2d start, Point2d end) { StartPoint = start; EndPoint = end; }
+        public LineSegment2d() { }
         public double Length => StartPoint.GetDistanceTo(EndPoint);
         public Vector2d Direction => StartPoint.GetVectorTo(EndPoint).GetNormal();
         public Point2d MidPoint => new Point2d((StartPoint.X + EndPoint.X) / 2, (StartPoint.Y + EndPoint.Y) / 2);

@@ -205,7 +205,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class RasterImageDef : DBObject
     {
         public string SourceFileName { get; set; } = "";
-        public string ActiveFileName => SourceFileName;
+        internal string activeFileName;
+        public string ActiveFileName { get => string.IsNullOrEmpty(activeFileName) ? SourceFileName : activeFileName; set => activeFileName = value; }
         public bool IsLoaded { get; private set; }
         internal Vector2d size;
         public Vector2d Size => size;
