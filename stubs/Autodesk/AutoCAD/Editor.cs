@@ -210,34 +210,35 @@ namespace Autodesk.AutoCAD.EditorInput
     public class PromptResult
     {
         public PromptStatus Status { get; internal set; }
-        public string StringResult { get; internal set; } = "";
-        internal PromptResult(PromptStatus status, string text = "") { Status = status; StringResult = text; }
+        /// <summary>The typed text or keyword; null when the answer was a pick, a value or Enter.</summary>
+        public string StringResult { get; internal set; }
+        internal PromptResult(PromptStatus status, string text = null) { Status = status; StringResult = text; }
         public override string ToString() => "(" + Status + "," + StringResult + ")";
     }
 
     public class PromptPointResult : PromptResult
     {
         public Point3d Value { get; internal set; }
-        internal PromptPointResult(PromptStatus s, string text = "") : base(s, text) { }
+        internal PromptPointResult(PromptStatus s, string text = null) : base(s, text) { }
     }
 
     public class PromptDoubleResult : PromptResult
     {
         public double Value { get; internal set; }
-        internal PromptDoubleResult(PromptStatus s, string text = "") : base(s, text) { }
+        internal PromptDoubleResult(PromptStatus s, string text = null) : base(s, text) { }
     }
 
     public class PromptIntegerResult : PromptResult
     {
         public int Value { get; internal set; }
-        internal PromptIntegerResult(PromptStatus s, string text = "") : base(s, text) { }
+        internal PromptIntegerResult(PromptStatus s, string text = null) : base(s, text) { }
     }
 
     public class PromptEntityResult : PromptResult
     {
         public ObjectId ObjectId { get; internal set; }
         public Point3d PickedPoint { get; internal set; }
-        internal PromptEntityResult(PromptStatus s, string text = "") : base(s, text) { }
+        internal PromptEntityResult(PromptStatus s, string text = null) : base(s, text) { }
     }
 
     public class PromptNestedEntityResult : PromptEntityResult
