@@ -1,7 +1,6 @@
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Colors;
-using static CYVOTORRoadwayDesigner.modGlobals;
 using System.Windows.Media.Media3D;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;

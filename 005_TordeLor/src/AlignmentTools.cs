@@ -18,7 +18,6 @@ using System.Text;
 using System.Diagnostics;
 using TordeLor.BatchAddSurfaceProfiles;
 using WinDrawPoint = System.Drawing.Point;
-using Menu;
 using Autodesk.AutoCAD.Runtime;
 using System.Security.Permissions;
 using Microsoft.Win32;

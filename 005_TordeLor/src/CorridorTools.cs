@@ -9,7 +9,7 @@ using Autodesk.Civil.DatabaseServices;
 
 
 using RaldeZa;
-using TordeLor.BatchCreateCorridors;
+using DaldaVel.BatchCreateCorridors;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -40,7 +40,7 @@ namespace TordeLor
                     {
                         // Every selected object is cast to Entity, and this loop has no try block,
                         // so a failing read stops the whole command.
-                        var obj = (Entity)t.GetObject(item, OpenMode.ForRead);
+                        var obj = (Autodesk.AutoCAD.DatabaseServices.Entity)t.GetObject(item, OpenMode.ForRead);
 
                         var objtype = obj.GetType();
                         // Exact type checks place each part in either the pipe or the structure

@@ -4,7 +4,7 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices;
-using Autodesk.Civil.DatabaseServices.Entity;
+using static Autodesk.Civil.DatabaseServices.Entity;
 using Autodesk.Civil.Settings;
 using CommunityToolkit.Mvvm.Input;
 using System.Collections.Generic;
@@ -331,14 +331,14 @@ namespace TordeLor.BatchCreateAlignments
                                             // An override gives a flat profile, with two PVIs at
                                             // the design level at the start and end stations.
                                             pVICollectionA.AddPVI(alignmentZero.StartingStation,
-                                                                  newAlign.DesignProfileLevel);
+                                                                  (double)newAlign.DesignProfileLevel);
                                             pVICollectionA.AddPVI(alignmentZero.EndingStation,
-                                                                  newAlign.DesignProfileLevel);
+                                                                  (double)newAlign.DesignProfileLevel);
                                         }
                                         else
                                         {
                                             // Create profile from polyline levels
-                                            if (newAlign.ObjectTypeToConvert == ConvertToAlignmentType.PolyLine3d)
+                                            if (newAlign.ObjectTypeToConvert == ConvertToAlignmentType.Polyline3d)
                                             {
                                                 Autodesk.AutoCAD.DatabaseServices.Polyline3d polyline3d =
                                                     acTrans.GetObject(newAlign.ObjectIdToConvert, OpenMode.ForRead) as
@@ -373,7 +373,7 @@ namespace TordeLor.BatchCreateAlignments
                                                     vert1 = vert2;
                                                 }
                                             }
-                                            if (newAlign.ObjectTypeToConvert == ConvertToAlignmentType.PolyLine)
+                                            if (newAlign.ObjectTypeToConvert == ConvertToAlignmentType.Polyline)
                                             {
                                                 Autodesk.AutoCAD.DatabaseServices.Polyline polyline =
                                                     acTrans.GetObject(newAlign.ObjectIdToConvert, OpenMode.ForRead) as
@@ -583,7 +583,7 @@ namespace TordeLor.BatchCreateAlignments
                 {
                     // get points from the polyline object
                     List<Point3d> points = new List<Point3d>();
-                    if (feature.ObjectType == ConvertToAlignmentType.PolyLine)
+                    if (feature.ObjectType == ConvertToAlignmentType.Polyline)
                     {
                         points = AcadTools.GetPolyLinePoints(feature.ObjectId);
                     }
@@ -696,7 +696,7 @@ namespace TordeLor.BatchCreateAlignments
 
                         using Transaction acTrans = acDoc.TransactionManager.StartTransaction();
                         //create a transient Polyline based on the points from the select alignment
-                        if (drawPolyline.ObjectTypeToConvert == ConvertToAlignmentType.PolyLine)
+                        if (drawPolyline.ObjectTypeToConvert == ConvertToAlignmentType.Polyline)
                         {
                             // Create transient Polyline from source object
                             Autodesk.AutoCAD.DatabaseServices.Polyline acTlPl =

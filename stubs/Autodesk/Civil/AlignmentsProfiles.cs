@@ -354,4 +354,53 @@ namespace Autodesk.Civil.DatabaseServices
         public IEnumerator<ProfileOverride> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
+
+    public partial class Profile
+    {
+        /// <summary>Makes an existing-ground profile of a surface along an alignment: a PVI at the ends of the alignment's
+        /// entities and wherever it crosses a triangle edge (arcs followed in short chords); stations off the surface are left out.</summary>
+        public static ObjectId CreateFromSurface(string profileName, ObjectId alignmentId, ObjectId surfaceId, ObjectId layerId, ObjectId styleId, ObjectId labelSetId)
+        {
+            var alignment = alignmentId.Target as Alignment ?? throw new ArgumentException("The id is not an alignment");
+            var surface = surfaceId.Target as Surface ?? throw new ArgumentException("The id is not a surface");
+            AlignmentsCommon.CheckStyle(styleId, typeof(ProfileStyle));
+            if (string.IsNullOrWhiteSpace(profileName)) throw new ArgumentException("The profile needs a name");
+            var mesh = surface.Mesh();
+            var stations = new SortedSet<double>();
+            double run = alignment.StartingStation;
+            foreach (var e in alignment.entities)
+            {
+                var pts = e.SamplePoints().ToList();
+                for (int i = 0; i + 1 < pts.Count; i++)
+                {
+                    double s0 = run + e.Length * i / (pts.Count - 1), s1 = run + e.Length * (i + 1) / (pts.Count - 1);
+                    Point2d a = pts[i], b = pts[i + 1];
+                    stations.Add(s0); stations.Add(s1);
+                    foreach (var (u, v) in mesh.EdgesNear(Math.Min(a.X, b.X), Math.Min(a.Y, b.Y), Math.Max(a.X, b.X), Math.Max(a.Y, b.Y)))
+                        if (Crossing(a, b, mesh.Vertices[u], mesh.Vertices[v], out double t)) stations.Add(s0 + t * (s1 - s0));
+                }
+                run += e.Length;
+            }
+            var p = new Profile { alignmentId = alignmentId, profileType = ProfileType.EG, styleId = styleId, dataSourceId = surfaceId };
+            foreach (double s in stations)
+            {
+                double x = 0, y = 0;
+                alignment.PointLocation(s, 0, ref x, ref y);
+                if (mesh.TryElevation(x, y, out double z) && (p.pvis.Count == 0 || s - p.pvis[p.pvis.Count - 1].station > 1e-6))
+                    p.pvis.Add(new ProfilePVI { station = s, elevation = z });
+            }
+            return AlignmentsCommon.Add(alignment.Database, p, alignmentId, profileName, layerId);
+        }
+
+        /// <summary>Where plan segment a-b crosses segment c-d, as a fraction along a-b.</summary>
+        private static bool Crossing(Point2d a, Point2d b, Point3d c, Point3d d, out double t)
+        {
+            double rx = b.X - a.X, ry = b.Y - a.Y, sx = d.X - c.X, sy = d.Y - c.Y, den = rx * sy - ry * sx;
+            t = 0;
+            if (Math.Abs(den) < 1e-12) return false;
+            t = ((c.X - a.X) * sy - (c.Y - a.Y) * sx) / den;
+            double u = ((c.X - a.X) * ry - (c.Y - a.Y) * rx) / den;
+            return t >= 0 && t <= 1 && u >= 0 && u <= 1;
+        }
+    }
 }
