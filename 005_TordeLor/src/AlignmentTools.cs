@@ -294,6 +294,7 @@ namespace TordeLor
 							}
 
 						}
+						tr.Commit();
 					}
 
 

@@ -969,7 +969,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class Field : DBObject
     {
-        internal MText owner;
+        [NonSerialized] internal MText owner;
         internal string code = "";
         internal string value = "";
         public Field() { }
