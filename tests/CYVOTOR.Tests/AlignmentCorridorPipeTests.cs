@@ -142,13 +142,17 @@ namespace CYVOTOR.Tests
         }
 
         [Fact]
-        public void SpeedZones_StopOnEscAWrongObjectAnUnknownLayerOrField_AndNeedAnAlignment()
+        public void SpeedZones_StopOnEscAWrongObjectAnUnknownLayerOrFieldOrNoPolygons_AndNeedAnAlignment()
         {
             Harness.NewDrawing();
             new AlignmentTools().ImportAlignmentSpeedZones();
             Assert.Contains("No Alignments Found in drawing", Harness.Output);
 
             ObjectId road = SpeedZoneDrawing(out Database db);
+            Harness.Answer(road.Handle.ToString(), "SpeedZones");
+            new AlignmentTools().ImportAlignmentSpeedZones();
+            Assert.Contains("No Polygons found on layer SpeedZones", Harness.Output);
+
             string zone = AddZone(db, "Zones", 50, 100, "60", "Urban");
 
             Harness.Answer(zone, "*cancel*");
@@ -165,28 +169,13 @@ namespace CYVOTOR.Tests
             Assert.Empty(Get<Alignment>(road).DesignSpeeds);
         }
 
-        [Fact]
-        public void SpeedZones_ReportALayerWithNoPolygons()
-        {
-            ObjectId road = SpeedZoneDrawing(out Database db);
-            Harness.Answer(road.Handle.ToString(), "SpeedZones");
-            new AlignmentTools().ImportAlignmentSpeedZones();
-            Assert.Contains("No Polygons found on layer SpeedZones", Harness.Output);
-        }
-
         // ---- polyline to alignment ----
 
         [Fact]
         public void ConvertPolyline_KeepsTheAlignmentBuiltFromA3dPolyline()
         {
             Database db = Harness.NewDrawing().Database;
-            var civil = CivilDocument.GetCivilDocument(db);
-            using (Transaction tr = db.TransactionManager.StartTransaction())
-            {
-                civil.Styles.AlignmentStyles.Add("Standard");
-                civil.Styles.LabelSetStyles.AlignmentLabelSetStyles.Add("Standard");
-                tr.Commit();
-            }
+            AddDefaultStyles(db);
             var points = new Point3dCollection();
             foreach (var p in new[] { (0, 0), (10, 0), (20, 0), (30, 0), (30, 10), (30, 20), (30, 30), (30, 40) })
                 points.Add(new Point3d(p.Item1, p.Item2, 5));
@@ -207,13 +196,7 @@ namespace CYVOTOR.Tests
         public void ConvertPolyline_RejectsOtherObjects_AndKeepsNothingForA2dOrShortPolyline()
         {
             Database db = Harness.NewDrawing().Database;
-            var civil = CivilDocument.GetCivilDocument(db);
-            using (Transaction tr = db.TransactionManager.StartTransaction())
-            {
-                civil.Styles.AlignmentStyles.Add("Standard");
-                civil.Styles.LabelSetStyles.AlignmentLabelSetStyles.Add("Standard");
-                tr.Commit();
-            }
+            AddDefaultStyles(db);
             string line = Harness.Add(db, new Line(new Point3d(0, 0, 0), new Point3d(10, 0, 0)));
             var points = new Point3dCollection { new Point3d(0, 0, 0), new Point3d(10, 0, 0), new Point3d(10, 10, 0) };
             string shortPolyline = Harness.Add(db, new Polyline3d(Poly3dType.SimplePoly, points, false));
