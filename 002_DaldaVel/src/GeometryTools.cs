@@ -124,8 +124,9 @@ namespace DaldaVel
                     foreach(ObjectId objId in SelectedObjects)
                     {
                         // Every picked id is erased, including the first, whether or not it ended
-                        // up in the joined line.
-                        DBObject obj = tr.GetObject(objId, OpenMode.ForWrite);
+                        // up in the joined line. A picked 3D polyline was already erased by the
+                        // join, so it is opened even when erased.
+                        DBObject obj = tr.GetObject(objId, OpenMode.ForWrite, true);
                         obj.Erase();
 
                     }

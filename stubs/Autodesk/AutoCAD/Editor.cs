@@ -547,8 +547,7 @@ namespace Autodesk.AutoCAD.EditorInput
                 {
                     if (options.Keywords.Default != null) return new PromptEntityResult(PromptStatus.Keyword, options.Keywords.Default);
                     if (options.AllowNone) return new PromptEntityResult(PromptStatus.None);
-                    Write("Nothing selected.\n");
-                    continue;
+                    return new PromptEntityResult(PromptStatus.Error);
                 }
                 if (Lookup(a) is Entity e)
                 {
