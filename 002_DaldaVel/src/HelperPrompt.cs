@@ -1,7 +1,7 @@
 using System;
 using Autodesk.AutoCAD.EditorInput;
 
-namespace DaldaVel
+namespace LanleLin
 {
     public class HelperPrompt
     {

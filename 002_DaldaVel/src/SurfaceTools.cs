@@ -14,13 +14,17 @@ using Autodesk.Civil.DatabaseServices.Styles;
 using DaldaVel.CalcStageStorage;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Xml;
 using System.Diagnostics;
 using System.Linq;
 using System.Xml.Linq;
-using DaldaVel.SurfaceStats;
+using TordeLor.SurfaceStats;
+using TordeLor.SurfacePanel;
 using DaldaVel.BatchVolumesSurfaces;
 using LanleLin;
+using TordeLor;
+using CYVOTORRoadwayDesigner.CogoPoints;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using Entity = Autodesk.AutoCAD.DatabaseServices.Entity;
 using Surface = Autodesk.Civil.DatabaseServices.Surface;
@@ -34,6 +38,7 @@ namespace DaldaVel
         private static PaletteSetWithCloseEvent? CalculateStageStoragePallete;
         private static PaletteSetWithCloseEvent? BatchCreateVolumeSurfacePalette;
         private static PaletteSetWithCloseEvent? SurfaceStatsPalette;
+        private static PaletteSetWithCloseEvent? SurfacePanelPalette;
 
         public void AnalysisSaver()
         {
@@ -90,6 +95,48 @@ namespace DaldaVel
                 xmlDoc.Save(xmlFileName);
 
                 // Nothing is modified here; the commit only ends the read transaction.
+                transaction.Commit();
+            }
+        }
+
+        /// <summary>
+        /// Writes each surface of the drawing to a drawing of its own, named after the surface, in the folder
+        /// the user types.
+        /// </summary>
+        public void BatchExportSurfaces()
+        {
+            Document doc = Application.DocumentManager.MdiActiveDocument;
+            Database database = doc.Database;
+            Editor editor = doc.Editor;
+
+            ObjectIdCollection surfaceIds = CivilApplication.ActiveDocument.GetSurfaceIds();
+            if (surfaceIds.Count == 0)
+            {
+                editor.WriteMessage("\nThere are no surfaces in this drawing");
+                return;
+            }
+
+            PromptStringOptions pso = new PromptStringOptions("\nEnter the folder to export the surfaces to");
+            pso.AllowSpaces = true;
+            PromptResult folderResult = editor.GetString(pso);
+            if (folderResult.Status != PromptStatus.OK || folderResult.StringResult == "")
+            {
+                return;
+            }
+            Directory.CreateDirectory(folderResult.StringResult);
+
+            using (Transaction transaction = database.TransactionManager.StartTransaction())
+            {
+                foreach (ObjectId id in surfaceIds)
+                {
+                    Surface surface = (Surface)transaction.GetObject(id, OpenMode.ForRead);
+                    string fileName = Path.Combine(folderResult.StringResult, surface.Name + ".dwg");
+                    using (Database surfaceDatabase = database.Wblock(new ObjectIdCollection(new[] { id }), Point3d.Origin))
+                    {
+                        surfaceDatabase.SaveAs(fileName, DwgVersion.Current);
+                    }
+                    editor.WriteMessage("\nExported {0}", fileName);
+                }
                 transaction.Commit();
             }
         }
@@ -212,10 +259,11 @@ namespace DaldaVel
 
                         }
 
+                        contoursMerged = true;
                     }
                 }
 
-
+                transaction.Commit();
             }
         }
 
@@ -384,6 +432,46 @@ namespace DaldaVel
                 // Reached whenever the selection prompt is not OK, including when the user
                 // cancels.
                 editor.WriteMessage("There are no entities preselected");
+            }
+        }
+
+        /// <summary>
+        /// Swaps the base and comparison surfaces of every selected TIN volume surface, so its cut becomes fill
+        /// and its fill cut. Each is made again under its name, style and layer.
+        /// </summary>
+        public void SwitchVolumeSurfaces()
+        {
+            Document doc = Application.DocumentManager.MdiActiveDocument;
+            Database database = doc.Database;
+            Editor editor = doc.Editor;
+
+            PromptSelectionOptions pso = new PromptSelectionOptions();
+            pso.MessageForAdding = "\nSelect volume surfaces, other objects will be filtered";
+            PromptSelectionResult promptResult = editor.GetSelection(pso);
+            if (promptResult.Status != PromptStatus.OK)
+            {
+                editor.WriteMessage("\nNo volume surfaces selected");
+                return;
+            }
+
+            using (Transaction transaction = database.TransactionManager.StartTransaction())
+            {
+                foreach (ObjectId id in promptResult.Value.GetObjectIds())
+                {
+                    if (transaction.GetObject(id, OpenMode.ForWrite) is TinVolumeSurface volumeSurface)
+                    {
+                        VolumeSurfaceProperties properties = volumeSurface.GetVolumeProperties();
+                        string name = volumeSurface.Name;
+                        ObjectId styleId = volumeSurface.StyleId;
+                        ObjectId layerId = volumeSurface.LayerId;
+                        volumeSurface.Erase();
+
+                        ObjectId switchedId = TinVolumeSurface.Create(name, properties.ComparisonSurface, properties.BaseSurface, styleId);
+                        ((Entity)transaction.GetObject(switchedId, OpenMode.ForWrite)).LayerId = layerId;
+                        editor.WriteMessage("\nSwitched the base and comparison surfaces of {0}", name);
+                    }
+                }
+                transaction.Commit();
             }
         }
 
@@ -694,6 +782,26 @@ namespace DaldaVel
                 {
                     SurfaceStatsPalette.Visible = true;
                 }
+            }
+        }
+
+        /// <summary>
+        /// Shows or hides the surface panel the same way as SurfaceStats, keeping its instance between toggles.
+        /// </summary>
+        public void SurfacePanel()
+        {
+            if (SurfacePanelPalette == null)
+            {
+                SurfacePanelPalette = new SurfacePanelPaletteSet
+                {
+                    Size = new System.Drawing.Size(800, 400),
+                    Name = "Surface Panel"
+                };
+                SurfacePanelPalette.Visible = true;
+            }
+            else
+            {
+                SurfacePanelPalette.Visible = !SurfacePanelPalette.Visible;
             }
         }
         /// <summary>

@@ -1,6 +1,5 @@
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
-using static TordeLor.C3DFinalExporter.C3DExporterUtilities;
 
 namespace TordeLor
 {

@@ -6,7 +6,8 @@ using Autodesk.AutoCAD.GraphicsInterface;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices;
-using TordeLor.TelnoNo;
+using System;
+using System.Collections.Generic;
 using Autodesk.AutoCAD.Windows.Data;
 
 namespace TordeLor.SurfaceGrader

@@ -7,7 +7,6 @@ using System.Windows.Interop;
 using System.Windows.Controls;
 using System.Windows.Input;
 using CommunityToolkit.Mvvm.Input;
-using TordeLor.Events;
 using System.Windows.Media;
 using TordeLor.Model;
 using Autodesk.AutoCAD.DatabaseServices;

@@ -646,5 +646,16 @@ namespace Autodesk.Civil.DatabaseServices
             set { database?.TransactionManager.TopTransaction?.Snapshot(this); majorContourLabelStyleId = value; }
         }
     }
+    public partial class TinSurface
+    {
+        /// <summary>The triangle under a plan point; throws when the point is off the surface.</summary>
+        public TinSurfaceTriangle FindTriangleAtXY(double x, double y)
+        {
+            var m = Mesh();
+            int t = m.FindTriangle(x, y);
+            if (t < 0) throw new CivilException("The point (" + x + "," + y + ") is not on the surface " + Name);
+            return new TinSurfaceTriangle(new TinSurfaceVertex(m.Corner(t, 0)), new TinSurfaceVertex(m.Corner(t, 1)), new TinSurfaceVertex(m.Corner(t, 2)));
+        }
+    }
 
 }
