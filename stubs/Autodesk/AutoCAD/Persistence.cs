@@ -165,7 +165,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             protected override JsonContract CreateContract(Type objectType)
             {
                 // Stand-in classes are written field by field even when they are enumerable (tables, collections).
-                if (IsStandIn(objectType) && !objectType.IsEnum && objectType.GetCustomAttribute<JsonConverterAttribute>() == null)
+                if (IsStandIn(objectType) && !objectType.IsEnum && !objectType.IsArray && objectType.GetCustomAttribute<JsonConverterAttribute>() == null)
                     return CreateObjectContract(objectType);
                 return base.CreateContract(objectType);
             }
