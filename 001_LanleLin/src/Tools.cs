@@ -152,6 +152,28 @@ namespace LanleLin
             return directions.Count > 0 ? directions : null;
         }
 
+        /// <summary>
+        /// Asks the user to pick a Civil legend table; null when nothing is picked.
+        /// </summary>
+        public static LegendTable PickLegendTable(string prompt)
+        {
+            Document doc = Application.DocumentManager.MdiActiveDocument;
+            PromptEntityOptions peo = new PromptEntityOptions("\n" + prompt + ": ");
+            peo.SetRejectMessage("\nThe selected object is not a legend table.");
+            peo.AddAllowedClass(typeof(LegendTable), true);
+            PromptEntityResult per = doc.Editor.GetEntity(peo);
+            if (per.Status != PromptStatus.OK)
+            {
+                return null;
+            }
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                LegendTable table = (LegendTable)tr.GetObject(per.ObjectId, OpenMode.ForRead);
+                tr.Commit();
+                return table;
+            }
+        }
+
         private static Vector3d TriangleNormal(TinSurfaceTriangle t)
         {
             return GetPointsNormal(t.Vertex1.Location, t.Vertex2.Location, t.Vertex3.Location);

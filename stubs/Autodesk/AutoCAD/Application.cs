@@ -465,6 +465,9 @@ namespace Autodesk.AutoCAD.ApplicationServices
             // What the command did not read is dropped, except a trailing Enter that ends the typed line.
             while (Editor.Pending.Count > before) Editor.Pending.RemoveFirst();
         }
+
+        // The host's own commands, known from the start.
+        private static readonly bool civilCommands = Civil.DatabaseServices.SurfaceLegendTableCommand.Register();
     }
 }
 
