@@ -821,7 +821,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class Xrecord : DBObject
     {
         internal List<TypedValue> data = new List<TypedValue>();
-        public ResultBuffer Data { get => new ResultBuffer(data.ToArray()); set => data = value == null ? new List<TypedValue>() : value.AsArray().ToList(); }
+        public ResultBuffer Data { get => new ResultBuffer(data.ToArray()); set => data = value == null ? new List<TypedValue>() : value.AsArray().Select(AsStored).ToList(); }
+        /// <summary>A handle (group 1005) is kept as a Handle, whether it was given as hex text or as nothing (the null handle).</summary>
+        private static TypedValue AsStored(TypedValue v) =>
+            v.TypeCode == (int)DxfCode.ExtendedDataHandle && !(v.Value is Handle) ? new TypedValue(v.TypeCode, new Handle(v.Value == null ? 0 : Convert.ToInt64(v.Value.ToString(), 16))) : v;
         public bool XlateReferences { get; set; } = true;
         public DuplicateRecordCloning MergeStyle { get; set; } = DuplicateRecordCloning.Ignore;
     }
