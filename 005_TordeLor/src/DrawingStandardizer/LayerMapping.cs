@@ -1,3 +1,4 @@
+using System;
 using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace TordeLor.DrawingStandardizer
@@ -156,7 +157,7 @@ namespace TordeLor.DrawingStandardizer
         {
             // Splitting "A*B*C" gives ["A","B","C"]; "*A" gives ["","A"], and empty pieces are
             // skipped below.
-            string[] parts = pattern.Split('*', StringSplitOptions.None);
+            string[] parts = pattern.Split(new[] { '*' }, StringSplitOptions.None);
             int position = 0;
 
             for (int i = 0; i < parts.Length; i++)
