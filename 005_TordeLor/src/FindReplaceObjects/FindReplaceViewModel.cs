@@ -1,5 +1,3 @@
-using cyvotorMessageBox;
-using FindReplaceCommandProject;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
