@@ -560,7 +560,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             foreach (ObjectId id in ids.Cast<ObjectId>().ToList())
             {
                 var o = id.Target;
-                bool inUse = used.Contains(id.OldId) || o is LayerTableRecord l && (l.Name == "0" || l.Name.Equals("Defpoints", StringComparison.OrdinalIgnoreCase) || id == clayer)
+                bool inUse = used.Contains(id.OldId) || IsCurrentScale(o) || o is LayerTableRecord l && (l.Name == "0" || l.Name.Equals("Defpoints", StringComparison.OrdinalIgnoreCase) || id == clayer)
                     || o is TextStyleTableRecord && id == textstyle || o is DimStyleTableRecord && id == dimstyle
                     || o is LinetypeTableRecord lt && (lt.Name.Equals("Continuous", StringComparison.OrdinalIgnoreCase) || lt.Name.StartsWith("By", StringComparison.OrdinalIgnoreCase))
                     || o is BlockTableRecord b && (b.IsLayout || b.Name.StartsWith("*Model", StringComparison.OrdinalIgnoreCase) || b.Name.StartsWith("*Paper", StringComparison.OrdinalIgnoreCase));
@@ -568,6 +568,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
         }
         public void Purge(ObjectIdGraph graph) { }
+
+        /// <summary>The current annotation scale (CANNOSCALE) is always in use.</summary>
+        private bool IsCurrentScale(DBObject o) =>
+            o is Xrecord x && o.ownerId == scaleListDictionaryId && x.data.Count > 0 && Equals(x.data[0].Value, Cannoscale?.Name);
 
         public void Audit(bool fixErrors, bool echo) { }
 
