@@ -129,7 +129,7 @@ namespace TordeLor.GeoSticks
         }
 
         /// <summary>
-        /// Table, worksheet, point ID and classification are required for every type; material data
+        /// Table, worksheet, point ID and classification are required for every type; interval data
         /// also needs From and To, point data needs Depth.
         /// </summary>
         private void ValidateDefinition()
@@ -149,7 +149,7 @@ namespace TordeLor.GeoSticks
                 // Type-specific validation
                 switch (TableType)
                 {
-                    case GeoDataTableType.MaterialData:
+                    case GeoDataTableType.IntervalData:
                         valid = !string.IsNullOrEmpty(FromColumn) && !string.IsNullOrEmpty(ToColumn);
                         break;
                     case GeoDataTableType.PointData:

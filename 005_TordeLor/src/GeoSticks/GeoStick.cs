@@ -1,4 +1,5 @@
 using Autodesk.Aec.DatabaseServices;
+using Autodesk.AutoCAD.DatabaseServices;
 using CommunityToolkit.Mvvm.ComponentModel;
 
 

@@ -34,7 +34,7 @@ namespace TordeLor.GeoSticks
                 }
 
                 // For interval tables, also check From/To columns
-                if (vm.SelectedGeoDataTable.TableType == TableTypeEnum.Interval)
+                if (vm.SelectedGeoDataTable.TableType == GeoDataTableType.IntervalData)
                 {
                     if (headerText == vm.SelectedGeoDataTable.FromColumn ||
                         headerText == vm.SelectedGeoDataTable.ToColumn)

@@ -33,7 +33,7 @@ namespace TordeLor.GeoSticks
                 // without CurrentUIState changing.
                 viewModel.PointTableDefinition.PropertyChanged += (s, e) =>
                 {
-                    if (e.PropertyName == nameof(PointTableDefinition.IsValid))
+                    if (e.PropertyName == nameof(GeoStickPointTableDefinition.IsValid))
                         UpdateViewVisibility();
                 };
 

@@ -22,7 +22,7 @@ namespace TordeLor.GeoSticks
                 // object lives; it is never detached.
                 viewModel.ConnectionInfo.PropertyChanged += (s, e) =>
                 {
-                    if (e.PropertyName == nameof(ConnectionInfo.ConnectionState))
+                    if (e.PropertyName == nameof(GeoStickConnection.ConnectionState))
                     {
                         UpdateViewVisibility();
                     }
@@ -63,7 +63,7 @@ namespace TordeLor.GeoSticks
             var vm = this.DataContext as GeoSticksViewModel;
             if (vm != null)
             {
-                if (vm.ConnectionInfo.ConnectionType == ConnectionTypeEnum.Excel)
+                if (vm.ConnectionInfo.ConnectionType == ConnectionTypeEnum.EXCEL)
                 {
                     // The view-model flag and the grid visibility are set as a pair, so the two
                     // cannot disagree after a switch.

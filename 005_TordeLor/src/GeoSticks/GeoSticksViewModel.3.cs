@@ -7,7 +7,6 @@ using Autodesk.Civil.DatabaseServices;
 using Autodesk.Civil.DatabaseServices.Styles;
 using CommunityToolkit.Mvvm.Input;
 using TelnoNo;
-using TelnoNo.DataAccess.Tables;
 using ExcelDataReader;
 using Microsoft.Win32;
 using System;

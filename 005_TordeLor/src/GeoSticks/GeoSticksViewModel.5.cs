@@ -1,4 +1,3 @@
-using Models_Geometry;
 using TelnoNo;
 using Autodesk.AutoCAD.Publishing;
 using Autodesk.Civil.ApplicationServices;

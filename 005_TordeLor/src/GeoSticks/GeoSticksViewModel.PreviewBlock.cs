@@ -17,7 +17,6 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 using CommunityToolkit.Mvvm.Input;
 using TelnoNo;
-using TelnoNo.CADhelpers;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using Exception = System.Exception;
 

@@ -1,7 +1,6 @@
 using Autodesk.AutoCAD.DatabaseServices;
 using CommunityToolkit.Mvvm.Input;
 using TelnoNo;
-using TelnoNo.GeoSticks;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -35,7 +34,7 @@ namespace TordeLor.GeoSticks
     private const double COORDINATE_TOLERANCE = 0.001;
 
     // Connection and XData state
-    private GeoStickConnection connectionInfo;
+    private GeoStickConnection connectionInfo = new GeoStickConnection();
     private bool uiconnectDB;
     private DBDictionary xDataMaster;
     private DBDictionary xDataSubConnectionInfo;

@@ -3,11 +3,13 @@ namespace TordeLor.GeoSticks
     public enum ConnectionTypeEnum
     {
         EXCEL,
-        GINTDB
+        GINTDB,
+        SqliteLocal
     }
 
     public enum ConnectionStateEnum
     {
+        NotSet,
         Disconnected,
         Connected,
         Connecting,
@@ -32,5 +34,25 @@ namespace TordeLor.GeoSticks
     {
         IntervalData,
         PointData
+    }
+
+    // Where a text component's insertion point sits on its text
+    public enum TextAttachmentPoint
+    {
+        TopLeft,
+        TopCenter,
+        TopRight,
+        MiddleLeft,
+        MiddleCenter,
+        MiddleRight,
+        BottomLeft,
+        BottomCenter,
+        BottomRight
+    }
+
+    public enum TextJustification
+    {
+        Left,
+        MiddleLeft
     }
 }
