@@ -200,5 +200,13 @@ namespace LanleLin
                 };
             }
         }
+
+        /// <summary>
+        /// Whether the Civil 3D drawing is in imperial units: its drawing units setting is feet.
+        /// </summary>
+        public static bool DrawingImperialCheck()
+        {
+            return Autodesk.Civil.ApplicationServices.CivilApplication.ActiveDocument.Settings.DrawingSettings.UnitZoneSettings.DrawingUnits == Autodesk.Civil.Settings.DrawingUnitType.Feet;
+        }
     }
 }

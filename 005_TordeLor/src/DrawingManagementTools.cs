@@ -11,6 +11,7 @@ using TordeLor.DrawingStandardizer;
 using TordeLor.FindReplaceObjects;
 using TordeLor.GeoSticks;
 using TordeLor.ThemeManager;
+using DaldaVel.XrefRenamer;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -30,8 +31,9 @@ namespace TordeLor
         private static PaletteSetWithCloseEvent drawingStandardizerPalette;
         private static PaletteSet themeManagerPalette;
         private static PaletteSetWithCloseEvent aiRenamerPalette;
+        private static Autodesk.AutoCAD.Windows.PaletteSet xrefRenamerPalette;
         
-        public void ResetScales()
+        public void ResetScales(bool? imperialDrawing = null)
         {
             Autodesk.AutoCAD.ApplicationServices.Document doc =
                Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
@@ -48,7 +50,7 @@ namespace TordeLor
 
             // True selects the Imperial scale list and false the Metric one. The same flag also
             // picks the closing message.
-            var drawingUnit = Tools.DrawingImperialCheck();
+            var drawingUnit = imperialDrawing ?? Tools.DrawingImperialCheck();
             //Do the update twice to make sure wide block scales are added
             for (int i = 0; i < 2; i++)
             {
@@ -193,6 +195,14 @@ namespace TordeLor
             {
                 ed.WriteMessage("Scales have been reset to metric, Currently used scales can not be deleted");
             }
+        }
+
+        /// <summary>
+        /// ResetScales for a plain AutoCAD drawing: the scale list follows the drawing's insertion units.
+        /// </summary>
+        public void ResetScalesACAD()
+        {
+            ResetScales(ToolsAcad.DrawingImperialCheckACAD());
         }
 
         public void WblockXrefClean()
@@ -1149,6 +1159,108 @@ namespace TordeLor
             // Toggle visibility when pressed
             aiRenamerPalette.Visible = !aiRenamerPalette.Visible;
         }
+
+        public void SwapObjectIds()
+        {
+            Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            Database db = doc.Database;
+            List<ObjectId> tableStyles = CivilApplication.ActiveDocument.Styles.TableStyles.SurfaceElevationTableStyles.ToList<ObjectId>();
+            Editor ed = doc.Editor;
+
+            PromptEntityResult promptText = ed.GetEntity("Pick First Object to swap Ids with");
+            // Cancelling a pick leaves ObjectId.Null, which stops the command here.
+            if (promptText.ObjectId == ObjectId.Null)
+            {
+                ed.WriteMessage("First Object is Null, try again");
+                return;
+            }
+
+            PromptEntityResult promptText2 = ed.GetEntity("Pick Second Object to swapIds with");
+            if (promptText2.ObjectId == ObjectId.Null)
+            {
+                ed.WriteMessage("Second Object is Null, try again");
+                return;
+            }
+
+            using (Transaction trans = db.TransactionManager.StartTransaction())
+            {
+                Entity ent_first = trans.GetObject(promptText.ObjectId, OpenMode.ForRead) as Entity;
+                Entity ent_second = trans.GetObject(promptText2.ObjectId, OpenMode.ForRead) as Entity;
+
+                try
+                {
+                    // SwapIdWith needs the first entity open for write; the second is only
+                    // referenced by id.
+                    ent_first.UpgradeOpen();
+                    ent_first.SwapIdWith(promptText2.ObjectId, true, true);
+                }
+                catch (Autodesk.AutoCAD.Runtime.Exception es)
+                {
+                    ed.WriteMessage("\nCould not swap identities: " + es.Message);
+                }
+
+                trans.Commit();
+
+
+                ed.WriteMessage("Entity 1 ID=" + promptText.ObjectId.ToString() + " swapped with Entity 2 ID=" + promptText2.ObjectId.ToString());
+            }
+        }
+
+        internal void FixDrawingSettings()
+        {
+            Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            CivilDocument civDoc = CivilApplication.ActiveDocument;
+            // The lock is needed because Civil settings change outside command context. It is
+            // released only on the normal path.
+            DocumentLock docLock = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.LockDocument();
+            Database dwgDatabase = doc.Database;
+            Editor editor = doc.Editor;
+
+            var transaction = Autodesk.AutoCAD.DatabaseServices.HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction();
+            using (transaction)
+            {
+                civDoc.Settings.DrawingSettings.TransformationSettings.GridScaleFactor = 1.001;
+                transaction.Commit();
+            }
+
+            docLock.Dispose();
+        }
+
+		public void XrefRepather()
+		{
+			Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+			CivilDocument civDoc = CivilApplication.ActiveDocument;
+			Database dwgdb = doc.Database;
+
+			// Same toggle as the theme manager: visible hides, and hidden creates a fresh palette.
+			if (xrefRenamerPalette == null)
+            {
+				XrefRenamerPaletteSet themeManager = new XrefRenamerPaletteSet
+				{
+					Size = new Size(800, 400),
+					Name = "Xref Renamer"
+				};
+
+				themeManager.Visible = true;
+				xrefRenamerPalette = themeManager;
+			}
+			else if (xrefRenamerPalette.Visible)
+            {
+				xrefRenamerPalette.Visible = false;
+			}
+			else
+            {
+				XrefRenamerPaletteSet themeManager = new XrefRenamerPaletteSet
+				{
+					Size = new Size(800, 400),
+					Name = "Xref Renamer"
+				};
+
+				themeManager.Visible = true;
+				xrefRenamerPalette = themeManager;
+				xrefRenamerPalette.Visible = true;
+			}
+		}
 
         #endregion
     }
