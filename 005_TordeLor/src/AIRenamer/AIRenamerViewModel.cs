@@ -15,6 +15,7 @@ using TordeLor.AIRenamer.Views;
 using System.Windows;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using Surface = Autodesk.Civil.DatabaseServices.Surface;
+using C3DObjectItem = TordeLor.AIRenamer.Models.RenamerTreeNode;
 
 namespace TordeLor.AIRenamer
 {
@@ -841,7 +842,7 @@ namespace TordeLor.AIRenamer
                 var alignmentsNode = new RenamerTreeNode { Name = "Alignments", ObjectType = "Category", IsExpanded = true };
 
                 // Load surfaces
-                var surfaces = C3Dobjects.GetSurfaces(onlyDesignSurfaces: true);
+                var surfaces = C3Dobjects.GetSurfaces(includeVolumeSurface: false);
                 
                 foreach (var surface in surfaces)
                 {
@@ -889,7 +890,7 @@ namespace TordeLor.AIRenamer
                 }
 
                 // Load alignments
-                var alignments = C3Dobjects.GetAlignments(onlydDesignAlignments: false);
+                var alignments = C3Dobjects.GetAlignments(hasProfiles: false);
                 
                 foreach (var alignment in alignments)
                 {

@@ -246,6 +246,16 @@ namespace TelnoNo.Settings
         }
 
         /// <summary>
+        /// Loads the address of the naming service.
+        /// </summary>
+        /// <param name="defaultUrl">The address used when none is stored.</param>
+        /// <returns>The stored address or the default.</returns>
+        public static string LoadGeminiApiUrl(string defaultUrl)
+        {
+            return LoadSetting("GeminiApiUrl", defaultUrl, AISettingsSubKey);
+        }
+
+        /// <summary>
         /// Saves the naming convention file path.
         /// </summary>
         /// <param name="filePath">The file path to save.</param>

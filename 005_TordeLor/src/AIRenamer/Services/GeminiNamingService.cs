@@ -7,6 +7,7 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using TordeLor.AIRenamer.Models;
 using TelnoNo.Settings;
+using C3DObjectItem = TordeLor.AIRenamer.Models.RenamerTreeNode;
 
 namespace TordeLor.AIRenamer.Services
 {
@@ -76,8 +77,9 @@ namespace TordeLor.AIRenamer.Services
                     DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull
                 });
 
-                // The key travels as a query string parameter, so the full URL contains it.
-                string url = $"{ApiBaseUrl}?key={_apiKey}";
+                // The key travels as a query string parameter, so the full URL contains it. The address
+                // is a setting, with the service's own address as the default.
+                string url = $"{SettingsManager.LoadGeminiApiUrl(ApiBaseUrl)}?key={_apiKey}";
 
                 var httpContent = new StringContent(jsonRequest, Encoding.UTF8, "application/json");
                 

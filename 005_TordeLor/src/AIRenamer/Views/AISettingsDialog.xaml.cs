@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.IO;
+using C3DObjectItem = TordeLor.AIRenamer.Models.RenamerTreeNode;
 
 namespace TordeLor.AIRenamer.Views
 {
