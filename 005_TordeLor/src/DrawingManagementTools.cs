@@ -12,6 +12,8 @@ using TordeLor.FindReplaceObjects;
 using TordeLor.GeoSticks;
 using TordeLor.ThemeManager;
 using DaldaVel.XrefRenamer;
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.EditorInput;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -1204,26 +1206,6 @@ namespace TordeLor
 
                 ed.WriteMessage("Entity 1 ID=" + promptText.ObjectId.ToString() + " swapped with Entity 2 ID=" + promptText2.ObjectId.ToString());
             }
-        }
-
-        internal void FixDrawingSettings()
-        {
-            Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
-            CivilDocument civDoc = CivilApplication.ActiveDocument;
-            // The lock is needed because Civil settings change outside command context. It is
-            // released only on the normal path.
-            DocumentLock docLock = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.LockDocument();
-            Database dwgDatabase = doc.Database;
-            Editor editor = doc.Editor;
-
-            var transaction = Autodesk.AutoCAD.DatabaseServices.HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction();
-            using (transaction)
-            {
-                civDoc.Settings.DrawingSettings.TransformationSettings.GridScaleFactor = 1.001;
-                transaction.Commit();
-            }
-
-            docLock.Dispose();
         }
 
 		public void XrefRepather()
