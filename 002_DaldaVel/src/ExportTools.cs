@@ -132,6 +132,7 @@ namespace DaldaVel
         /// </summary>
         public void Initialize()
         {
+            TordeLor.SurfaceContextMenu.Attach();
             Autodesk.AutoCAD.ApplicationServices.Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             Autodesk.AutoCAD.EditorInput.Editor ed = doc.Editor;
             ed.WriteMessage("\nDaldaVel loaded.");

@@ -26,6 +26,7 @@ using ApplicationServices = Autodesk.AutoCAD.ApplicationServices;
 using DatabaseServices = Autodesk.AutoCAD.DatabaseServices;
 using GraphicsInterface = Autodesk.AutoCAD.GraphicsInterface;
 using Window = Autodesk.AutoCAD.Windows.Window;
+using DaldaVel;
 
 namespace TordeLor
 {

@@ -1,6 +1,6 @@
-// The host example, a stand-in for the CAD host program: it loads CYVOTOR.dll from beside it into the
-// stand-in's command registry, starts the plug-in's extension application, opens the drawing (or a new
-// one), then reads standard input as the host's command line.
+// The host example, a stand-in for the CAD host program: it opens the drawing (or a new one), loads
+// CYVOTOR.dll from beside it into the stand-in's command registry, starts the plug-in's extension
+// application, then reads standard input as the host's command line.
 using System;
 using System.IO;
 using System.Reflection;
@@ -22,9 +22,6 @@ namespace Host
         {
             Editor.Echo = Console.Out;
             Editor.Answers = new ConsoleAnswers();
-            string here = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            CommandRegistry.Load(Assembly.LoadFrom(Path.Combine(here, "CYVOTOR.dll")));
-
             var docs = Application.DocumentManager;
             if (args.Length > 0 && !File.Exists(args[0]))
             {
@@ -33,6 +30,10 @@ namespace Host
             }
             Document doc = args.Length > 0 ? docs.Open(args[0]) : docs.Add("");
             Console.WriteLine("Drawing: " + doc.Name);
+
+            // As the host does at start-up: the plug-in loads with a drawing open.
+            string here = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            CommandRegistry.Load(Assembly.LoadFrom(Path.Combine(here, "CYVOTOR.dll")));
 
             while (true)
             {

@@ -16,15 +16,18 @@ namespace CYVOTOR.Tests
         /// <summary>A new, empty drawing as the active document, with no queued answers and an empty transcript.</summary>
         public static Document NewDrawing()
         {
-            if (!loaded)
-            {
-                loaded = true;
-                CommandRegistry.Load(typeof(PaletteViewModel).Assembly);
-            }
             Application.DocumentManager.CloseAll();
             Editor.Transcript.Clear();
             Editor.Answers = new QueuedAnswers();
-            return Application.DocumentManager.Add("");
+            Document doc = Application.DocumentManager.Add("");
+            if (!loaded)
+            {
+                // As the host does at start-up: the plug-in loads with a drawing open.
+                loaded = true;
+                CommandRegistry.Load(typeof(PaletteViewModel).Assembly);
+                Editor.Transcript.Clear();
+            }
+            return doc;
         }
 
         /// <summary>Opens a drawing file from tests/data as the active document.</summary>

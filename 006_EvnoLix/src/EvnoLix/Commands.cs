@@ -5,6 +5,8 @@ using System.Security.Cryptography;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.DatabaseServices;
 using System.Windows;
+using DaldaVel;
+using TordeLor;
 
 
 namespace EvnoLix
