@@ -101,6 +101,7 @@ namespace TordeLor.FindReplaceObjects
             findReplace.addsuffix_text = textBox_addSuffix.Text;
 
             // Build up an array of checked object types to be checked against (names of types must match with Civil object types)
+            findReplace.objectsToRename.Clear();
             for (int i = 0; i < checkedListBox_objectTypes.Items.Count; i++)
             {
                 if (checkedListBox_objectTypes.GetItemChecked(i))
