@@ -26,7 +26,7 @@ namespace NamingService
         private static readonly Regex Rule = new Regex(@"^[-*]?\s*(\w+?)s?\s*[:=]\s*(.*\{\w+\}.*)$");
         private const string DefaultPattern = "{type}-{name}";
 
-        private readonly HttpListener listener = new HttpListener();
+        private readonly TcpListener listener;
         private readonly string apiKey;
 
         /// <summary>The address to give the plug-in as its naming service address.</summary>
@@ -36,56 +36,93 @@ namespace NamingService
         public NamingServer(string apiKey, int port = 0)
         {
             this.apiKey = apiKey;
-            if (port == 0)
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-            }
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            // A plain TCP listener speaking HTTP/1.1: Mono's HttpListener asks the system code page, which fails once
+            // a code-page provider is registered (as the plug-in's Excel reading does).
+            listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
+            port = ((IPEndPoint)listener.LocalEndpoint).Port;
             Url = $"http://127.0.0.1:{port}/v1beta/models/stand-in:generateContent";
             new Thread(Serve) { IsBackground = true }.Start();
         }
 
         private void Serve()
         {
-            while (listener.IsListening)
+            while (true)
             {
-                HttpListenerContext context;
-                try { context = listener.GetContext(); }
+                TcpClient client;
+                try { client = listener.AcceptTcpClient(); }
                 catch (Exception) { return; }
-                try { Answer(context); }
-                catch (Exception ex) { Reply(context, 500, Error(500, ex.Message, "INTERNAL")); }
+                using (client)
+                using (var stream = client.GetStream())
+                {
+                    try { Answer(stream); }
+                    catch (Exception ex) { Reply(stream, 500, Error(500, ex.Message, "INTERNAL")); }
+                }
             }
         }
 
-        private void Answer(HttpListenerContext context)
+        /// <summary>Reads one request: the request line, the headers and a body of Content-Length bytes.</summary>
+        private static void Read(Stream stream, out string method, out string target, out string body)
         {
-            var request = context.Request;
-            if (request.HttpMethod != "POST")
+            var head = new List<byte>();
+            while (head.Count < 4 || head[head.Count - 4] != '\r' || head[head.Count - 3] != '\n' || head[head.Count - 2] != '\r' || head[head.Count - 1] != '\n')
             {
-                Reply(context, 404, Error(404, "Only POST generateContent is served", "NOT_FOUND"));
+                int b = stream.ReadByte();
+                if (b < 0) break;
+                head.Add((byte)b);
+            }
+            string[] lines = Encoding.ASCII.GetString(head.ToArray()).Split(new[] { "\r\n" }, StringSplitOptions.None);
+            string[] requestLine = lines[0].Split(' ');
+            method = requestLine[0];
+            target = requestLine.Length > 1 ? requestLine[1] : "/";
+            int length = 0;
+            foreach (string line in lines)
+                if (line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase)) length = int.Parse(line.Substring(15).Trim());
+            var data = new byte[length];
+            for (int read = 0; read < length;)
+            {
+                int n = stream.Read(data, read, length - read);
+                if (n <= 0) break;
+                read += n;
+            }
+            body = Encoding.UTF8.GetString(data);
+        }
+
+        private static string QueryValue(string target, string name)
+        {
+            int q = target.IndexOf('?');
+            if (q < 0) return null;
+            foreach (string pair in target.Substring(q + 1).Split('&'))
+            {
+                int eq = pair.IndexOf('=');
+                if (eq > 0 && pair.Substring(0, eq) == name) return Uri.UnescapeDataString(pair.Substring(eq + 1));
+            }
+            return null;
+        }
+
+        private void Answer(Stream stream)
+        {
+            Read(stream, out string method, out string target, out string body);
+            if (method != "POST")
+            {
+                Reply(stream, 404, Error(404, "Only POST generateContent is served", "NOT_FOUND"));
                 return;
             }
-            if (request.QueryString["key"] != apiKey)
+            if (QueryValue(target, "key") != apiKey)
             {
-                Reply(context, 400, Error(400, "API key not valid. Please pass a valid API key.", "INVALID_ARGUMENT"));
+                Reply(stream, 400, Error(400, "API key not valid. Please pass a valid API key.", "INVALID_ARGUMENT"));
                 return;
             }
-            string body;
-            using (var reader = new StreamReader(request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
             string prompt = (string)JObject.Parse(body).SelectToken("contents[0].parts[0].text");
             if (string.IsNullOrWhiteSpace(prompt))
             {
-                Reply(context, 400, Error(400, "The request holds no text", "INVALID_ARGUMENT"));
+                Reply(stream, 400, Error(400, "The request holds no text", "INVALID_ARGUMENT"));
                 return;
             }
             string text = "```json\n" + Suggest(prompt).ToString(Formatting.Indented) + "\n```";
             var parts = new JArray(new JObject { ["text"] = text });
             var candidate = new JObject { ["content"] = new JObject { ["parts"] = parts, ["role"] = "model" }, ["finishReason"] = "STOP" };
-            Reply(context, 200, new JObject { ["candidates"] = new JArray(candidate) });
+            Reply(stream, 200, new JObject { ["candidates"] = new JArray(candidate) });
         }
 
         /// <summary>One suggestion for each object listed in the prompt, named by the rule for its type.</summary>
@@ -152,17 +189,17 @@ namespace NamingService
         private static JObject Error(int code, string message, string status) =>
             new JObject { ["error"] = new JObject { ["code"] = code, ["message"] = message, ["status"] = status } };
 
-        private static void Reply(HttpListenerContext context, int status, JObject json)
+        private static void Reply(Stream stream, int status, JObject json)
         {
             byte[] bytes = Encoding.UTF8.GetBytes(json.ToString());
-            context.Response.StatusCode = status;
-            context.Response.ContentType = "application/json; charset=UTF-8";
-            context.Response.ContentLength64 = bytes.Length;
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            context.Response.OutputStream.Close();
+            string reason = status == 200 ? "OK" : status == 400 ? "Bad Request" : status == 404 ? "Not Found" : "Internal Server Error";
+            byte[] head = Encoding.ASCII.GetBytes($"HTTP/1.1 {status} {reason}\r\nContent-Type: application/json; charset=UTF-8\r\nContent-Length: {bytes.Length}\r\nConnection: close\r\n\r\n");
+            stream.Write(head, 0, head.Length);
+            stream.Write(bytes, 0, bytes.Length);
+            stream.Flush();
         }
 
-        public void Dispose() => listener.Close();
+        public void Dispose() => listener.Stop();
 
         private static int Main(string[] args)
         {
