@@ -247,7 +247,8 @@ namespace LanleLin
         }
 
         /// <summary>
-        /// Scales the polylines' Y coordinates about the base point by the factor (X and Z stay).
+        /// Scales the Y coordinates of the polylines (and of the regions built from them) about the base point by
+        /// the factor; X and Z stay.
         /// </summary>
         public static void ScalePolylinesInYAxis(ObjectIdCollection polylineIds, Point3d basePoint, double scaleFactor)
         {
@@ -273,6 +274,33 @@ namespace LanleLin
                             Point3d p = vertex.Position;
                             vertex.Position = new Point3d(p.X, basePoint.Y + (p.Y - basePoint.Y) * scaleFactor, p.Z);
                         }
+                    }
+                    else if (obj is Region region)
+                    {
+                        // A region cannot be stretched in one direction: it is rebuilt from its scaled edges and
+                        // the new region takes the old one's id.
+                        DBObjectCollection edges = new DBObjectCollection();
+                        region.Explode(edges);
+                        foreach (DBObject edge in edges)
+                        {
+                            if (edge is Line line)
+                            {
+                                line.StartPoint = new Point3d(line.StartPoint.X, basePoint.Y + (line.StartPoint.Y - basePoint.Y) * scaleFactor, line.StartPoint.Z);
+                                line.EndPoint = new Point3d(line.EndPoint.X, basePoint.Y + (line.EndPoint.Y - basePoint.Y) * scaleFactor, line.EndPoint.Z);
+                            }
+                        }
+                        DBObjectCollection rebuilt = Region.CreateFromCurves(edges);
+                        if (rebuilt.Count == 0)
+                        {
+                            continue;
+                        }
+                        Region scaled = (Region)rebuilt[0];
+                        scaled.SetPropertiesFrom(region);
+                        BlockTableRecord owner = (BlockTableRecord)tr.GetObject(region.OwnerId, OpenMode.ForWrite);
+                        owner.AppendEntity(scaled);
+                        tr.AddNewlyCreatedDBObject(scaled, true);
+                        region.SwapIdWith(scaled.ObjectId, true, true);
+                        region.Erase();
                     }
                 }
                 tr.Commit();

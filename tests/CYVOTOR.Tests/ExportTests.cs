@@ -95,6 +95,8 @@ namespace CYVOTOR.Tests
             Assert.Equal(new Point3d(100, 12, 0), lines[0].EndPoint);
             Assert.Equal(new Point3d(0, 6, 0), lines[1].StartPoint);
             Assert.Equal(3, ModelSpace<Region>(file).Length);
+            // The regions fill the frame, 100 long by 0..20 high, at true elevation like the profiles.
+            Assert.Equal(2000, ModelSpace<Region>(file).Sum(r => r.Area), 6);
             Assert.Equal(before, ModelSpace<Entity>(db).Length);
         }
 
