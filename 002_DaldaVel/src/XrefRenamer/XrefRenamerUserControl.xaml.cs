@@ -25,8 +25,8 @@ namespace DaldaVel.XrefRenamer
         }
 
         /// <summary>
-        /// Sets every selected cell's row to the one folder picked; nothing changes if the dialog
-        /// is cancelled.
+        /// Points every selected cell's row at its file in the one folder picked (the new path that
+        /// Apply writes); nothing changes if the dialog is cancelled.
         /// </summary>
         private void rightclickEditSelectedPaths_Click(object sender, RoutedEventArgs e)
         {
@@ -48,7 +48,7 @@ namespace DaldaVel.XrefRenamer
                     // The cast assumes every row in referenceList is a DrawingReference; any other
                     // item type throws here.
                     DrawingReference drawingReference = (DrawingReference)cellInfo.Item;
-                    drawingReference.DrawingPath = newpath;
+                    drawingReference.DrawingPathNew = Path.Combine(newpath, Path.GetFileName(drawingReference.DrawingPath));
                 }
                 
             }

@@ -264,7 +264,7 @@ namespace DaldaVel.XrefRenamer
         {
             if (dwgsToEdit.Count < 1)
             {
-                this.statusMessage = "No drawings are in the list. Please choose some drawings";
+                this.StatusMessage = "No drawings are in the list. Please choose some drawings";
             }
             else
             {
@@ -291,11 +291,11 @@ namespace DaldaVel.XrefRenamer
                     // New properties of these same objects. RefsToEditOriginal's change
                     // notification is not raised.
                     this.refsToEditOriginal = refsToEdit;
-                    this.statusMessage = refsToEdit.Count.ToString() + " xrefs found in " + dwgsToEdit.Count.ToString() + " drawings. Now make reference changes and press Apply Changes";
+                    this.StatusMessage = refsToEdit.Count.ToString() + " xrefs found in " + dwgsToEdit.Count.ToString() + " drawings. Now make reference changes and press Apply Changes";
                 }
                 else
                 {
-                    this.statusMessage = 0.ToString() + " xrefs found in " + dwgsToEdit.Count.ToString() + " drawings. Chose some drawings that have references";
+                    this.StatusMessage = 0.ToString() + " xrefs found in " + dwgsToEdit.Count.ToString() + " drawings. Chose some drawings that have references";
                 }
                 ProgressBarDrawingsEnd();
             }
@@ -325,8 +325,7 @@ namespace DaldaVel.XrefRenamer
         {
             this.ProgbarDrawingsLoadValue = progbarDrawingsLoadMax;
             this.ProgbarMessage = this.progbarDrawingsLoadMax.ToString() + " Drawings Read";
-            // Overwrites any status set just before. GetRefsToEditWorker then replaces it again,
-            // but only through the field, without notifying the view.
+            // Overwrites any status set just before. GetRefsToEditWorker then replaces it again.
             this.StatusMessage = ProgbarMessage + ". Press Get References to load xrefs";
             this.VisDrawingsLoad = Visibility.Collapsed;
             this.VisDrawingsSelect = Visibility.Visible;
@@ -366,7 +365,7 @@ namespace DaldaVel.XrefRenamer
             // oldValue.
             if (this.findreplaceWhat == "")
             {
-                this.statusMessage = "Please enter a value to find and replace";
+                this.StatusMessage = "Please enter a value to find and replace";
             }
             else
             {
@@ -532,10 +531,9 @@ namespace DaldaVel.XrefRenamer
                         }
                         catch (System.Exception ex)
                         {
-                            // A failure here only updates the status text through the field, which
-                            // raises no change notification. The loop then continues with the next
-                            // host.
-                            this.statusMessage = "Failed to read xrefs - " + ex.Message;
+                            // A failure here only updates the status text. The loop then continues
+                            // with the next host.
+                            this.StatusMessage = "Failed to read xrefs - " + ex.Message;
                         }
                     }
                 }
@@ -574,7 +572,7 @@ namespace DaldaVel.XrefRenamer
                 }
                 catch (System.Exception ex)
                 {
-                    this.statusMessage = "Failed to read xrefs - " + ex.Message;
+                    this.StatusMessage = "Failed to read xrefs - " + ex.Message;
                     return ReadStatus.Error;
                 }
 
