@@ -291,9 +291,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal ObjectId blockTableId, layerTableId, textStyleTableId, linetypeTableId, dimStyleTableId, regAppTableId, viewTableId,
             ucsTableId, viewportTableId, namedObjectsDictionaryId, layoutDictionaryId, groupDictionaryId, mleaderStyleDictionaryId,
             tableStyleDictionaryId, plotSettingsDictionaryId, materialDictionaryId, plotStyleNameDictionaryId, colorDictionaryId,
-            visualStyleDictionaryId, scaleListDictionaryId, sectionViewStyleDictionaryId, detailViewStyleDictionaryId;
+            visualStyleDictionaryId, scaleListDictionaryId;
         internal ObjectId clayer, textstyle, dimstyle, tablestyle, mleaderstyle, celtype, currentSpaceId;
-        internal List<XrefLink> xrefs = new List<XrefLink>();
         [NonSerialized] private TransactionManager transactionManager;
         [NonSerialized] private ObjectContextManager objectContextManager;
         [NonSerialized] internal string filename = "";
@@ -427,12 +426,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             throw new Runtime.Exception(ErrorStatus.InvalidKey, "No object with handle " + objHandle);
         }
 
-        public bool TryGetObjectId(Handle objHandle, out ObjectId id)
-        {
-            id = objects.ContainsKey(objHandle.Value) ? new ObjectId(this, objHandle.Value) : ObjectId.Null;
-            return !id.IsNull;
-        }
-
         // ---- files ----
 
         public void ReadDwgFile(string fileName, FileShare mode, bool allowCPConversion, string password) => ReadDwgFile(fileName);
@@ -491,11 +484,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void WblockCloneObjects(ObjectIdCollection identifiers, ObjectId id, IdMapping mapping, DuplicateRecordCloning cloning, bool deferTranslation)
         {
             id.Database.CloneInto(this, identifiers, id, mapping, cloning);
-        }
-
-        public void DeepCloneObjects(ObjectIdCollection identifiers, ObjectId id, IdMapping mapping, bool deferTranslation)
-        {
-            CloneInto(this, identifiers, id, mapping, DuplicateRecordCloning.Ignore);
         }
 
         /// <summary>Copies objects of source into this database under owner (a block table record, a table or a dictionary).</summary>
@@ -563,7 +551,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 if (inUse) ids.Remove(id);
             }
         }
-        public void Purge(ObjectIdGraph graph) { }
 
         /// <summary>The current annotation scale (CANNOSCALE) is always in use.</summary>
         private bool IsCurrentScale(DBObject o) =>
@@ -592,15 +579,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void UpdateExt(bool bBestFit) { }
         public void EvaluateFields() { }
         public void CloseInput() { }
-        public ObjectId AddDBObject(DBObject obj) => AddObject(obj, ObjectId.Null);
 
         public void Dispose() { disposed = true; }
-    }
-
-    internal class XrefLink
-    {
-        public long BlockHandle;
-        public string Path;
     }
 
     public enum UnitsValue { Undefined = 0, Inches = 1, Feet = 2, Miles = 3, Millimeters = 4, Centimeters = 5, Meters = 6, Kilometers = 7, Microinches = 8, Mils = 9, Yards = 10, USSurveyFeet = 21 }

@@ -1238,5 +1238,4 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public int NumOut => 0;
     }
 
-    public class ObjectIdGraph { }
 }

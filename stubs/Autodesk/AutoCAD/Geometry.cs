@@ -171,39 +171,6 @@ namespace Autodesk.AutoCAD.Geometry
             }
             return new Matrix3d(m);
         }
-        public static Matrix3d Mirroring(Plane plane)
-        {
-            Vector3d n = plane.Normal.GetNormal();
-            Point3d o = plane.Origin;
-            double[] r = { 1 - 2 * n.X * n.X, -2 * n.X * n.Y, -2 * n.X * n.Z, -2 * n.X * n.Y, 1 - 2 * n.Y * n.Y, -2 * n.Y * n.Z, -2 * n.X * n.Z, -2 * n.Y * n.Z, 1 - 2 * n.Z * n.Z };
-            double[] m = new double[12];
-            for (int i = 0; i < 3; i++)
-            {
-                m[i * 4] = r[i * 3]; m[i * 4 + 1] = r[i * 3 + 1]; m[i * 4 + 2] = r[i * 3 + 2];
-                m[i * 4 + 3] = (i == 0 ? o.X : i == 1 ? o.Y : o.Z) - (r[i * 3] * o.X + r[i * 3 + 1] * o.Y + r[i * 3 + 2] * o.Z);
-            }
-            return new Matrix3d(m);
-        }
-        public static Matrix3d AlignCoordinateSystem(Point3d fromOrigin, Vector3d fromX, Vector3d fromY, Vector3d fromZ, Point3d toOrigin, Vector3d toX, Vector3d toY, Vector3d toZ)
-        {
-            // Maps the from-system onto the to-system (both assumed orthonormal).
-            double[] m = new double[12];
-            Vector3d[] f = { fromX, fromY, fromZ }, t = { toX, toY, toZ };
-            for (int i = 0; i < 3; i++)
-                for (int j = 0; j < 3; j++)
-                {
-                    double s = 0;
-                    for (int k = 0; k < 3; k++) s += Comp(t[k], i) * Comp(f[k], j);
-                    m[i * 4 + j] = s;
-                }
-            var res = new Matrix3d(m);
-            Point3d moved = res.Apply(fromOrigin);
-            m[3] = toOrigin.X - moved.X; m[7] = toOrigin.Y - moved.Y; m[11] = toOrigin.Z - moved.Z;
-            return new Matrix3d(m);
-        }
-        public static Matrix3d WorldToPlane(Vector3d normal) => Identity;
-        public static Matrix3d PlaneToWorld(Vector3d normal) => Identity;
-        private static double Comp(Vector3d v, int i) => i == 0 ? v.X : i == 1 ? v.Y : v.Z;
         public Point3d Apply(Point3d p)
         {
             double[] m = Values;

@@ -49,7 +49,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public IEnumerator<ObjectId> GetEnumerator() => Records.Select(r => r.ObjectId).ToList().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-        public SymbolTable IncludingErased => this;
     }
 
     public abstract class SymbolTableRecord : DBObject
@@ -133,7 +132,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public IEnumerator<ObjectId> GetEnumerator() =>
             entities.Where(h => database != null && database.Objects.ContainsKey(h) && !database.Objects[h].IsErased).Select(h => new ObjectId(database, h)).ToList().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-        public BlockTableRecord IncludingErased => this;
     }
 
     public class LayerTableRecord : SymbolTableRecord
@@ -288,7 +286,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public IEnumerator<DBDictionaryEntry> GetEnumerator() => Live.Select(e => new DBDictionaryEntry(e.Key, new ObjectId(database, e.Value))).ToList().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-        public DBDictionary IncludingErased => this;
     }
 
     public class Material : DBObject

@@ -30,11 +30,13 @@ namespace Autodesk.Civil.DatabaseServices.Styles
     public abstract class DisplayStyleBase : StyleBase
     {
         internal Dictionary<string, DisplayStyle> components = new Dictionary<string, DisplayStyle>();
-        internal DisplayStyle Component(string view, Enum type)
+        internal DisplayStyle Component(string view, Enum type) => Component<DisplayStyle>(view, type);
+
+        internal T Component<T>(string view, Enum type) where T : DisplayStyle, new()
         {
             string key = view + "." + type;
-            if (!components.TryGetValue(key, out var d)) components[key] = d = new DisplayStyle();
-            return d;
+            if (!components.TryGetValue(key, out var d)) components[key] = d = new T();
+            return (T)d;
         }
     }
 
@@ -54,16 +56,7 @@ namespace Autodesk.Civil.DatabaseServices.Styles
 
     public class ProfileStyle : DisplayStyleBase
     {
-        public ProfileDisplayStyle GetDisplayStyleProfile(ProfileDisplayStyleProfileType type)
-        {
-            string key = "Profile." + type;
-            var d = Component("Profile", type);
-            return new ProfileDisplayStyleView(d);
-        }
-        private class ProfileDisplayStyleView : ProfileDisplayStyle
-        {
-            public ProfileDisplayStyleView(DisplayStyle d) { Visible = d.Visible; Layer = d.Layer; Color = d.Color; }
-        }
+        public ProfileDisplayStyle GetDisplayStyleProfile(ProfileDisplayStyleProfileType type) => Component<ProfileDisplayStyle>("Profile", type);
     }
 
     public class GraphStyle
