@@ -124,8 +124,7 @@ namespace DaldaVel
                     foreach(ObjectId objId in SelectedObjects)
                     {
                         // Every picked id is erased, including the first, whether or not it ended
-                        // up in the joined line. A picked 3D polyline was already erased by the
-                        // join, so it is opened even when erased.
+                        // up in the joined line.
                         DBObject obj = tr.GetObject(objId, OpenMode.ForWrite, true);
                         obj.Erase();
 
@@ -189,9 +188,9 @@ namespace DaldaVel
                
 
 
-                // With an empty result the originals are kept, so a failed or empty merge never
-                // loses input.
-                if (MergedPolylineList.Count > 0)
+                // With an empty result, or the input handed back when there are fewer than two,
+                // the originals are kept, so a failed or empty merge never loses input.
+                if (MergedPolylineList.Count > 0 && MergedPolylineList != SelectedPolylines)
                 {
                     // We need to delete the initial connected polyline as its replaced its not reused
                     foreach (Polyline3d polyline in SelectedPolylines)

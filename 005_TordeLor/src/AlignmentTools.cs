@@ -294,6 +294,11 @@ namespace TordeLor
 							}
 
 						}
+						// The straight run still open at the last vertex ends the alignment.
+						if (firstPointFound)
+						{
+							newAlignment.Entities.AddFixedLine(startPoint, newPolyLine.GetPoint3dAt(newPolyLine.NumberOfVertices - 1));
+						}
 						tr.Commit();
 					}
 

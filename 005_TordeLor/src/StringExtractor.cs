@@ -480,7 +480,8 @@ namespace TordeLor
                     segment.Category = SegmentCategory.Valley;
                 }
 
-                // This below will check the grade difference and the centroid elevation to determine if it's a top or toe.
+                // This below will check the grade difference and the centroid elevation to determine if it's a top or toe:
+                // at a top the steep face lies below the flat one, at a toe above it.
                 // If we have a top and ridge similar to a half pipe, it doesn't matter
                 // these strings should be sequential so the "hump" of the half pipe will only be one of the 2 triangles in each direction.
 
@@ -491,7 +492,7 @@ namespace TordeLor
 
                     if (segment.faceGrade1 > gradientThreshold)
                     {
-                        if (segment.centroidZ1 > segment.centroidZ2)
+                        if (segment.centroidZ1 < segment.centroidZ2)
                         {
                             segment.Category = SegmentCategory.Top;
                         }
@@ -503,7 +504,7 @@ namespace TordeLor
                     }
                     else if (segment.faceGrade2 > gradientThreshold)
                     {
-                        if (segment.centroidZ2 > segment.centroidZ1)
+                        if (segment.centroidZ2 < segment.centroidZ1)
                         {
                             segment.Category = SegmentCategory.Top;
                         }

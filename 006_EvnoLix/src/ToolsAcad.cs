@@ -393,7 +393,14 @@ public class ToolsAcad
 
       if (objectIdToConvert.ObjectClass.Name == "AcDb3dPolyline")
       {
-        var polyline3d = trans.GetObject(objectIdToConvert, OpenMode.ForRead) as Polyline3d;
+        // A copy in model space, as for polylines and lines, since the join erases what it is given.
+        var points = new Point3dCollection();
+        foreach (ObjectId vertexId in (Polyline3d)trans.GetObject(objectIdToConvert, OpenMode.ForRead))
+          points.Add(((PolylineVertex3d)trans.GetObject(vertexId, OpenMode.ForRead)).Position);
+        var polyline3d = new Polyline3d(Poly3dType.SimplePoly, points, false);
+        var btr = (BlockTableRecord)trans.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(doc.Database), OpenMode.ForWrite);
+        btr.AppendEntity(polyline3d);
+        trans.AddNewlyCreatedDBObject(polyline3d, true);
         trans.Commit();
         return polyline3d;
       }

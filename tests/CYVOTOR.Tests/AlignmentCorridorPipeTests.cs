@@ -187,7 +187,7 @@ namespace CYVOTOR.Tests
             Alignment alignment = ModelSpace<Alignment>(db).Single();
             Assert.Equal("New Alignment", alignment.Name);
             Assert.Equal(new Point3d(0, 0, 0), alignment.StartPoint);
-            Assert.Equal(new Point3d(30, 0, 0), alignment.EndPoint);
+            Assert.Equal(new Point3d(30, 40, 0), alignment.EndPoint);
             // The flattened copy of the 3D polyline is kept beside it.
             Assert.Equal(8, ModelSpace<Polyline>(db).Single().NumberOfVertices);
         }

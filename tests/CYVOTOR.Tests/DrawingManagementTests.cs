@@ -241,6 +241,16 @@ namespace CYVOTOR.Tests
             Assert.Equal("SMH Top", Get<Surface>(d.top).Name);
             Assert.Equal("SMH Road", Get<Alignment>(d.mhRoad).Name);
             Assert.Equal("Road", Get<Alignment>(d.road).Name);
+
+            // Renumbered points are counted with the renamed objects.
+            status = WithForm(form =>
+            {
+                Control<CheckBox>(form, "checkBox_pointRenumbering").Checked = true;
+                Control<TextBox>(form, "textBox_startNumber").Text = "7";
+                ReplaceAll(form, "SMH", "MH");
+            });
+            Assert.Equal("Find Replace Complete...4 Objects Renamed", status);
+            Assert.Equal("7", Get<CogoPoint>(d.point).RawDescription);
         }
 
         [Fact]

@@ -76,21 +76,23 @@ namespace CYVOTOR.Tests
         }
 
         [Fact]
-        public void LineConnectorAcad_JoinsAPolylineAndA3dPolyline_KeepingItOpen()
+        public void LineConnectorAcad_JoinsAPolylineAndA3dPolyline_KeepingItOpenAndTheOriginals()
         {
             Document doc = Harness.NewDrawing();
             var flat = new Polyline();
             flat.AddVertexAt(0, new Point2d(10, 10), 0, 0, 0);
             flat.AddVertexAt(1, new Point2d(20, 10), 0, 0, 0);
             Polyline3d raised = Polyline3d(new Point3d(40, 10, 3), new Point3d(21, 10, 2));
-            Harness.Answer(Harness.Add(doc.Database, flat), Harness.Add(doc.Database, raised), "", "N", "Y");
+            Harness.Answer(Harness.Add(doc.Database, flat), Harness.Add(doc.Database, raised), "", "N", "N");
 
             new GeometryTools().lineConnectorACAD();
 
-            Polyline3d joined = Assert.Single(ModelSpace<Polyline3d>(doc.Database));
+            Polyline3d joined = ModelSpace<Polyline3d>(doc.Database).Single(p => p.ObjectId != raised.ObjectId);
             Assert.False(joined.Closed);
             Assert.Equal(new[] { new Point3d(10, 10, 0), new Point3d(20, 10, 0), new Point3d(21, 10, 2), new Point3d(40, 10, 3) }, Vertices(joined));
-            Assert.Empty(ModelSpace<Polyline>(doc.Database));
+            // Answered No: the picked polyline and 3D polyline stay beside the join.
+            Assert.Single(ModelSpace<Polyline>(doc.Database));
+            Assert.Equal(2, ModelSpace<Polyline3d>(doc.Database).Length);
         }
 
         [Fact]
@@ -126,6 +128,11 @@ namespace CYVOTOR.Tests
             Assert.Equal(6, outline.Distinct().Count());
             Assert.DoesNotContain(new Point3d(20, 15, 1), outline);
             Assert.Equal(60, C3Dcalc.Get3DPolylineLength(merged), 6);
+
+            // A single 3D polyline has nothing to merge with and is kept.
+            Harness.Answer(merged.Handle.ToString(), "");
+            new GeometryTools().MergePolygons();
+            Assert.Equal(merged.ObjectId, Assert.Single(ModelSpace<Polyline3d>(doc.Database)).ObjectId);
         }
 
         [Fact]

@@ -242,13 +242,9 @@ namespace CYVOTOR.Tests
         private static void AssertBenchStrings(Database db)
         {
             Assert.Contains("strings have been extracted", Harness.Output);
-            foreach (string layer in new[] { "0-CYVOTOR_Top", "0-CYVOTOR_Toe" })
-            {
-                Polyline3d s = Assert.Single(OnLayer(db, layer));
-                double x = Vertices(s)[0].X;
-                Assert.Contains(x, new[] { 30.0, 50.0 });
-                Assert.All(Vertices(s), p => Assert.Equal(x, p.X));
-            }
+            // The top of the slope runs along its crest (x = 50), the toe along its foot (x = 30).
+            foreach ((string layer, double x) in new[] { ("0-CYVOTOR_Top", 50.0), ("0-CYVOTOR_Toe", 30.0) })
+                Assert.All(Vertices(Assert.Single(OnLayer(db, layer))), p => Assert.Equal(x, p.X));
             Assert.NotEmpty(OnLayer(db, "0-CYVOTOR_Edge"));
         }
 

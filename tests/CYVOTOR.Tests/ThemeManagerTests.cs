@@ -90,6 +90,8 @@ namespace CYVOTOR.Tests
             vm.RenameTheme();
 
             Assert.Equal("Theme Plan has been renamed Final", vm.StatusMessage);
+            vm.SaveTheme();
+            Assert.Equal("Theme Final has been updated", vm.StatusMessage);
             Assert.Equal("Final", Assert.Single(new ThemeManagerViewModel().Themes).ThemeName);
         }
 

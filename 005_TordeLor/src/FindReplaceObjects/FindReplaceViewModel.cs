@@ -284,6 +284,7 @@ namespace TordeLor.FindReplaceObjects
                                 // numbers.
                                 newname = renumberPrefix + startnum.ToString() + renumberSuffix;
                                 point.RawDescription = newname;
+                                counter++;
                                 startnum += renumberIncrement;
                             }
                             else

@@ -672,8 +672,9 @@ namespace TordeLor.ThemeManager
                     tr.AddNewlyCreatedDBObject(details, true);
                     tr.Commit();
 
-                    // The palette is reloaded after the commit so the new name shows and the
-                    // selection follows it.
+                    // The selected entry takes the new name, so the palette reloaded after the
+                    // commit shows it and the selection follows it.
+                    SelectedTheme.ThemeName = RenameThemeName;
                     RefreshPalette();
                     acLckDoc.Dispose();
 
