@@ -107,6 +107,10 @@ namespace CYVOTOR.Tests
                     tr.Commit();
                 }
                 Harness.Add(db, new Line(new Point3d(0, 0, 0), new Point3d(10, 0, 0)) { Layer = "C-USED" });
+                // A relative xref beside the drawing, which itself xrefs a grid drawing beside it.
+                ExportTests.SaveDrawing(folder, "grid.dwg", (d, tr, ms) => { });
+                ExportTests.SaveDrawing(folder, "survey.dwg", (d, tr, ms) => ExportTests.Xref(d, tr, ms, "grid.dwg", "Grid"));
+                Harness.Add(db, new BlockReference(Point3d.Origin, db.AttachXref("survey.dwg", "Survey")));
                 db.SaveAs(file, DwgVersion.Current);
 
                 var result = C3Dfixers.WblockCleanDrawing(file, Harness.NewDrawing().Editor, C3Dfixers.Civil3DUnitOverride.ForceImperial);
@@ -121,8 +125,13 @@ namespace CYVOTOR.Tests
                     Assert.Equal("C-USED", line.Layer);
                     Assert.False(Get<LayerTable>(cleaned.LayerTableId).Has("C-UNUSED"));
                     Assert.Equal(DrawingUnitType.Feet, CivilDocument.GetCivilDocument(cleaned).Settings.DrawingSettings.UnitZoneSettings.DrawingUnits);
+                    cleaned.ResolveXrefs(true, false);
+                    var survey = Get<BlockTableRecord>(Get<BlockTable>(cleaned.BlockTableId)["Survey"]);
+                    Assert.Equal(("survey.dwg", XrefStatus.Resolved), (survey.PathName, survey.XrefStatus));
+                    Assert.Equal(survey.ObjectId, Assert.Single(ModelSpace<BlockReference>(cleaned)).BlockTableRecord);
+                    Assert.True(cleaned.GetHostDwgXrefGraph(true).GetXrefNode("Grid").IsNested);
                 }
-                Assert.Contains("Cloned 1 object(s)", Harness.Output);
+                Assert.Contains("Cloned 2 object(s)", Harness.Output);
 
                 var missing = C3Dfixers.WblockCleanDrawing(Path.Combine(folder, "none.dwg"), Harness.NewDrawing().Editor);
                 Assert.False(missing.Success);

@@ -129,7 +129,7 @@ namespace CYVOTOR.Tests
         }
 
         /// <summary>Saves a drawing built by the action (in its own transaction) as a file in the folder.</summary>
-        private static string SaveDrawing(string folder, string name, System.Action<Database, Transaction, BlockTableRecord> build)
+        internal static string SaveDrawing(string folder, string name, System.Action<Database, Transaction, BlockTableRecord> build)
         {
             string path = Path.Combine(folder, name);
             using (var db = new Database(true, true))
@@ -144,27 +144,35 @@ namespace CYVOTOR.Tests
             return path;
         }
 
-        private static void Append(Transaction tr, BlockTableRecord space, Entity entity)
+        internal static void Append(Transaction tr, BlockTableRecord space, Entity entity)
         {
             space.AppendEntity(entity);
             tr.AddNewlyCreatedDBObject(entity, true);
         }
 
         /// <summary>Attaches an xref and, when inserted, places one reference to it in model space.</summary>
-        private static void Xref(Database db, Transaction tr, BlockTableRecord ms, string path, string name, bool inserted = true)
+        internal static void Xref(Database db, Transaction tr, BlockTableRecord ms, string path, string name, bool inserted = true)
         {
             ObjectId xref = db.AttachXref(path, name);
             if (inserted) Append(tr, ms, new BlockReference(Point3d.Origin, xref));
         }
 
-        /// <summary>A plan drawing with a line, an inserted xref of a site drawing, and layouts Layout1 and Sheet2.</summary>
+        /// <summary>
+        /// A plan drawing with a line, an inserted xref of the site drawing beside it (by a relative path), which itself
+        /// xrefs a survey drawing beside it, and layouts Layout1 and Sheet2.
+        /// </summary>
         private static string PlanDrawing(string folder)
         {
-            string site = SaveDrawing(folder, "site.dwg", (db, tr, ms) => Append(tr, ms, new Circle(new Point3d(5, 5, 0), Vector3d.ZAxis, 2)));
+            SaveDrawing(folder, "survey.dwg", (db, tr, ms) => Append(tr, ms, new Line(Point3d.Origin, new Point3d(0, 9, 0))));
+            SaveDrawing(folder, "site.dwg", (db, tr, ms) =>
+            {
+                Append(tr, ms, new Circle(new Point3d(5, 5, 0), Vector3d.ZAxis, 2));
+                Xref(db, tr, ms, "survey.dwg", "Survey");
+            });
             return SaveDrawing(folder, "plan.dwg", (db, tr, ms) =>
             {
                 Append(tr, ms, new Line(Point3d.Origin, new Point3d(10, 0, 0)));
-                Xref(db, tr, ms, site, "Site");
+                Xref(db, tr, ms, "site.dwg", "Site");
                 HostApplicationServices.WorkingDatabase = db;
                 LayoutManager.Current.CreateLayout("Sheet2");
                 HostApplicationServices.WorkingDatabase = null;
@@ -218,8 +226,14 @@ namespace CYVOTOR.Tests
             {
                 var site = (BlockTableRecord)tr.GetObject(((BlockTable)tr.GetObject(sheet.BlockTableId, OpenMode.ForRead))["Site"], OpenMode.ForRead);
                 Assert.False(site.IsFromExternalReference);
-                Assert.IsType<Circle>(tr.GetObject(site.Cast<ObjectId>().Single(), OpenMode.ForRead));
+                var bound = site.Cast<ObjectId>().Select(id => tr.GetObject(id, OpenMode.ForRead)).ToArray();
+                Assert.IsType<Circle>(bound[0]);
+                var survey = (BlockTableRecord)tr.GetObject(((BlockReference)bound[1]).BlockTableRecord, OpenMode.ForRead);
+                Assert.Equal("Survey", survey.Name);
+                Assert.False(survey.IsFromExternalReference);
+                Assert.IsType<Line>(tr.GetObject(survey.Cast<ObjectId>().Single(), OpenMode.ForRead));
             }
+            Assert.Equal(new[] { "Site" }, state.XRefResults.Keys);
             Assert.Equal(1, state.GlobalStats.SuccessfullyBound);
             Assert.Equal(BindStatus.Success, state.XRefResults["Site"].Status);
             Assert.Equal((short)1, Application.GetSystemVariable("FILEDIA"));
@@ -288,7 +302,7 @@ namespace CYVOTOR.Tests
 
             new DaldaVel.ExportTools().ExportLayouts();
 
-            Assert.Equal(new[] { "plan.dwg", "plan_Layout1.dwg", "plan_Sheet2.dwg", "site.dwg" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Equal(new[] { "plan.dwg", "plan_Layout1.dwg", "plan_Sheet2.dwg", "site.dwg", "survey.dwg" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(n => n));
             Assert.Equal(new[] { "Layout1" }, LayoutNames(Read(Path.Combine(folder, "plan_Layout1.dwg"))));
             Assert.Equal(new[] { "Layout1", "Sheet2" }, LayoutNames(doc.Database));
             Assert.Equal(Path.Combine(folder, "plan.dwg"), doc.Name);

@@ -324,19 +324,22 @@ namespace CYVOTOR.Tests
         public void BatchExportSurfaces_WritesEachSurfaceToADrawingNamedAfterIt()
         {
             Document doc = Harness.NewDrawing();
-            Surface(doc.Database, "EG", (x, y) => x / 10);
+            Surface(doc.Database, "EG", (x, y) => x / 10, style: "Contours");
             Surface(doc.Database, "FG", (x, y) => y / 10);
             string folder = Path.Combine(Path.GetTempPath(), "cyvotor-export-" + Guid.NewGuid().ToString("N"));
             Harness.Answer(folder);
 
             new SurfaceTools().BatchExportSurfaces();
 
-            foreach (string name in new[] { "EG", "FG" })
+            foreach (var (name, style) in new[] { ("EG", "Contours"), ("FG", "Standard") })
             {
                 var exported = new Database(false, true);
                 exported.ReadDwgFile(Path.Combine(folder, name + ".dwg"), FileOpenMode.OpenForReadAndAllShare, false, null);
                 using (Transaction tr = exported.TransactionManager.StartTransaction())
-                    Assert.Equal(name, ((TinSurface)tr.GetObject(Assert.Single(CivilDocument.GetCivilDocument(exported).GetSurfaceIds().Cast<ObjectId>()), OpenMode.ForRead)).Name);
+                {
+                    var surface = (TinSurface)tr.GetObject(Assert.Single(CivilDocument.GetCivilDocument(exported).GetSurfaceIds().Cast<ObjectId>()), OpenMode.ForRead);
+                    Assert.Equal((name, style), (surface.Name, surface.StyleName));
+                }
             }
             Directory.Delete(folder, true);
         }

@@ -486,15 +486,17 @@ namespace Autodesk.AutoCAD.DatabaseServices
             id.Database.CloneInto(this, identifiers, id, mapping, cloning);
         }
 
-        /// <summary>Copies objects of source into this database under owner (a block table record, a table or a dictionary).</summary>
+        /// <summary>Copies objects of source into this database under owner (a block table record, a table or a dictionary),
+        /// a block record with its entities; the copies' references are then mapped (see MapReferences).</summary>
         internal void CloneInto(Database source, ObjectIdCollection identifiers, ObjectId owner, IdMapping mapping, DuplicateRecordCloning cloning)
         {
             mapping.DestinationDatabase = this;
             var ownerObj = owner.Target;
+            var copies = new List<DBObject>();
             foreach (ObjectId sid in identifiers)
             {
                 var src = sid.Target;
-                if (src == null) continue;
+                if (src == null || mapping.Contains(sid)) continue;
                 if (src is SymbolTableRecord rec && ownerObj is SymbolTable table)
                 {
                     if (table.Has(rec.Name))
@@ -505,13 +507,17 @@ namespace Autodesk.AutoCAD.DatabaseServices
                             var fresh = (SymbolTableRecord)src.Clone();
                             DrawingJson.CopyFields(fresh, existing.Target, keepIdentity: true);
                             mapping.Add(new IdPair(sid, existing, true));
+                            MapReferences(existing.Target, source, mapping);
                         }
                         else mapping.Add(new IdPair(sid, existing, false));
                         continue;
                     }
                     var c = (SymbolTableRecord)src.Clone();
+                    (c as BlockTableRecord)?.entities.Clear();
                     var nid = table.Add(c);
                     mapping.Add(new IdPair(sid, nid, true));
+                    copies.Add(c);
+                    if (src is BlockTableRecord block) CloneInto(source, new ObjectIdCollection(block), nid, mapping, cloning);
                     continue;
                 }
                 if (ownerObj is DBDictionary dict)
@@ -521,20 +527,53 @@ namespace Autodesk.AutoCAD.DatabaseServices
                     var c = (DBObject)src.Clone();
                     var nid = dict.SetAt(key, c);
                     mapping.Add(new IdPair(sid, nid, true));
+                    copies.Add(c);
                     continue;
                 }
                 if (ownerObj is BlockTableRecord btr && src is Entity ent)
                 {
                     var c = (Entity)ent.Clone();
-                    c.RemapReferences(source, this);
+                    MapReferences(c, source, mapping);
                     var nid = btr.AppendEntity(c);
                     mapping.Add(new IdPair(sid, nid, true));
+                    copies.Add(c);
                     continue;
                 }
                 var plain = (DBObject)src.Clone();
                 var pid = AddObject(plain, owner);
                 mapping.Add(new IdPair(sid, pid, true));
+                copies.Add(plain);
             }
+            foreach (var c in copies)
+            {
+                MapReferences(c, source, mapping);
+                TransactionManager.TopTransaction?.Track(c);
+            }
+        }
+
+        /// <summary>Points a copy's references to objects of source at their copies here, as the host's id mapping does: a
+        /// table record or dictionary entry (a block record, layer, style) not copied yet is copied, or mapped to the one of
+        /// the same name here; an entity not copied is left as it is.</summary>
+        private void MapReferences(DBObject copy, Database source, IdMapping mapping) => DrawingJson.MapReferences(copy, id =>
+        {
+            if (id.Database != source || id.IsNull) return id;
+            if (!mapping.Contains(id) && id.Target != null && !(id.Target is Entity))
+            {
+                var owner = CounterpartOf(id.Target.ownerId, source);
+                if (!owner.IsNull) CloneInto(source, new ObjectIdCollection(new[] { id }), owner, mapping, DuplicateRecordCloning.Ignore);
+            }
+            return mapping.Contains(id) ? mapping[id].Value : id;
+        });
+
+        /// <summary>The table or dictionary here that stands where owner stands in source (a dictionary is made when missing).</summary>
+        private ObjectId CounterpartOf(ObjectId owner, Database source)
+        {
+            var o = owner.Target;
+            if (o is SymbolTable) return objects.Values.OfType<SymbolTable>().First(t => t.GetType() == o.GetType()).ObjectId;
+            if (owner == source.namedObjectsDictionaryId) return namedObjectsDictionaryId;
+            if (!(o?.ownerId.Target is DBDictionary up) || !(CounterpartOf(o.ownerId, source).Target is DBDictionary here)) return ObjectId.Null;
+            string key = up.NameOf(owner);
+            return here.Contains(key) ? here.GetAt(key) : here.SetAt(key, new DBDictionary());
         }
 
         /// <summary>Drops from ids those objects something else in the drawing refers to, as the host's Purge does.</summary>
@@ -561,7 +600,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void ResolveXrefs(bool useThreadEngine, bool doNewOnly)
         {
             foreach (var btr in objects.Values.OfType<BlockTableRecord>().Where(b => (b.IsFromExternalReference || b.IsFromOverlayReference) && !b.IsUnloaded))
-                btr.xrefStatus = File.Exists(btr.PathName) ? XrefStatus.Resolved : XrefStatus.FileNotFound;
+                btr.xrefStatus = File.Exists(XrefSupport.FullPath(btr)) ? XrefStatus.Resolved : XrefStatus.FileNotFound;
         }
 
         public XrefGraph GetHostDwgXrefGraph(bool includeGhosts) => new XrefGraph(this);

@@ -128,23 +128,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         /// <summary>Called after the entity joined a database and its layer and linetype were looked up.</summary>
         protected internal virtual void OnResolved() { }
 
-        /// <summary>Maps references to symbol table records of source onto records of the same name in target.</summary>
-        internal void RemapReferences(Database source, Database target)
-        {
-            if (layerId.Target is LayerTableRecord l) { pendingLayer = l.Name; CopyRecord(l, target.LayerTableId); }
-            if (linetypeId.Target is LinetypeTableRecord t) { pendingLinetype = t.Name; CopyRecord(t, target.LinetypeTableId); }
-            layerId = ObjectId.Null; linetypeId = ObjectId.Null;
-        }
-
-        private static void CopyRecord(SymbolTableRecord rec, ObjectId tableId)
-        {
-            var table = (SymbolTable)tableId.Target;
-            if (table.Has(rec.Name)) return;
-            var copy = (SymbolTableRecord)rec.Clone();
-            table.Add(copy);
-            tableId.Database.TransactionManager.TopTransaction?.Track(copy);
-        }
-
         /// <summary>Points that bound the entity; GeometricExtents is their box.</summary>
         protected internal virtual IEnumerable<Point3d> ExtentPoints() => Enumerable.Empty<Point3d>();
 
@@ -916,7 +899,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             if (string.IsNullOrEmpty(s)) return "";
             s = s.Replace("\\P", "\n").Replace("\\~", " ");
-            s = Regex.Replace(s, @"\\[ACcFfHhLlOoKkQqTtWwpS][^;\\{}]*;?", m => m.Value.StartsWith("\\S") ? m.Value.Substring(2).TrimEnd(';').Replace('^', '/').Replace('#', '/') : m.Value.Length == 2 && "LlOoKk".Contains(m.Value[1]) ? "" : "");
+            s = Regex.Replace(s, @"\\[LlOoKk]|\\[ACcFfHhQqTtWwpS][^;\\{}]*;?", m => m.Value.StartsWith("\\S") ? m.Value.Substring(2).TrimEnd(';').Replace('^', '/').Replace('#', '/') : "");
             s = Regex.Replace(s, @"\\([\\{}])", "$1");
             return s.Replace("{", "").Replace("}", "");
         }
@@ -1173,23 +1156,35 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return id;
         }
 
-        internal static Database Load(BlockTableRecord btr)
+        /// <summary>The xref's path; a relative one is taken from the folder of the drawing that holds the xref.</summary>
+        internal static string FullPath(BlockTableRecord btr)
         {
-            if (!btr.IsFromExternalReference && !btr.IsFromOverlayReference) return null;
             string path = btr.PathName;
             if (!System.IO.Path.IsPathRooted(path) && !string.IsNullOrEmpty(btr.Database.Filename))
                 path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(btr.Database.Filename), path);
+            return path;
+        }
+
+        /// <summary>The xref's drawing, with its own xrefs resolved.</summary>
+        internal static Database Load(BlockTableRecord btr)
+        {
+            if (!btr.IsFromExternalReference && !btr.IsFromOverlayReference) return null;
+            string path = FullPath(btr);
             if (!System.IO.File.Exists(path)) return null;
             var x = new Database(false, true);
             x.ReadDwgFile(path, System.IO.FileShare.Read, true, "");
+            x.ResolveXrefs(false, false);
             return x;
         }
 
-        /// <summary>Copies the xref's model space into its block, so the block is an ordinary block.</summary>
+        /// <summary>Copies the xref's model space into its block, so the block is an ordinary block; the xref's own
+        /// (nested) xrefs are bound first in its drawing, so their blocks come in as ordinary blocks too.</summary>
         internal static void Bind(Database db, ObjectId xrefId, bool insertBind)
         {
             var btr = (BlockTableRecord)xrefId.Target;
             var x = Load(btr) ?? throw new Runtime.Exception(ErrorStatus.FileNotFound, btr.PathName);
+            foreach (var nested in x.Objects.Values.OfType<BlockTableRecord>().Where(b => b.IsFromExternalReference && b.IsResolvedXref).ToList())
+                Bind(x, nested.ObjectId, insertBind);
             var ms = (BlockTableRecord)SymbolUtilityServices.GetBlockModelSpaceId(x).Target;
             var ids = new ObjectIdCollection(ms.Cast<ObjectId>().ToArray());
             btr.xrefStatus = XrefStatus.NotAnXref;
@@ -1211,9 +1206,30 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal XrefGraph(Database db)
         {
             nodes.Add(new XrefGraphNode { Name = System.IO.Path.GetFileNameWithoutExtension(db.Filename), Database = db, BlockTableRecordId = ObjectId.Null, XrefStatus = XrefStatus.NotAnXref });
-            foreach (var btr in db.Objects.Values.OfType<BlockTableRecord>().Where(b => !b.IsErased && (b.IsFromExternalReference || b.IsFromOverlayReference)))
-                nodes.Add(new XrefGraphNode { Name = btr.Name, BlockTableRecordId = btr.ObjectId, Database = LoadOrNull(btr), XrefStatus = btr.XrefStatus });
+            var xrefs = XrefsOf(db).ToList();
+            foreach (var btr in xrefs)
+            {
+                var node = new XrefGraphNode { Name = btr.Name, BlockTableRecordId = btr.ObjectId, Database = LoadOrNull(btr), XrefStatus = btr.XrefStatus };
+                nodes.Add(node);
+                AddNested(node.Database, xrefs);
+            }
         }
+
+        private static IEnumerable<BlockTableRecord> XrefsOf(Database db) =>
+            db.Objects.Values.OfType<BlockTableRecord>().Where(b => !b.IsErased && (b.IsFromExternalReference || b.IsFromOverlayReference));
+
+        /// <summary>The attached xrefs of an xref's drawing that the host does not hold itself are nested: each follows
+        /// its parent, reached through the parent's drawing, with no database of its own (an overlay is not carried).</summary>
+        private void AddNested(Database parent, List<BlockTableRecord> hostXrefs)
+        {
+            if (parent == null) return;
+            foreach (var btr in XrefsOf(parent).Where(b => b.IsFromExternalReference && hostXrefs.All(h => h.Name != b.Name) && nodes.All(n => n.Name != b.Name)).ToList())
+            {
+                nodes.Add(new XrefGraphNode { Name = btr.Name, BlockTableRecordId = btr.ObjectId, XrefStatus = btr.XrefStatus, IsNested = true });
+                AddNested(LoadOrNull(btr), hostXrefs);
+            }
+        }
+
         // A node whose file cannot be read has no database.
         private static Database LoadOrNull(BlockTableRecord btr)
         {
@@ -1233,7 +1249,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId BlockTableRecordId { get; internal set; }
         public Database Database { get; internal set; }
         public XrefStatus XrefStatus { get; internal set; }
-        public bool IsNested => false;
+        public bool IsNested { get; internal set; }
         public int NumIn => 0;
         public int NumOut => 0;
     }

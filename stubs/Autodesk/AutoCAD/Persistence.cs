@@ -105,24 +105,31 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal static IEnumerable<ObjectId> ReferencesOf(DBObject o)
         {
             var result = new List<ObjectId>();
-            foreach (var f in FieldsResolver.FieldsOf(o.GetType()))
-            {
-                if (f.IsDefined(typeof(OwnershipAttribute)) || f.Name == "ownerId" || f.Name == "extensionDictionary") continue;
-                Collect(f.GetValue(o), result, 0);
-            }
+            MapReferences(o, id => { result.Add(id); return id; });
             return result;
         }
 
-        private static void Collect(object value, List<ObjectId> result, int depth)
+        /// <summary>Puts what map gives for each ObjectId the object refers to in its place, leaving out ownership.</summary>
+        internal static void MapReferences(DBObject o, Func<ObjectId, ObjectId> map)
         {
-            if (value == null || depth > 6) return;
-            if (value is ObjectId id) { result.Add(id); return; }
-            if (value is string || value.GetType().IsPrimitive || value is Enum) return;
-            if (value is IDictionary dict) { foreach (DictionaryEntry e in dict) { Collect(e.Key, result, depth + 1); Collect(e.Value, result, depth + 1); } return; }
-            if (value is IEnumerable list) { foreach (var item in list) Collect(item, result, depth + 1); return; }
-            if (value is DBObject) return;
-            if (value.GetType().Assembly != typeof(DrawingJson).Assembly) return;
-            foreach (var f in FieldsResolver.FieldsOf(value.GetType())) Collect(f.GetValue(value), result, depth + 1);
+            foreach (var f in FieldsResolver.FieldsOf(o.GetType()))
+            {
+                if (f.IsDefined(typeof(OwnershipAttribute)) || f.Name == "ownerId" || f.Name == "extensionDictionary") continue;
+                f.SetValue(o, Map(f.GetValue(o), map, 0));
+            }
+        }
+
+        private static object Map(object value, Func<ObjectId, ObjectId> map, int depth)
+        {
+            if (value == null || depth > 6) return value;
+            if (value is ObjectId id) return map(id);
+            if (value is string || value.GetType().IsPrimitive || value is Enum) return value;
+            if (value is IDictionary dict) { foreach (var key in dict.Keys.Cast<object>().ToList()) dict[key] = Map(dict[key], map, depth + 1); return value; }
+            if (value is IList list) { for (int i = 0; i < list.Count; i++) list[i] = Map(list[i], map, depth + 1); return value; }
+            if (value is DBObject) return value;
+            if (value.GetType().Assembly != typeof(DrawingJson).Assembly) return value;
+            foreach (var f in FieldsResolver.FieldsOf(value.GetType())) f.SetValue(value, Map(f.GetValue(value), map, depth + 1));
+            return value;
         }
 
         /// <summary>Every instance field of a stand-in type, skipping [NonSerialized] ones and events.</summary>
