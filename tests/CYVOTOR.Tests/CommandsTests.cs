@@ -16,11 +16,11 @@ namespace CYVOTOR.Tests
         public void Commands_RunByNameThroughTheRegistry_AsTheHostRunsThem()
         {
             Document doc = Harness.NewDrawing();
-            string text = Harness.Add(doc.Database, new MText { Contents = "{\\fArial|b1;Kerb} {\\LNorth\\l} gate" });
+            string text = Harness.Add(doc.Database, new MText { Contents = "{\\fArial|b1;Kerb} {\\LNorth\\l} gate C:\\\\Lot\\\\Kerb \\{x\\}" });
 
             string output = Harness.Run("cyvotor_striptextformatting", text, "");
             Assert.DoesNotContain("Unknown command", output);
-            Assert.Equal("Kerb North gate", ((MText)doc.Database.GetObjectId(false, new Handle(long.Parse(text, System.Globalization.NumberStyles.HexNumber)), 0).GetObject(OpenMode.ForRead)).Contents);
+            Assert.Equal("Kerb North gate C:\\Lot\\Kerb {x}", ((MText)doc.Database.GetObjectId(false, new Handle(long.Parse(text, System.Globalization.NumberStyles.HexNumber)), 0).GetObject(OpenMode.ForRead)).Contents);
 
             Assert.Contains("CYVOTOR 1.0.0", Harness.Run("CYVOTOR_GETVERSION"));
             Assert.Contains("Unknown command \"CYVOTOR_NOSUCH\"", Harness.Run("CYVOTOR_NOSUCH"));

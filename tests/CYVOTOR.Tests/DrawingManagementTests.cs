@@ -104,6 +104,16 @@ namespace CYVOTOR.Tests
                         layers.Add(layer);
                         tr.AddNewlyCreatedDBObject(layer, true);
                     }
+                    ((LayerTableRecord)tr.GetObject(layers["0"], OpenMode.ForWrite)).Color = Color.FromColorIndex(ColorMethod.ByAci, 1);
+                    var blocks = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForWrite);
+                    var titleBlock = new BlockTableRecord { Name = "TB" };
+                    blocks.Add(titleBlock);
+                    tr.AddNewlyCreatedDBObject(titleBlock, true);
+                    var ms = (BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(db), OpenMode.ForWrite);
+                    var sheet = new BlockReference(new Point3d(5, 5, 0), titleBlock.ObjectId);
+                    ms.AppendEntity(sheet);
+                    tr.AddNewlyCreatedDBObject(sheet, true);
+                    sheet.AttributeCollection.AppendAttribute(new AttributeReference { Tag = "TITLE", TextString = "Sheet 1", Position = new Point3d(6, 5, 0) });
                     tr.Commit();
                 }
                 Harness.Add(db, new Line(new Point3d(0, 0, 0), new Point3d(10, 0, 0)) { Layer = "C-USED" });
@@ -128,10 +138,14 @@ namespace CYVOTOR.Tests
                     cleaned.ResolveXrefs(true, false);
                     var survey = Get<BlockTableRecord>(Get<BlockTable>(cleaned.BlockTableId)["Survey"]);
                     Assert.Equal(("survey.dwg", XrefStatus.Resolved), (survey.PathName, survey.XrefStatus));
-                    Assert.Equal(survey.ObjectId, Assert.Single(ModelSpace<BlockReference>(cleaned)).BlockTableRecord);
+                    Assert.Contains(survey.ObjectId, ModelSpace<BlockReference>(cleaned).Select(r => r.BlockTableRecord));
                     Assert.True(cleaned.GetHostDwgXrefGraph(true).GetXrefNode("Grid").IsNested);
+                    // The copied title block keeps its attribute, and layer 0 keeps the source's colour (Replace).
+                    var title = Get<AttributeReference>(Assert.Single(ModelSpace<BlockReference>(cleaned).Single(r => r.Name == "TB").AttributeCollection.Cast<ObjectId>()));
+                    Assert.Equal(("TITLE", "Sheet 1", new Point3d(6, 5, 0)), (title.Tag, title.TextString, title.Position));
+                    Assert.Equal(1, Get<LayerTableRecord>(Get<LayerTable>(cleaned.LayerTableId)["0"]).Color.ColorIndex);
                 }
-                Assert.Contains("Cloned 2 object(s)", Harness.Output);
+                Assert.Contains("Cloned 3 object(s)", Harness.Output);
 
                 var missing = C3Dfixers.WblockCleanDrawing(Path.Combine(folder, "none.dwg"), Harness.NewDrawing().Editor);
                 Assert.False(missing.Success);

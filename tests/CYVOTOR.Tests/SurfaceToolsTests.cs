@@ -320,14 +320,15 @@ namespace CYVOTOR.Tests
         public void BatchExportSurfaces_WritesEachSurfaceToADrawingNamedAfterIt()
         {
             Document doc = Harness.NewDrawing();
-            Surface(doc.Database, "EG", (x, y) => x / 10, style: "Contours");
-            Surface(doc.Database, "FG", (x, y) => y / 10);
+            TinSurface eg = Surface(doc.Database, "EG", (x, y) => x / 10, style: "Contours");
+            TinSurface fg = Surface(doc.Database, "FG", (x, y) => y / 10);
+            var volume = Volume(doc.Database, "V", eg, fg).GetVolumeProperties();
             string folder = Path.Combine(Path.GetTempPath(), "cyvotor-export-" + Guid.NewGuid().ToString("N"));
             Harness.Answer(folder);
 
             new SurfaceTools().BatchExportSurfaces();
 
-            foreach (var (name, style) in new[] { ("EG", "Contours"), ("FG", "Standard") })
+            foreach (var (name, style) in new[] { ("EG", "Contours"), ("FG", "Standard"), ("V", "Volume") })
             {
                 var exported = new Database(false, true);
                 exported.ReadDwgFile(Path.Combine(folder, name + ".dwg"), FileOpenMode.OpenForReadAndAllShare, false, null);
@@ -335,6 +336,11 @@ namespace CYVOTOR.Tests
                 {
                     var surface = (TinSurface)tr.GetObject(Assert.Single(CivilDocument.GetCivilDocument(exported).GetSurfaceIds().Cast<ObjectId>()), OpenMode.ForRead);
                     Assert.Equal((name, style), (surface.Name, surface.StyleName));
+                    // The volume surface holds no id of the source drawing, and still reads back its volumes.
+                    if (!(surface is TinVolumeSurface v)) continue;
+                    var read = v.GetVolumeProperties();
+                    Assert.Equal((ObjectId.Null, ObjectId.Null), (read.BaseSurface, read.ComparisonSurface));
+                    Assert.Equal((volume.UnadjustedCutVolume, volume.UnadjustedFillVolume), (read.UnadjustedCutVolume, read.UnadjustedFillVolume));
                 }
             }
             Directory.Delete(folder, true);

@@ -507,7 +507,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                             var fresh = (SymbolTableRecord)src.Clone();
                             DrawingJson.CopyFields(fresh, existing.Target, keepIdentity: true);
                             mapping.Add(new IdPair(sid, existing, true));
-                            MapReferences(existing.Target, source, mapping);
+                            MapReferences(existing.Target, source, mapping, cloning);
                         }
                         else mapping.Add(new IdPair(sid, existing, false));
                         continue;
@@ -533,10 +533,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 if (ownerObj is BlockTableRecord btr && src is Entity ent)
                 {
                     var c = (Entity)ent.Clone();
-                    MapReferences(c, source, mapping);
+                    MapReferences(c, source, mapping, cloning, false);
                     var nid = btr.AppendEntity(c);
                     mapping.Add(new IdPair(sid, nid, true));
                     copies.Add(c);
+                    if (c is BlockReference reference) copies.AddRange(reference.AttributeCollection.Select(a => a.Target));
                     continue;
                 }
                 var plain = (DBObject)src.Clone();
@@ -546,23 +547,23 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
             foreach (var c in copies)
             {
-                MapReferences(c, source, mapping);
+                MapReferences(c, source, mapping, cloning);
                 TransactionManager.TopTransaction?.Track(c);
             }
         }
 
         /// <summary>Points a copy's references to objects of source at their copies here, as the host's id mapping does: a
         /// table record or dictionary entry (a block record, layer, style) not copied yet is copied, or mapped to the one of
-        /// the same name here; an entity not copied is left as it is.</summary>
-        private void MapReferences(DBObject copy, Database source, IdMapping mapping) => DrawingJson.MapReferences(copy, id =>
+        /// the same name here, as cloning says; a reference to an entity not copied is made null once all are copied (last).</summary>
+        private void MapReferences(DBObject copy, Database source, IdMapping mapping, DuplicateRecordCloning cloning, bool last = true) => DrawingJson.MapReferences(copy, id =>
         {
             if (id.Database != source || id.IsNull) return id;
             if (!mapping.Contains(id) && id.Target != null && !(id.Target is Entity))
             {
                 var owner = CounterpartOf(id.Target.ownerId, source);
-                if (!owner.IsNull) CloneInto(source, new ObjectIdCollection(new[] { id }), owner, mapping, DuplicateRecordCloning.Ignore);
+                if (!owner.IsNull) CloneInto(source, new ObjectIdCollection(new[] { id }), owner, mapping, cloning);
             }
-            return mapping.Contains(id) ? mapping[id].Value : id;
+            return mapping.Contains(id) ? mapping[id].Value : last ? ObjectId.Null : id;
         });
 
         /// <summary>The table or dictionary here that stands where owner stands in source (a dictionary is made when missing).</summary>

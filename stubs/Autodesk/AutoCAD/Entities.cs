@@ -898,10 +898,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal static string StripFormatting(string s)
         {
             if (string.IsNullOrEmpty(s)) return "";
-            s = s.Replace("\\P", "\n").Replace("\\~", " ");
-            s = Regex.Replace(s, @"\\[LlOoKk]|\\[ACcFfHhQqTtWwpS][^;\\{}]*;?", m => m.Value.StartsWith("\\S") ? m.Value.Substring(2).TrimEnd(';').Replace('^', '/').Replace('#', '/') : "");
-            s = Regex.Replace(s, @"\\([\\{}])", "$1");
-            return s.Replace("{", "").Replace("}", "");
+            // One pass, so an escaped \\, \{ or \} is never read as the start of a code or as grouping.
+            return Regex.Replace(s, @"\\([\\{}])|\\[PLlOoKk~]|\\[ACcFfHhQqTtWwpS][^;\\{}]*;?|[{}]", m =>
+                m.Groups[1].Success ? m.Groups[1].Value : m.Value == "\\P" ? "\n" : m.Value == "\\~" ? " " :
+                m.Value.StartsWith("\\S") ? m.Value.Substring(2).TrimEnd(';').Replace('^', '/').Replace('#', '/') : "");
         }
 
         protected internal override IEnumerable<Point3d> ExtentPoints()
@@ -1077,7 +1077,24 @@ namespace Autodesk.AutoCAD.DatabaseServices
             Matrix3d.Displacement(position.GetAsVector()) * Matrix3d.Rotation(Rotation, Vector3d.ZAxis, Point3d.Origin) *
             Matrix3d.Scaling(ScaleFactors.X, Point3d.Origin);
 
+        [NonSerialized] internal List<AttributeReference> pendingAttributes = new List<AttributeReference>();
+
         protected internal override void OnChildRemoved(ObjectId child) => attributes.Remove(child.OldId);
+
+        /// <summary>A copy brings copies of its attributes, which join the copy's database with it.</summary>
+        public override object Clone()
+        {
+            var c = (BlockReference)base.Clone();
+            c.attributes = new List<long>();
+            c.pendingAttributes = AttributeCollection.Select(id => (AttributeReference)id.Target.Clone()).ToList();
+            return c;
+        }
+
+        protected internal override void OnAddedToDatabase(Database db)
+        {
+            foreach (var a in pendingAttributes) AttributeCollection.AppendAttribute(a);
+            pendingAttributes.Clear();
+        }
 
         public override void Explode(DBObjectCollection entitySet)
         {
@@ -1250,8 +1267,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Database Database { get; internal set; }
         public XrefStatus XrefStatus { get; internal set; }
         public bool IsNested { get; internal set; }
-        public int NumIn => 0;
-        public int NumOut => 0;
     }
 
 }
