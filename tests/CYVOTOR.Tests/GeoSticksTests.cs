@@ -158,6 +158,10 @@ namespace CYVOTOR.Tests
                 vm.PointTableDefinition.LocationIdColumn, vm.PointTableDefinition.EastingColumn, vm.PointTableDefinition.NorthingColumn,
                 vm.PointTableDefinition.CollarElevationColumn, vm.PointTableDefinition.DepthColumn });
             Assert.False(vm.ConfirmPointTableCommand.CanExecute(null));
+            // The Insert button holds the command it read when the palette was made, and follows its CanExecuteChanged.
+            var insert = vm.InsertPointsToDrawingCommand;
+            bool insertChanged = false;
+            insert.CanExecuteChanged += (s, e) => insertChanged = true;
 
             await Validate(vm);
             Assert.True(vm.ValidationResult.IsValid);
@@ -165,8 +169,9 @@ namespace CYVOTOR.Tests
             vm.ConfirmPointTableCommand.Execute(null);
             Assert.Equal(GeoSticksUIState.DataTables, vm.CurrentUIState);
             Assert.Equal(3, vm.FullPointData.Rows.Count);
+            Assert.True(insertChanged && insert.CanExecute(null));
 
-            vm.InsertPointsToDrawingCommand.Execute(null);
+            insert.Execute(null);
             await Inserted(vm);
             Assert.Equal("Inserted 3, Updated 0, Skipped 0, Errors 0", vm.InsertionStatusMessage);
             List<CogoPoint> points = ModelSpace<CogoPoint>(doc.Database);
@@ -253,8 +258,12 @@ namespace CYVOTOR.Tests
             string library = Path.Combine(Path.GetTempPath(), "GeoSticksStyles.xml");
             GeoSticksStyleLibrary.CreateNewLibrary(library);
             var vm = New();
+            var validate = vm.ValidateStyleLibraryCommand;
+            bool validateChanged = false;
+            validate.CanExecuteChanged += (s, e) => validateChanged = true;
             vm.StyleLibraryPath = library;
-            vm.ValidateStyleLibraryCommand.Execute(null);
+            Assert.True(validateChanged && validate.CanExecute(null));
+            validate.Execute(null);
             Assert.Equal(new[] { "Default" }, vm.AvailableStickStyles);
 
             // The palette asks for the names in a WPF dialog; the library does the work behind it.

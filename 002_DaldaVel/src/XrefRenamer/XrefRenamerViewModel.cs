@@ -438,7 +438,7 @@ namespace DaldaVel.XrefRenamer
         public void ApplyChangesConfirm()
         {
             //Sort refsToedit list by File path
-            refsToEdit = new ObservableCollection<DrawingReference>(refsToEdit.OrderBy(x => x.HostDrawing.DrawingPath));
+            RefsToEdit = new ObservableCollection<DrawingReference>(refsToEdit.OrderBy(x => x.HostDrawing.DrawingPath));
             //Open a drawing
             string lastDrawingPath = "";
             // Walks the host-sorted list one host at a time. When a reference with a changed path

@@ -250,7 +250,7 @@ namespace TordeLor.GeoSticks
         public string StyleLibraryPath
         {
             get => _styleLibraryPath;
-            set => SetProperty(ref _styleLibraryPath, value);
+            set { if (SetProperty(ref _styleLibraryPath, value)) _validateStyleLibraryCommand?.NotifyCanExecuteChanged(); }
         }
 
         public bool HasStyleLibrary

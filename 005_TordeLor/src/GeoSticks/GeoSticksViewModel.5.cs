@@ -722,13 +722,14 @@ namespace TordeLor.GeoSticks
         #region Event Handlers
 
         /// <summary>
-        /// A change in table validity re-evaluates whether the confirm command can run.
+        /// A change in table validity re-evaluates whether the confirm and insert commands can run.
         /// </summary>
         private void OnPointTableDefinition_ValidChanged(object s, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == nameof(_pointTableDefinition.IsValid))
             {
                 _confirmPointTableCommand?.NotifyCanExecuteChanged();
+                _insertPointsToDrawingCommand?.NotifyCanExecuteChanged();
                 WriteToConsole($"Point Table IsValid changed to: {_pointTableDefinition.IsValid}");
             }
         }

@@ -131,7 +131,7 @@ namespace TordeLor.GeoSticks
         public DataTable FullPointData
         {
             get => _fullPointData;
-            set => SetProperty(ref _fullPointData, value);
+            set { if (SetProperty(ref _fullPointData, value)) _insertPointsToDrawingCommand?.NotifyCanExecuteChanged(); }
         }
 
         public PointTableValidationResult ValidationResult

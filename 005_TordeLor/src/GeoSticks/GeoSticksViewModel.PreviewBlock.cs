@@ -111,7 +111,7 @@ namespace TordeLor.GeoSticks
         /// This command is enabled only while StyleLibraryPath is not blank (see
         /// CanValidateStyleLibrary).
         /// </summary>
-        public RelayCommand ValidateStyleLibraryCommand => new RelayCommand(ValidateAndLoadStyleLibrary, CanValidateStyleLibrary);
+        public RelayCommand ValidateStyleLibraryCommand => _validateStyleLibraryCommand ??= new RelayCommand(ValidateAndLoadStyleLibrary, CanValidateStyleLibrary);
 
         /// <summary>
         /// Lets the user pick an existing style library file

@@ -55,6 +55,7 @@ namespace TordeLor.GeoSticks
     private bool _showValidationPanel;
     private bool _isValidating;
     private RelayCommand _confirmPointTableCommand;
+    private RelayCommand _insertPointsToDrawingCommand;
 
     // Geo data table state
     private GeoDataTableDefinition _selectedGeoDataTable;
@@ -108,6 +109,7 @@ namespace TordeLor.GeoSticks
 
     // Stick style state
     private string _styleLibraryPath;
+    private RelayCommand _validateStyleLibraryCommand;
     private bool _hasStyleLibrary;
     private string _styleLibraryStatusMessage;
     private bool _hasStyleLibraryStatusMessage;
@@ -142,7 +144,7 @@ namespace TordeLor.GeoSticks
     public bool IsInsertingPoints
     {
         get => _isInsertingPoints;
-        set => SetProperty(ref _isInsertingPoints, value);
+        set { if (SetProperty(ref _isInsertingPoints, value)) _insertPointsToDrawingCommand?.NotifyCanExecuteChanged(); }
     }
     
     public string InsertionStatusMessage
@@ -160,9 +162,8 @@ namespace TordeLor.GeoSticks
     // Command: Insert all points to drawing
     public RelayCommand InsertPointsToDrawingCommand
     {
-        // A new RelayCommand is built on every get, so CanExecute changes are only seen by a
-        // binding that reads the property again; nothing here raises NotifyCanExecuteChanged.
-        get { return new RelayCommand(InsertPointsToDrawing, CanInsertPointsToDrawing); }
+        // Kept in a field; it is notified when the rows, the mapping's validity or a run in progress change.
+        get { return _insertPointsToDrawingCommand ??= new RelayCommand(InsertPointsToDrawing, CanInsertPointsToDrawing); }
     }
     
     private bool CanInsertPointsToDrawing()
