@@ -20,7 +20,8 @@ namespace CYVOTOR.Tests
 
             string output = Harness.Run("cyvotor_striptextformatting", text, "");
             Assert.DoesNotContain("Unknown command", output);
-            Assert.Equal("Kerb North gate C:\\Lot\\Kerb {x}", ((MText)doc.Database.GetObjectId(false, new Handle(long.Parse(text, System.Globalization.NumberStyles.HexNumber)), 0).GetObject(OpenMode.ForRead)).Contents);
+            var stripped = (MText)doc.Database.GetObjectId(false, new Handle(long.Parse(text, System.Globalization.NumberStyles.HexNumber)), 0).GetObject(OpenMode.ForRead);
+            Assert.Equal(("Kerb North gate C:\\\\Lot\\\\Kerb \\{x\\}", "Kerb North gate C:\\Lot\\Kerb {x}"), (stripped.Contents, stripped.Text));
 
             Assert.Contains("CYVOTOR 1.0.0", Harness.Run("CYVOTOR_GETVERSION"));
             Assert.Contains("Unknown command \"CYVOTOR_NOSUCH\"", Harness.Run("CYVOTOR_NOSUCH"));

@@ -98,13 +98,16 @@ namespace CYVOTOR.Tests
                 using (Transaction tr = db.TransactionManager.StartTransaction())
                 {
                     var layers = (LayerTable)tr.GetObject(db.LayerTableId, OpenMode.ForWrite);
-                    foreach (string name in new[] { "C-USED", "C-UNUSED" })
+                    foreach (string name in new[] { "C-USED", "C-UNUSED", "C-ANNO" })
                     {
                         var layer = new LayerTableRecord { Name = name };
                         layers.Add(layer);
                         tr.AddNewlyCreatedDBObject(layer, true);
                     }
                     ((LayerTableRecord)tr.GetObject(layers["0"], OpenMode.ForWrite)).Color = Color.FromColorIndex(ColorMethod.ByAci, 1);
+                    var romans = new TextStyleTableRecord { Name = "ROMANS" };
+                    ((TextStyleTable)tr.GetObject(db.TextStyleTableId, OpenMode.ForWrite)).Add(romans);
+                    tr.AddNewlyCreatedDBObject(romans, true);
                     var blocks = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForWrite);
                     var titleBlock = new BlockTableRecord { Name = "TB" };
                     blocks.Add(titleBlock);
@@ -113,7 +116,7 @@ namespace CYVOTOR.Tests
                     var sheet = new BlockReference(new Point3d(5, 5, 0), titleBlock.ObjectId);
                     ms.AppendEntity(sheet);
                     tr.AddNewlyCreatedDBObject(sheet, true);
-                    sheet.AttributeCollection.AppendAttribute(new AttributeReference { Tag = "TITLE", TextString = "Sheet 1", Position = new Point3d(6, 5, 0) });
+                    sheet.AttributeCollection.AppendAttribute(new AttributeReference { Tag = "TITLE", TextString = "Sheet 1", Position = new Point3d(6, 5, 0), Layer = "C-ANNO", TextStyleId = romans.ObjectId });
                     tr.Commit();
                 }
                 Harness.Add(db, new Line(new Point3d(0, 0, 0), new Point3d(10, 0, 0)) { Layer = "C-USED" });
@@ -140,9 +143,10 @@ namespace CYVOTOR.Tests
                     Assert.Equal(("survey.dwg", XrefStatus.Resolved), (survey.PathName, survey.XrefStatus));
                     Assert.Contains(survey.ObjectId, ModelSpace<BlockReference>(cleaned).Select(r => r.BlockTableRecord));
                     Assert.True(cleaned.GetHostDwgXrefGraph(true).GetXrefNode("Grid").IsNested);
-                    // The copied title block keeps its attribute, and layer 0 keeps the source's colour (Replace).
+                    // The copied title block keeps its attribute on its own layer and text style, and layer 0 keeps the source's colour (Replace).
                     var title = Get<AttributeReference>(Assert.Single(ModelSpace<BlockReference>(cleaned).Single(r => r.Name == "TB").AttributeCollection.Cast<ObjectId>()));
                     Assert.Equal(("TITLE", "Sheet 1", new Point3d(6, 5, 0)), (title.Tag, title.TextString, title.Position));
+                    Assert.Equal(("C-ANNO", "ROMANS"), (title.Layer, title.TextStyleName));
                     Assert.Equal(1, Get<LayerTableRecord>(Get<LayerTable>(cleaned.LayerTableId)["0"]).Color.ColorIndex);
                 }
                 Assert.Contains("Cloned 3 object(s)", Harness.Output);

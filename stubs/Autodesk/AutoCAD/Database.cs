@@ -534,6 +534,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 {
                     var c = (Entity)ent.Clone();
                     MapReferences(c, source, mapping, cloning, false);
+                    if (c is BlockReference copied) foreach (var a in copied.pendingAttributes) MapReferences(a, source, mapping, cloning, false);
                     var nid = btr.AppendEntity(c);
                     mapping.Add(new IdPair(sid, nid, true));
                     copies.Add(c);

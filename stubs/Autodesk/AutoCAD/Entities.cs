@@ -945,7 +945,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal TextEditorSelection(MText t) { text = t; }
         public void RemoveAllFormatting()
         {
-            PlainText = MText.StripFormatting(text.Contents).Replace("\n", "\\P");
+            PlainText = Regex.Replace(MText.StripFormatting(text.Contents), @"[\\{}]", @"\$0").Replace("\n", "\\P");
             Cleared = true;
         }
     }
