@@ -35,8 +35,8 @@ namespace LanleLin
             Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             Editor ed = doc.Editor;
 
-            // Polylines are added here in the order they are appended to model space; the caller
-            // gets this list even if an exception stops the work part way.
+            // Polylines are added here in the order they are appended to model space; the list
+            // is emptied if an exception stops the work part way.
             List<Polyline> extPol = new List<Polyline>();
 
             //Get the Document database lock
@@ -310,19 +310,15 @@ namespace LanleLin
                                             continue;
                                         }
 
-                                        // This vector is dist turned a quarter turn, so the angle
-                                        // below always comes out near 90 degrees (about 1.57 rad).
-                                        Vector2d perpendicularVector = new Vector2d(dist.Y, -dist.X);
+                                        // The next segment, from the second vertex to the one after it.
+                                        Vector2d nextSegment = p2.GetVectorTo(plItem.GetPoint2dAt(vert + 2));
 
-                                        //get the angle to the perpendicular vector
-                                        double angle = dist.GetAngleTo(perpendicularVector);
+                                        //get the angle to the next segment
+                                        double angle = dist.GetAngleTo(nextSegment);
 
                                         //if the angle is below the maximum angle, remove the next vertice
                                         if (angle < weedMaxAngle)
                                         {
-                                            // With the default weedMaxAngle of 0.1 rad this
-                                            // removal does not happen, because the angle is about
-                                            // 1.57.
                                             plItem.RemoveVertexAt(vert + 1);
                                             continue;
                                         }
@@ -340,8 +336,9 @@ namespace LanleLin
             }
             catch (System.Exception ex)
             {
-                // Any failure is only reported on the command line; polylines already in the list
-                // belong to a rolled back transaction.
+                // Any failure is reported on the command line; polylines of the rolled back
+                // transaction are removed from the list.
+                extPol.Clear();
                 ed.WriteMessage("\nError extracting profile: " + ex.Message + "\n");
             }
 
@@ -377,10 +374,11 @@ namespace LanleLin
                     break;
 
                 case ExtractProfileLayerSettings.SourceName:
-                    // CreateLayer's result is overwritten at once: the polyline takes the
-                    // profile's own layer, and only its side effect remains.
+                    // The layer named after the profile is used; the profile's own layer is
+                    // taken only if no layer is returned.
                     objId = AcadTools.CreateLayer(profile.Name, 7);
-                    objId = profile.LayerId;
+                    if (objId == ObjectId.Null)
+                        objId = profile.LayerId;
                     break;
 
                 // None and any other setting give ObjectId.Null.
