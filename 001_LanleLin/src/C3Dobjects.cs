@@ -193,10 +193,10 @@ namespace LanleLin
                             Autodesk.Civil.DatabaseServices.Styles.LabelStyle mnrStyle = tr.GetObject(surfCng.MinorContourLabelStyleId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Styles.LabelStyle;
                             Autodesk.Civil.DatabaseServices.Styles.LabelStyle mjrStyle = tr.GetObject(surfCng.MajorContourLabelStyleId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Styles.LabelStyle;
 
-                            // The style handle passed here is the group's own handle, not a style
-                            // handle; it is passed through unchanged.
+                            // The style handle passed here is the handle of the group's style,
+                            // taken from its StyleId.
                             SurfaceContourLabelGroupStatic surfCngStatic = new SurfaceContourLabelGroupStatic(surfCng.ObjectId, surfCng.Handle,
-                                                            surfCng.StyleId, surfCng.Handle, surfCng.StyleName,
+                                                            surfCng.StyleId, surfCng.StyleId.Handle, surfCng.StyleName,
                                                             lr.ObjectId, lr.Handle, lr.Name, lr.Color, lr.IsOff, lr.IsFrozen, false,
                                                             surfCng.MinorContourLabelStyleId, mnrStyle.Handle, mnrStyle.Name,
                                                             surfCng.MajorContourLabelStyleId, mjrStyle.Handle, mjrStyle.Name);
