@@ -271,7 +271,7 @@ namespace LanleLin
 
             CivilDocument civilDoc = CivilApplication.ActiveDocument;
             SettingsCorridor settCorridor = civilDoc.Settings.GetSettings<SettingsCorridor>();
-            string corridorBaseLineNameFormat = settCorridor.NameFormat.CorridorBaseline.ToString();
+            string corridorBaseLineNameFormat = settCorridor.NameFormat.CorridorBaseline.Value.ToString();
             return corridorBaseLineNameFormat;
         }
         public static string GetCorridorRegionNameFormat(string objectName = "DEFAULT")
@@ -279,7 +279,7 @@ namespace LanleLin
 
             CivilDocument civilDoc = CivilApplication.ActiveDocument;
             SettingsCorridor settCorridor = civilDoc.Settings.GetSettings<SettingsCorridor>();
-            string corridorRegionNameFormat = settCorridor.NameFormat.CorridorRegion.ToString();
+            string corridorRegionNameFormat = settCorridor.NameFormat.CorridorRegion.Value.ToString();
             return corridorRegionNameFormat;
         }
     }
