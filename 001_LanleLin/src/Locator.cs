@@ -24,9 +24,9 @@ public class Locator
     public void InstallLocator(string path)
     {
         _path = path;
-        // Hooks ResourceResolve, not AssemblyResolve, so it runs only when a resource lookup
+        // Hooks AssemblyResolve, so it runs only when an assembly lookup
         // fails; each call adds another handler.
-        AppDomain.CurrentDomain.ResourceResolve +=
+        AppDomain.CurrentDomain.AssemblyResolve +=
           new ResolveEventHandler(AssemblyResolve);
     }
 
