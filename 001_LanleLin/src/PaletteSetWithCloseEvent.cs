@@ -62,8 +62,7 @@ namespace LanleLin
         this.wasRolledUp = this.RolledUp;
         Acad.Application.Idle += onIdle;
       }
-      else if (idleHandled &&
-        e.NewState == StateEventIndex.Show)
+      else if (e.NewState == StateEventIndex.Show)
       {
         // Showing again before idle cancels the pending close check.
         idleHandled = false;
@@ -74,8 +73,6 @@ namespace LanleLin
 
     private void onIdle(object sender, EventArgs e)
     {
-      Document doc = Acad.Application.DocumentManager.MdiActiveDocument;
-      Editor ed = doc.Editor;
       try
       {
         // Unhooked first so the check runs once per hide.
@@ -90,7 +87,12 @@ namespace LanleLin
       }
       catch (Exception ex)
       {
-        ed.WriteMessage("Error closing palette: " + ex.Message);
+        Document doc = Acad.Application.DocumentManager.MdiActiveDocument;
+        if (doc != null)
+        {
+          Editor ed = doc.Editor;
+          ed.WriteMessage("Error closing palette: " + ex.Message);
+        }
       }
     }
 
