@@ -181,9 +181,9 @@ namespace DaldaVel.BatchCreateAlignments
             if (NewAlignments == null) { NewAlignments = new ObservableCollection<NewAlignment>(); }
             int newIndex = newAlignments.Count;
             NewAlignment newAlignment = new NewAlignment(0, 1000, "NewAlignment_" + (newIndex + 1).ToString());
-            // Same placement rule as the corridor table: below the selected row unless row 0 is
-            // selected.
-            if (SelectedIndex <= NewAlignments.Count && selectedIndex != 0) { NewAlignments.Insert(SelectedIndex + 1, newAlignment); }
+            // Same placement rule as the corridor table: below the selected row unless row 0 or
+            // no row is selected.
+            if (SelectedIndex < NewAlignments.Count && selectedIndex > 0) { NewAlignments.Insert(SelectedIndex + 1, newAlignment); }
             else { NewAlignments.Add(newAlignment); }
             OnPropertyChanged(nameof(NewAlignments));
         }
