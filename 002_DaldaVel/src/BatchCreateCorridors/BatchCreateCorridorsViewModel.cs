@@ -202,6 +202,9 @@ namespace DaldaVel.BatchCreateCorridors
 
                         ObjectId corridorId = civilDoc.CorridorCollection.Add(item.CorridorName, baselineName, item.CorridorProfile.AlignmentId, item.CorridorProfile.ObjectId, regionName, item.CorridorAssembly.ObjectId);
                         Corridor corridor = (Corridor)tr.GetObject(corridorId, OpenMode.ForWrite);
+                        corridor.StyleId = item.CorridorStyle.ObjectId;
+                        corridor.CodeSetStyleId = item.CorridorCodeSetStyle.ObjectId;
+                        corridor.LayerId = newLayer;
 
                         SubassemblyTargetInfoCollection infoCollection = corridor.GetTargets();
                         foreach (SubassemblyTargetInfo info in infoCollection)
@@ -226,17 +229,17 @@ namespace DaldaVel.BatchCreateCorridors
 
                             CorridorSurface corridorSurface = corridor.CorridorSurfaces.Add(item.CorridorSurfaceName, item.CorridorSurfaceStyle.ObjectId);
 
-                            // The comma list is split without trimming, so "Top, Datum" yields "
-                            // Datum", which matches no assembly link and is dropped.
+                            // The comma list is split and each entry trimmed, so "Top, Datum"
+                            // yields "Top" and "Datum".
                             string[] definedLinks = item.CorridorSurfaceDefineLinks.ToString().Split(',');
                             foreach (string link in definedLinks)
                             {
-                                if (IsLinkValid(link, item.CorridorAssembly)) { corridorSurface.AddLinkCode(link, true); }
+                                if (IsLinkValid(link.Trim(), item.CorridorAssembly)) { corridorSurface.AddLinkCode(link.Trim(), true); }
                             }
                             string[] definedStrings = item.CorridorSurfaceDefineStrings.ToString().Split(',');
                             foreach (string pointStrings in definedStrings)
                             {
-                                if (IsPointCodesValid(pointStrings, item.CorridorAssembly)) { corridorSurface.AddFeatureLineCode(pointStrings); }
+                                if (IsPointCodesValid(pointStrings.Trim(), item.CorridorAssembly)) { corridorSurface.AddFeatureLineCode(pointStrings.Trim()); }
                             }
 
                             // Bounds the surface by the corridor's outer extents so it does not
@@ -319,13 +322,13 @@ namespace DaldaVel.BatchCreateCorridors
 
         public RelayCommand AddCorridorCommand { get => new RelayCommand(AddCorridor); }
         /// <summary>
-        /// The defaults use the first entry of each list, so the style and surface lists must also
-        /// be non-empty; only alignments, profiles and assemblies are checked through
+        /// The defaults use the first entry of each list, so a row is added only when the style and
+        /// surface lists are also non-empty; alignments, profiles and assemblies are checked through
         /// CanCreateCorridor.
         /// </summary>
         public void AddCorridor()
         {
-            if (CanCreateCorridor == false) { StatusMessage = "Missing Alignments/Profiles/Assemblies needed to create corridors"; }
+            if (CanCreateCorridor == false || surfaces.Count == 0 || corridorStyles.Count == 0 || codeSetStyles.Count == 0 || surfaceStyles.Count == 0) { StatusMessage = "Missing Alignments/Profiles/Assemblies/Surfaces/Styles needed to create corridors"; CanCreateCorridor = false; }
 
             else
             {
