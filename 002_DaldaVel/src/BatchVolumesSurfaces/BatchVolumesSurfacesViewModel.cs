@@ -117,6 +117,8 @@ namespace DaldaVel.BatchVolumesSurfaces
 				// Each surface gets its own lock and transaction, so one failure does not undo the
 				// others.
 				DocumentLock docLock = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.LockDocument();
+				try
+				{
 				using (Transaction docTrans = db.TransactionManager.StartTransaction())
 				{
 					try
@@ -133,7 +135,11 @@ namespace DaldaVel.BatchVolumesSurfaces
 						ed.WriteMessage("\n Exception message :" + ex.Message);
 					}
 				}
-				docLock.Dispose();
+				}
+				finally
+				{
+					docLock.Dispose();
+				}
 			}
 			// The rows are cleared and one default row is added after every batch, including rows
 			// that were skipped.
