@@ -620,8 +620,13 @@ namespace DaldaVel.CalcStageStorage
 
                 string volumenametocheck = CheckSurfaceName(StageStorageName);
                 // The style id can be ObjectId.Null if the style drawing could not be imported;
-                // the volume surface is still created with it.
+                // creation is still tried with it, and a failure stops this step.
                 BasinVolumeSurface = CreateVolumeSurface(volumenametocheck, BasinSurface.ObjectId, BasinWaterSurface, surfaceStyleId, StorageIntervals, BasinElevation);
+                if (BasinVolumeSurface.IsNull)
+                {
+                    StatusMessage = "Failed to create volume surface";
+                    return;
+                }
                 
                 
                 //add the surface elevation legend table far away from the drawing
@@ -799,10 +804,17 @@ namespace DaldaVel.CalcStageStorage
             var ids = Autodesk.Civil.ApplicationServices.CivilApplication.ActiveDocument.GetLegendTableIds();
             int count = ids.Count - 1;
             // The last id in the legend table list is taken to be the one added by the legend
-            // command in step 4. If the drawing has no legend tables, count is -1 and the index
-            // throws.
+            // command in step 4. If the drawing has no legend tables, count is -1 and the method
+            // stops before indexing.
+            if (count < 0)
+            {
+                StatusMessage = "No Elevation Legend Table found. Generate Stage Storage first";
+                docLock.Dispose();
+                return;
+            }
             ObjectId eltableId = (ObjectId)ids[count];
             List<StorageCalc> results = new List<StorageCalc>();
+            bool readSucceeded = false;
             using (Transaction trans = db.TransactionManager.StartTransaction())
             {
                 try
@@ -825,7 +837,7 @@ namespace DaldaVel.CalcStageStorage
                     // Takes five columns of results plus one title and five header texts. Example:
                     // 36 MText items give (36 - 1 - 5) / 5 = 6 result rows. Integer division drops
                     // any leftover items, so a legend laid out differently gives wrong indices or
-                    // an out-of-range exception rather than an error message.
+                    // an out-of-range exception, which is reported as an error.
                     int cntr = (mTexts.Count - 1 -5) / 5;//number of result rows in the legend
 
 
@@ -870,8 +882,9 @@ namespace DaldaVel.CalcStageStorage
                         volumeSurface.Erase();
                     }
                     #endregion
+                    readSucceeded = true;
                 }
-                catch (Autodesk.AutoCAD.Runtime.Exception e)
+                catch (System.Exception e)
                 {
                     StatusMessage = "Error Getting Elevation Data: " + e.Message;
                 }
@@ -882,8 +895,8 @@ namespace DaldaVel.CalcStageStorage
 
             // Dispose of the document lock
             docLock.Dispose();
-            // These lines run whether or not the read succeeded, so the step is marked done even
-            // when StatusMessage was just set to an error.
+            // These lines run only when the read succeeded, so an error message is kept.
+            if (!readSucceeded) return;
             StatusMessage = "Place table or copy results to clipboard for excel. Select another polyline to generate another stage storage.";
             Step5TableDataNeeded = false;
             Step5TableDataAquired = true;
@@ -1114,6 +1127,7 @@ namespace DaldaVel.CalcStageStorage
                 }
                 catch (System.Exception error)
                 {
+                    volumeId = ObjectId.Null;
                     editor.WriteMessage("Import failed: {0}", error.Message);
                 }
                 tr.Commit();
