@@ -142,11 +142,11 @@ namespace DaldaVel
                 if(BatchCreateCorridorsPallete.Visible)
                 {
 
-                    // After Dispose the static field still refers to the disposed instance, so the
-                    // next run reaches this branch and finds Visible false, which then builds a
-                    // fresh palette.
+                    // After Dispose the static field is cleared, so the next run takes the null
+                    // branch and builds a fresh palette.
                     BatchCreateCorridorsPallete.Visible = false;
                     BatchCreateCorridorsPallete.Dispose();
+                    BatchCreateCorridorsPallete = null;
                 }
                 else
                 {
