@@ -260,10 +260,11 @@ namespace DaldaVel
                                         {
                                             foreach (ObjectId entityId in btr)
                                             {
-                                                Entity entity = tr.GetObject(entityId, OpenMode.ForWrite) as Entity;
+                                                Entity entity = tr.GetObject(entityId, OpenMode.ForRead) as Entity;
 
                                                 if (entity != null && entity.LayerId == layerId)
                                                 {
+                                                    entity.UpgradeOpen();
                                                     entity.Erase();
                                                 }
                                             }
@@ -481,7 +482,14 @@ namespace DaldaVel
                 // Check if both faces are on the same side of the threshold
                 if (segment.faceGrade1 > gradientThreshold && segment.faceGrade2 > gradientThreshold || (segment.faceGrade1 < gradientThreshold && segment.faceGrade2 < gradientThreshold))
                 {
-                    segment.Category = SegmentCategory.Valley;
+                    if (segment.MidPoint.Z > (segment.centroidZ1 + segment.centroidZ2) / 2) //the edge sits above both faces, then it's a ridge
+                    {
+                        segment.Category = SegmentCategory.Ridge;
+                    }
+                    else
+                    {
+                        segment.Category = SegmentCategory.Valley;
+                    }
 
                 }
                 //if one face is greater than the threshold and the other is lower
