@@ -175,6 +175,7 @@ namespace DaldaVel
 
             //prompt to select Surface to analyze
             Surface targetSurface = C3Dprompts.PickSurface("Select a Surface to analyze");
+            if (targetSurface == null) return;
 
 
             // Calculate lowest point in the surface around the basinLocation
@@ -234,9 +235,10 @@ namespace DaldaVel
             }
 
             // Calculate the average elevation of the lowestElevationsAroundClickPoint
+            if (lowestElevationsAroundClickPoint.Count == 0) return;
             double averageElevation = lowestElevationsAroundClickPoint.Average();
 
-            // Average() throws InvalidOperationException if no bearing found a descent, so an
+            // The command returns before Average() if no bearing found a descent, so an
             // empty list never reaches this point.
             Transaction transaction = db.TransactionManager.StartTransaction();
             using(transaction)
@@ -290,9 +292,10 @@ namespace DaldaVel
                 if (CalculateStageStoragePallete.Visible)
                 {
                     CalculateStageStoragePallete.Visible = false;
-                    // The disposed instance stays in the static field, so the next call sees a
-                    // non-visible palette and takes the rebuild branch.
+                    // After Dispose the static field is cleared, so the next call takes the null
+                    // branch and builds a fresh palette.
                     CalculateStageStoragePallete.Dispose();
+                    CalculateStageStoragePallete = null;
                 }
                 else
                 {
@@ -331,6 +334,7 @@ namespace DaldaVel
                 {
                     BatchCreateVolumeSurfacePalette.Visible = false;
                     BatchCreateVolumeSurfacePalette.Dispose();
+                    BatchCreateVolumeSurfacePalette = null;
                 }
                 else
                 {
