@@ -1265,7 +1265,10 @@ namespace DaldaVel.ThemeManager
                         // For point groups, slot 7 holds the label style handle rather than a code
                         // set.
                         ObjectId labelStyleId = ApplyThemeValidateCodeSetStyleId(db, objectTheme);
-                        pointGroup2.PointLabelStyleId = labelStyleId;
+                        if (labelStyleId != ObjectId.Null)
+                        {
+                            pointGroup2.PointLabelStyleId = labelStyleId;
+                        }
                     }
                 }
             }
@@ -1834,7 +1837,10 @@ namespace DaldaVel.ThemeManager
             // Per-object records are keyed "CYVOTORThemeManager_" plus the theme id. This must
             // match the key that SaveThemeToObject and GetThemeStyle use.
             string themeName = CTDthemeDictionary + "_" + SelectedThemeID;
-            extensionDictionary.Remove(themeName);      //remove theme
+            if (extensionDictionary.Contains(themeName))
+            {
+                extensionDictionary.Remove(themeName);      //remove theme
+            }
             return true;
         }
 
@@ -2423,14 +2429,14 @@ namespace DaldaVel.ThemeManager
             {
                 foreach (C3DObjectStatic label in Labels)
                 {
-                    ObjectTheme objectTheme = new ObjectTheme { StyleHandle = label.StyleHandle.ToString(), LayerHandle = label.LayerHandle.ToString(), LayerOff = label.LayerOff, LayerFrozen = label.LayerFrozen, AutoRebuild = false };
+                    ObjectTheme objectTheme = new ObjectTheme { StyleHandle = label.StyleHandle.ToString(), LayerHandle = label.LayerHandle.ToString(), LayerColor = label.LayerColor, LayerOff = label.LayerOff, LayerFrozen = label.LayerFrozen, AutoRebuild = false };
                     SaveThemeToObject(tr, themeID, label.ObjectId, objectTheme);
                 }
                 foreach (SurfaceContourLabelGroupStatic surfaceLabel in LabelsSurfaceContours)
                 {
                     // The minor contour style goes into the style slot and the major contour style
                     // into the code set slot. Apply reverses this pairing.
-                    ObjectTheme objectTheme = new ObjectTheme { StyleHandle = surfaceLabel.MinorContourStyleHandle.ToString(), LayerHandle = surfaceLabel.LayerHandle.ToString(), LayerOff = surfaceLabel.LayerOff, LayerFrozen = surfaceLabel.LayerFrozen, AutoRebuild = false, CodeSetHandle = surfaceLabel.MajorContourStyleHandle.ToString() };
+                    ObjectTheme objectTheme = new ObjectTheme { StyleHandle = surfaceLabel.MinorContourStyleHandle.ToString(), LayerHandle = surfaceLabel.LayerHandle.ToString(), LayerColor = surfaceLabel.LayerColor, LayerOff = surfaceLabel.LayerOff, LayerFrozen = surfaceLabel.LayerFrozen, AutoRebuild = false, CodeSetHandle = surfaceLabel.MajorContourStyleHandle.ToString() };
                     SaveThemeToObject(tr, themeID, surfaceLabel.ObjectId, objectTheme);
                 }
             }
@@ -2438,12 +2444,12 @@ namespace DaldaVel.ThemeManager
             {
                 foreach (C3DObjectStatic table in Tables)
                 {
-                    ObjectTheme objectTheme = new ObjectTheme { StyleHandle = table.StyleHandle.ToString(), LayerHandle = table.LayerHandle.ToString(), LayerOff = table.LayerOff, LayerFrozen = table.LayerFrozen, AutoRebuild = false };
+                    ObjectTheme objectTheme = new ObjectTheme { StyleHandle = table.StyleHandle.ToString(), LayerHandle = table.LayerHandle.ToString(), LayerColor = table.LayerColor, LayerOff = table.LayerOff, LayerFrozen = table.LayerFrozen, AutoRebuild = false };
                     SaveThemeToObject(tr, themeID, table.ObjectId, objectTheme);
                 }
                 foreach (CogoPointTableStatic table in TablesCogoPoint)
                 {
-                    ObjectTheme objectTheme = new ObjectTheme { StyleHandle = table.StyleHandle.ToString(), LayerHandle = table.LayerHandle.ToString(), LayerOff = table.LayerOff, LayerFrozen = table.LayerFrozen, AutoRebuild = false };
+                    ObjectTheme objectTheme = new ObjectTheme { StyleHandle = table.StyleHandle.ToString(), LayerHandle = table.LayerHandle.ToString(), LayerColor = table.LayerColor, LayerOff = table.LayerOff, LayerFrozen = table.LayerFrozen, AutoRebuild = false };
                     SaveThemeToObject(tr, themeID, table.ObjectId, objectTheme);
                 }
             }
