@@ -40,9 +40,9 @@ namespace DaldaVel.XrefRenamer
             set
             {
                 readStatus = value;
-                // The event is raised under the name "Status", not "ReadStatus", so a binding to
-                // ReadStatus is not told of changes.
-                OnPropertyChanged("Status");
+                // The event is raised under the name "ReadStatus", so a binding to
+                // ReadStatus is told of changes.
+                OnPropertyChanged("ReadStatus");
             }
         }
 
