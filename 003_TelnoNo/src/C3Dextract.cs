@@ -15,7 +15,7 @@ public class C3Dextract
     /// <summary>
     /// Draws the profile as one or more polylines in model space and returns them already added to
     /// the drawing. Any exception is written to the editor and ends the work. In that case the list
-    /// is returned with whatever it held before the failure, and nothing is committed.
+    /// is emptied, and nothing is committed.
     /// </summary>
     public static List<Polyline> ExtractPolylineFromProfileView(ProfileViewStatic profileViewStatic, ObjectId profileId, double curveApproximationDistance, ExtractProfileLayerSettings profileLayerSettings = ExtractProfileLayerSettings.None, bool weedPolyline = false, double weedMaxAngle = 0.1, double weedMinDistance = 1.0, bool fillPolylineGaps = false, double fillPolylineGapDistance = 1.0)
     {
@@ -24,11 +24,12 @@ public class C3Dextract
 
         List<Polyline> result = new List<Polyline>();
 
+        DocumentLock docLock = null;
         try
         {
             // The document is locked because model space is opened for write, and this may run
             // outside a command context.
-            DocumentLock docLock = doc.LockDocument();
+            docLock = doc.LockDocument();
             using (Transaction tr = Application.DocumentManager.MdiActiveDocument.Database.TransactionManager.StartTransaction())
             {
 
@@ -239,8 +240,8 @@ public class C3Dextract
                                 {
 
                                     // find angle tangent to the path between these two points vector between new vertices to the  VECTOR ANGLE
-                                    Vector2d angle90 = new Vector2d(distanceFromPoint.Y, -distanceFromPoint.X);
-                                    double angle = distanceFromPoint.GetAngleTo(angle90);
+                                    Vector2d nextSegment = secondVertex.GetVectorTo(polyline.GetPoint2dAt(i + 2));
+                                    double angle = distanceFromPoint.GetAngleTo(nextSegment);
                                     if (angle < weedMaxAngle)
                                     {
                                         polyline.RemoveVertexAt(i + 1);
@@ -260,7 +261,10 @@ public class C3Dextract
         }
         catch (System.Exception ex)
         {
+            result.Clear();
             ed.WriteMessage("\nError extracting profile: " + ex.Message + "\n");
+            if (docLock != null)
+                docLock.Dispose();
         }
 
         return result;
@@ -291,8 +295,9 @@ public class C3Dextract
                 // Makes sure a layer named after the profile exists, with colour index 7.
                 LayerID = AcadTools.CreateLayer(profile.Name, 7); // create/get layer - make white
 
-                // The id returned is the profile's own layer.
-                LayerID = profile.LayerId;
+                // The profile's own layer is taken only if no layer is returned.
+                if (LayerID == ObjectId.Null)
+                    LayerID = profile.LayerId;
                 break;
         }
 
