@@ -297,7 +297,7 @@ public class C3Dsettings
         CivilDocument civilDoc1 = CivilApplication.ActiveDocument;
         // Corridor settings are requested directly, with no command-settings cast.
         SettingsCorridor settingsC = civilDoc1.Settings.GetSettings<SettingsCorridor>();
-        var format = settingsC.NameFormat.CorridorBaseline.ToString();
+        var format = settingsC.NameFormat.CorridorBaseline.Value.ToString();
         return format;
     }
 
@@ -305,7 +305,7 @@ public class C3Dsettings
     {
         CivilDocument civilDoc1 = CivilApplication.ActiveDocument;
         SettingsCorridor settingsC = civilDoc1.Settings.GetSettings<SettingsCorridor>();
-        var format = settingsC.NameFormat.CorridorRegion.ToString();
+        var format = settingsC.NameFormat.CorridorRegion.Value.ToString();
         return format;
     }
 }
