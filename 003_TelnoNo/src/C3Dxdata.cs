@@ -57,10 +57,12 @@ public class C3Dxdata
             {
                 // Get the dictionary through the parent dictionary
                 DBDictionary nod = (DBDictionary)transaction.GetObject(db.NamedObjectsDictionaryId, OpenMode.ForRead);
-                // This runs even after a failure, and GetAt throws when the name is still missing,
-                // so a missing dictionary with createIfNotExist false ends in an exception rather
-                // than a null result.
-                resultDictionary = (DBDictionary)transaction.GetObject(nod.GetAt(dictionaryName), OpenMode.ForRead);
+                // This runs even after a failure; the name is checked first, so a missing dictionary
+                // with createIfNotExist false gives a null result.
+                if (nod.Contains(dictionaryName))
+                {
+                    resultDictionary = (DBDictionary)transaction.GetObject(nod.GetAt(dictionaryName), OpenMode.ForRead);
+                }
 
                 // The commit makes a dictionary created above part of the drawing.
                 transaction.Commit();
