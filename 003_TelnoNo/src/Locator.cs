@@ -66,11 +66,11 @@ public class Locator
     public static Point3d[] CalculatePointsOnTriangleEdges(Autodesk.Civil.DatabaseServices.TinSurfaceTriangle triangle, Point3d startPoint, double desiredGrade, double gradeVariationPercentage)
     {
         // Calculate minimum and maximum acceptable grades
-        double maxGrade = desiredGrade + (desiredGrade * gradeVariationPercentage);
+        double maxGrade = desiredGrade + Math.Abs(desiredGrade * gradeVariationPercentage);
         // The variation is a fraction, so a desired grade of 0.05 with a variation of 0.2 gives
-        // the range 0.04 to 0.06. With a negative desired grade, min ends up above max and no
-        // triangle can pass.
-        double minGrade = desiredGrade - (desiredGrade * gradeVariationPercentage);
+        // the range 0.04 to 0.06. A negative desired grade gets the same band, with min below
+        // max.
+        double minGrade = desiredGrade - Math.Abs(desiredGrade * gradeVariationPercentage);
 
         // Extract vertices from the triangle
         Point3d vertex1 = triangle.Vertex1.Location;
