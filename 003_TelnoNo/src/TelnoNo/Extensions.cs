@@ -8,13 +8,14 @@ namespace TelnoNo
     public class Extensions : IExtensionApplication
     {
         /// <summary>
-        /// Runs when the plug-in assembly is loaded and assumes a document is open, since
-        /// MdiActiveDocument is used without a null check.
+        /// Runs when the plug-in assembly is loaded; the message is written only when
+        /// a document is open.
         /// </summary>
         public void Initialize()
         {
-            ApplicationAcad.DocumentManager.MdiActiveDocument.Editor
-                .WriteMessage("\nTelnoNo loaded.");
+            var doc = ApplicationAcad.DocumentManager.MdiActiveDocument;
+            if (doc != null)
+                doc.Editor.WriteMessage("\nTelnoNo loaded.");
         }
 
         public void Terminate()
