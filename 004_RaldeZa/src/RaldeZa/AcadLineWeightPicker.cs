@@ -116,9 +116,9 @@ namespace RaldeZa
                 Items.Add(lw);
             }
             
-            // Set initial selection to the first item (ByLayer)
+            // Set initial selection to match the current property value
             if (Items.Count > 0)
-                SelectedIndex = 0;
+                UpdateSelection();
         }
 
         /// <summary>
@@ -127,9 +127,8 @@ namespace RaldeZa
         /// </summary>
         private System.Collections.ObjectModel.ObservableCollection<LineWeightItem> GetAllLineWeights()
         {
-            // List order is display order. ByLayer must stay at index 0, because
-            // PopulateLineWeights and the no-match path in UpdateSelection both select index 0 as
-            // ByLayer. The NumericValue of each entry must match DoubleToLineWeight and
+            // List order is display order. ByLayer must stay at index 0, because the no-match
+            // path in UpdateSelection selects index 0 as ByLayer. The NumericValue of each entry must match DoubleToLineWeight and
             // LineWeightToDouble, so a change here needs the same change in both methods.
             return new System.Collections.ObjectModel.ObservableCollection<LineWeightItem>
             {
