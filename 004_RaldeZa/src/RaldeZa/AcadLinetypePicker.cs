@@ -37,6 +37,7 @@ namespace RaldeZa
             
             // Subscribe to Loaded event to ensure we're properly initialized
             Loaded += AcadLinetypePicker_Loaded;
+            Unloaded += AcadLinetypePicker_Unloaded;
             
             // Subscribe to SelectionChanged event
             SelectionChanged += AcadLinetypePicker_SelectionChanged;
@@ -44,23 +45,27 @@ namespace RaldeZa
             // Subscribe to document changes to update the list when the drawing changes
             if (Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager != null)
             {
-                // Subscribed per instance on a process-wide static event, so the event source
-                // keeps this control reachable until the finalizer below runs.
+                // Subscribed per instance on a process-wide static event; Unloaded detaches it so
+                // the event source does not keep this control reachable.
                 Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.DocumentActivated += DocumentManager_DocumentActivated;
             }
         }
         
         /// <summary>
-        /// Only fills the list the first time; later Loaded events keep whatever list the last
-        /// document activation or Refresh produced.
+        /// Fills the list on each load, which catches up document activations missed while
+        /// unloaded.
         /// </summary>
         private void AcadLinetypePicker_Loaded(object sender, RoutedEventArgs e)
         {
-            // Reload linetypes when control is loaded to ensure fresh data
-            if (Items.Count == 0)
+            // Re-attach after an Unloaded; removing first keeps a single subscription
+            if (Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager != null)
             {
-                LoadLinetypes();
+                Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.DocumentActivated -= DocumentManager_DocumentActivated;
+                Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.DocumentActivated += DocumentManager_DocumentActivated;
             }
+
+            // Reload linetypes when control is loaded to ensure fresh data
+            LoadLinetypes();
         }
         
         /// <summary>
@@ -75,6 +80,15 @@ namespace RaldeZa
             {
                 LoadLinetypes();
             }));
+        }
+
+        private void AcadLinetypePicker_Unloaded(object sender, RoutedEventArgs e)
+        {
+            // Detach from the static event so a closed window can be collected
+            if (Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager != null)
+            {
+                Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.DocumentActivated -= DocumentManager_DocumentActivated;
+            }
         }
 
         public string? SelectedLinetype
@@ -244,8 +258,8 @@ namespace RaldeZa
         }
         
         /// <summary>
-        /// Runs only when the object is collected, and the static event subscription keeps it
-        /// alive, so in practice unsubscription happens late or not at all.
+        /// Runs only when the object is collected; Unloaded normally detaches the static event
+        /// subscription first, so this is a fallback.
         /// </summary>
         ~AcadLinetypePicker()
         {
