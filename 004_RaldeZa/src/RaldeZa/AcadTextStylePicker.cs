@@ -42,6 +42,7 @@ namespace RaldeZa
 
             // Subscribe to Loaded event
             Loaded += AcadTextStylePicker_Loaded;
+            Unloaded += AcadTextStylePicker_Unloaded;
 
             // Create a Style with minimal spacing between items
             // This ensures the dropdown items have proper padding and margins
@@ -66,15 +67,26 @@ namespace RaldeZa
         }
 
         /// <summary>
-        /// This runs only when the list is empty, so a repeated Loaded does not reread the drawing.
-        /// Later refreshes come from document activation or Refresh.
+        /// Fills the list on each load, which catches up document activations missed while
+        /// unloaded. Later refreshes come from document activation or Refresh.
         /// </summary>
         private void AcadTextStylePicker_Loaded(object sender, RoutedEventArgs e)
         {
-            // Only initialize if not already loaded
-            if (Items.Count == 0)
+            if (acApp.DocumentManager != null)
             {
-                LoadTextStyles();
+                acApp.DocumentManager.DocumentActivated -= DocumentManager_DocumentActivated;
+                acApp.DocumentManager.DocumentActivated += DocumentManager_DocumentActivated;
+            }
+
+            // Reload, since document activations are not followed while unloaded
+            LoadTextStyles();
+        }
+
+        private void AcadTextStylePicker_Unloaded(object sender, RoutedEventArgs e)
+        {
+            if (acApp.DocumentManager != null)
+            {
+                acApp.DocumentManager.DocumentActivated -= DocumentManager_DocumentActivated;
             }
         }
 
