@@ -760,6 +760,8 @@ namespace TordeLor.AIRenamer
             ApplyProgress = 0;
             namingSuggestions.Clear();
 
+            LoadCivil3DObjects();
+
             StatusMessage = "Ready for new session";
         }
 
