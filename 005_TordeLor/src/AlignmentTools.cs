@@ -57,6 +57,7 @@ namespace TordeLor
 				{
 					batchAddSurfaceProfilePalette.Visible = false;
 					batchAddSurfaceProfilePalette.Dispose();
+					batchAddSurfaceProfilePalette = null;
 				}
 				else
 				{
@@ -391,9 +392,9 @@ namespace TordeLor
 							// On the main alignment
 							if (offsetInOut != 0)
 							{
-								// Rows are stored as comma-joined text and split again when the
-								// table is filled, so the values must not contain commas.
-								recordList.Add(curStation.ToString() + "," + offsetLeRi.ToString() + "," + offsetInOut.ToString());
+								// Rows are stored as tab-joined text and split again when the
+								// table is filled, so the values must not contain tabs.
+								recordList.Add(curStation.ToString() + "\t" + offsetLeRi.ToString() + "\t" + offsetInOut.ToString());
 							}
 
 							curStation += pdr.Value;
@@ -434,7 +435,7 @@ namespace TordeLor
 							// Data rows start at table row 2, so record i - 2 fills row i.
 							for (int i = 2; i < recordList.Count + 2; i++)
 							{
-								string[] tempString = recordList[i - 2].Split(',');
+								string[] tempString = recordList[i - 2].Split('\t');
 								for (int s = 0; s < 3; s++)
 								{
 									tb.Cells[i, s].TextHeight = 1.4;
@@ -638,7 +639,11 @@ namespace TordeLor
 						
 						// Determine if the alignments inital start and end points are inside a speed zone, if so the intersection will not be found in the more involved while loop.
 
-						Polyline speedZonePolyline = (Polyline)tr.GetObject(id, OpenMode.ForRead);
+						Polyline speedZonePolyline = tr.GetObject(id, OpenMode.ForRead) as Polyline;
+						if (speedZonePolyline == null)
+						{
+							continue;
+						}
 
 						using (Records mapRecords = od.GetObjectRecords(0, id, Autodesk.Gis.Map.Constants.OpenMode.ForWrite, true))
 						{
