@@ -562,12 +562,17 @@ namespace TordeLor.BatchCreateAlignments
             // Get the alignment and label default styles
             ObjectId defaultAlignmentStyle = C3Dsettings.GetC3DdefaultStyleAlignmentId();
             // IndexOf gives -1 when the drawing's default style is not in the loaded list.
-            // Indexing the list with it below then throws, so the style lists must be current with
-            // the drawing settings.
+            // The style lists are then reloaded from the drawing before they are indexed below.
             int defaultAliIndex = this.AlignmentStyles.IndexOf(this.AlignmentStyles.Where(x => x.ObjectId == defaultAlignmentStyle).FirstOrDefault());
 
             ObjectId defaultLabelSetStyle = C3Dsettings.GetC3DdefaultStyleAlignmentLabelSetId();
             int defaultLabelIndex = this.LabelSetStyles.IndexOf(this.LabelSetStyles.Where(x => x.ObjectId == defaultLabelSetStyle).FirstOrDefault());
+            if (defaultAliIndex < 0 || defaultLabelIndex < 0)
+            {
+                RefreshStyles();
+                defaultAliIndex = this.AlignmentStyles.IndexOf(this.AlignmentStyles.Where(x => x.ObjectId == defaultAlignmentStyle).FirstOrDefault());
+                defaultLabelIndex = this.LabelSetStyles.IndexOf(this.LabelSetStyles.Where(x => x.ObjectId == defaultLabelSetStyle).FirstOrDefault());
+            }
 
             //if no features are selected then exit command
             if (featuresSelected == null)
