@@ -170,8 +170,8 @@ namespace TordeLor.BatchCreateCorridors
 
         /// <summary>
         /// Reloads every lookup list from the active drawing and decides whether rows can be added.
-        /// AddCorridor takes element 0 of profiles, assemblies, alignments, surfaces and each style
-        /// list, so it depends on this check being true.
+        /// AddCorridor takes element 0 of profiles, assemblies and alignments, so it depends on
+        /// this check being true.
         /// </summary>
         public override void RefreshPalette()
         {
@@ -187,8 +187,8 @@ namespace TordeLor.BatchCreateCorridors
             if (Alignments == null)
                 return;
 
-            // Surfaces and the style lists are not checked here, so an empty one still lets
-            // AddCorridor index element 0.
+            // Surfaces and the style lists are not checked here; AddCorridor leaves the field
+            // empty when one of them has no items.
             if (alignments.Count > 0 && profiles.Count > 0 && assemblies.Count > 0)
             {
                 CanCreateCorridor = true;
@@ -241,8 +241,10 @@ namespace TordeLor.BatchCreateCorridors
                     continue;
                 }
 
-                // The surface target is not part of this check, but it is read a few lines below.
+                // The surface target is part of this check because it is read a few lines below,
+                // outside the try.
                 if (nc.CorridorProfile == null ||
+                    nc.CorridorSurfaceTarget == null ||
                     nc.CorridorAssembly == null ||
                     nc.CorridorStyle == null ||
                     nc.CorridorCodeSetStyle == null ||
@@ -312,7 +314,7 @@ namespace TordeLor.BatchCreateCorridors
                             CorridorSurface casbSurface = corridor.CorridorSurfaces.Add(nc.CorridorSurfaceName, nc.CorridorSurfaceStyle.ObjectId);
 
                             // Add Corridor Surface Define Links
-                            string[] links = nc.CorridorSurfaceDefineLinks.ToString().Split(',');
+                            string[] links = nc.CorridorSurfaceDefineLinks.ToString().Split(',').Select(s => s.Trim()).ToArray();
                             foreach (string codeLink in links)
                             {
                                 if (IsLinkValid(codeLink, nc.CorridorAssembly))
@@ -450,20 +452,20 @@ namespace TordeLor.BatchCreateCorridors
                         assemblies[0],
                         alignments[0].StartStation,
                         alignments[0].EndStation,
-                        surfaces[0],
+                        surfaces.FirstOrDefault(),
                         "NewCorridor_" + (ncI + 1).ToString(),
-                        corridorStyles[0],
-                        codeSetStyles[0],
+                        corridorStyles.FirstOrDefault(),
+                        codeSetStyles.FirstOrDefault(),
                         "CorridorLayer", // Each Corridor will have a layer
                         false,
                         "<UseCorridorName>",    
                         "Top",
                         "P2",
-                        surfaceStyles[0]
+                        surfaceStyles.FirstOrDefault()
                         );
 
             // If selected index doesn't exist,add at the end
-            if (selectedIndex <= newCorridors.Count && selectedIndex != 0)
+            if (selectedIndex < newCorridors.Count && selectedIndex > 0)
             {
                 newCorridors.Insert(selectedIndex + 1, nC);
             }
