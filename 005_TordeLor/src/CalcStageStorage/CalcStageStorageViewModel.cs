@@ -526,9 +526,15 @@ namespace TordeLor.CalcStageStorage
 
             // Get the SurfaceAnalysisTable Id from the list of legend table ids
             int listCount = objIds.Count - 1;
+            if (listCount < 0)
+            {
+                StatusMessage = "No legend table found. Generate Stage Storage again.";
+                docLock.Dispose();
+                return;
+            }
             // The last legend table in the document is taken to be the one just made by the
             // command sent from GenerateStageStorage. Any legend table added after that one would
-            // be read here instead. An empty collection makes the index -1.
+            // be read here instead. An empty collection stops the method above.
             ObjectId legendId = (ObjectId)objIds[listCount];
 
             List<StorageCalc> calcs = new List<StorageCalc>();
@@ -607,7 +613,7 @@ namespace TordeLor.CalcStageStorage
                         toDelete2.Erase();
                     }
                 }
-                catch (Autodesk.AutoCAD.Runtime.Exception ex)
+                catch (System.Exception ex)
                 {
                     StatusMessage = "Error Getting Elevation Data: " + ex.Message;
                 }
