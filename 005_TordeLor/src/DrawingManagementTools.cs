@@ -447,17 +447,12 @@ namespace TordeLor
                     }
                     else
                     {
-                        if (orderedMText[j].Location.X - columnLocationList[currentColumn] < offset)
+                        while (currentColumn < columnCount - 1 && orderedMText[j].Location.X - columnLocationList[currentColumn] >= offset)
                         {
-                            if (orderedMText[j].Location.X - columnLocationList[currentColumn] > (-1 * offset))
-                            {
-                                streamString2 = streamString2 + "|" + orderedMText[j].Text;
-                                currentColumn++;
-                                continue;
-                            }
+                            streamString2 = streamString2 + "|\u00A0";
+                            currentColumn++;
                         }
-                        streamString2 = streamString2 + "|\u00A0|" + orderedMText[j].Text;
-                        currentColumn++;
+                        streamString2 = streamString2 + "|" + orderedMText[j].Text;
                         currentColumn++;
                     }
                 }
@@ -512,9 +507,9 @@ namespace TordeLor
                     string[] rows = stringlist[i].Split('|');
                     tb.InsertRows((tb.Rows.Count), rowHeight, 1);
                     int tableRow = tb.Rows.Count - 1;
-                    // Each data row writes as many cells as it has parts. A row that picked up
-                    // extra placeholders can therefore address more columns than the table has.
-                    for (int j = 0; j < rows.Length; j++)
+                    // Each data row writes as many cells as it has parts, up to the table's
+                    // column count.
+                    for (int j = 0; j < rows.Length && j < columnCount; j++)
                     {
                         cell = tb.Cells[tableRow, j];
                         cell.Value = rows[j];
