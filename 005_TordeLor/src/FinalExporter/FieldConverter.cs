@@ -57,11 +57,9 @@ namespace TordeLor.FinalExporter
                                 try
                                 {
                                     dbtext.UpgradeOpen();
-                                    var text = dbtext.TextString;
-                                    // DBText keeps the string with field markers, so the whole
-                                    // %<...>% spans are removed, not replaced by their values.
-                                    text = StripFieldCodes(text);
-                                    dbtext.TextString = text;
+                                    // DBText keeps the string with field markers, so each field
+                                    // is replaced by its displayed value.
+                                    dbtext.ConvertFieldToText();
                                     convertedCount++;
                                 }
                                 catch { }
@@ -135,7 +133,7 @@ namespace TordeLor.FinalExporter
                                         if (att.IsMTextAttribute)
                                         {
                                             // For multiline attributes, the displayed MText string
-                                            // is used before stripping.
+                                            // is used.
                                             var mtextAttribute = att.MTextAttribute;
                                             if (mtextAttribute != null)
                                             {
@@ -143,11 +141,16 @@ namespace TordeLor.FinalExporter
                                             }
                                         }
 
-                                        // Strip field codes and restore as plain text
-                                        text = StripFieldCodes(text);
-
-                                        // Set the plain text back
-                                        att.TextString = text;
+                                        // Convert field codes to their displayed values as plain text
+                                        if (att.IsMTextAttribute)
+                                        {
+                                            // Set the plain text back
+                                            att.TextString = text;
+                                        }
+                                        else
+                                        {
+                                            att.ConvertFieldToText();
+                                        }
 
                                         convertedCount++;
                                     }

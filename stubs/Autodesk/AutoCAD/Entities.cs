@@ -825,6 +825,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public double Thickness { get; set; }
         public void AdjustAlignment(Database alternateDatabaseToUse) { if (IsDefaultAlignment) alignmentPoint = position; }
         public bool HasFields => false;
+        /// <summary>Puts each field's value in place of its %&lt;...&gt;% code.</summary>
+        public void ConvertFieldToText() =>
+            TextString = Regex.Replace(TextString, @"%<\\AcObjProp Object\(%<\\_ObjId -?\d+>%\)\.\w+>%|%<.*?>%", m => new Field(m.Value) { owner = this }.Value);
         protected internal override IEnumerable<Point3d> ExtentPoints()
         {
             yield return position;
@@ -952,7 +955,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class Field : DBObject
     {
-        [NonSerialized] internal MText owner;
+        [NonSerialized] internal DBObject owner;
         internal string code = "";
         internal string value = "";
         public Field() { }
