@@ -43,6 +43,7 @@ namespace TordeLor.FinalExporter
         // Debug console properties
         private ObservableCollection<string> debugMessages = new();
         private bool isDebugConsoleExpanded = true;
+        private int drawingLogStartIndex;
 
         // XREF processing state and options
         private XRefProcessingState xrefState;
@@ -624,6 +625,7 @@ namespace TordeLor.FinalExporter
                     {
                         drawing.Status = "Processing...";
                         drawing.HasWarnings = false;
+                        drawingLogStartIndex = DebugMessages.Count;
                         ProgressText = $"Processing: {drawing.FileName}";
 
                         LogDebug($"Processing: {drawing.FileName}");
@@ -838,8 +840,8 @@ namespace TordeLor.FinalExporter
         /// </summary>
         private bool CheckForWarningsInRecentLogs()
         {
-            // Look back through recent log messages for warning indicators
-            int startIndex = Math.Max(0, DebugMessages.Count - 50);
+            // Look back through the log messages of the current drawing for warning indicators
+            int startIndex = Math.Min(drawingLogStartIndex, DebugMessages.Count);
 
             for (int i = startIndex; i < DebugMessages.Count; i++)
             {
