@@ -10,6 +10,7 @@ namespace TordeLor.FinalExporter
         private readonly string destinationFolder;
         private readonly Action<string> logger;
         private readonly HashSet<string> copiedImages;
+        private readonly HashSet<string> copiedDestinations = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         public ImageFileCopier(string destinationFolder, Action<string> logger = null)
         {
@@ -109,6 +110,11 @@ namespace TordeLor.FinalExporter
 
                             string fileName = Path.GetFileName(imagePath);
                             string destinationPath = Path.Combine(destinationFolder, fileName);
+                            for (int n = 2; copiedDestinations.Contains(destinationPath); n++)
+                            {
+                                fileName = $"{Path.GetFileNameWithoutExtension(imagePath)}_{n}{Path.GetExtension(imagePath)}";
+                                destinationPath = Path.Combine(destinationFolder, fileName);
+                            }
 
                             // Check for duplicate filenames
                             if (File.Exists(destinationPath))
@@ -118,6 +124,7 @@ namespace TordeLor.FinalExporter
                                 {
                                     logger?.Invoke($"    Skipping (same location): {fileName}");
                                     copiedImages.Add(imagePath);
+                                    copiedDestinations.Add(destinationPath);
                                     continue;
                                 }
                                 // Check if file dates are the same
@@ -127,6 +134,7 @@ namespace TordeLor.FinalExporter
                                 {
                                     logger?.Invoke($"    Skipping (same modification date): {fileName}");
                                     copiedImages.Add(imagePath);
+                                    copiedDestinations.Add(destinationPath);
                                     continue;
                                 }
                                 // Different files with same name - overwrite
@@ -135,6 +143,7 @@ namespace TordeLor.FinalExporter
 
                             File.Copy(imagePath, destinationPath, true);
                             copiedImages.Add(imagePath);
+                            copiedDestinations.Add(destinationPath);
                             imagesCopied++;
                             logger?.Invoke($"    Copied: {Path.GetFileName(imagePath)} -> {fileName}");
                         }
