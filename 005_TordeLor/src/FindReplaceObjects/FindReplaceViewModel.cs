@@ -580,6 +580,7 @@ namespace TordeLor.FindReplaceObjects
                                     }
                                 }
                             }
+                            if (!changeEntireDrawing) break;
                         }
                         finally
                         {
@@ -752,6 +753,7 @@ namespace TordeLor.FindReplaceObjects
                                     }
                                 }
                             }
+                            if (!changeEntireDrawing) break;
                         }
                         finally
                         {
@@ -846,6 +848,7 @@ namespace TordeLor.FindReplaceObjects
                                     }
                                 }
                             }
+                            if (!changeEntireDrawing) break;
                         }
                         finally
                         {
@@ -1096,6 +1099,7 @@ namespace TordeLor.FindReplaceObjects
                                     }
                                 }
                             }
+                            if (!changeEntireDrawing) break;
                         }
                         finally
                         {
