@@ -225,8 +225,13 @@ namespace TordeLor.GeoSticks
                 var profileViewNode = checkBox.DataContext as ProfileViewNode;
                 if (profileViewNode != null)
                 {
-                    // Use the same selection logic as clicking the text
-                    HandleProfileViewSelection(profileViewNode, Keyboard.Modifiers);
+                    // Use the same selection logic as clicking the text; unchecking a selected node toggles it off
+                    var modifiers = Keyboard.Modifiers;
+                    if (checkBox.IsChecked == false && _selectedNodes.Contains(profileViewNode))
+                    {
+                        modifiers |= ModifierKeys.Control;
+                    }
+                    HandleProfileViewSelection(profileViewNode, modifiers);
                 }
             }
         }
