@@ -188,16 +188,16 @@ namespace TordeLor.GeoSticks
     {
         try
         {
-            // Set before the background work starts so CanInsertPointsToDrawing reports false for
+            // Set before the work starts so CanInsertPointsToDrawing reports false for
             // the whole run; the finally block always clears it, even after an error.
             IsInsertingPoints = true;
             InsertionStatusMessage = "Inserting points...";
             WriteToConsole("=== Inserting Points to Drawing ===");
             
-            await Task.Run(() =>
+            ((Action)(() =>
             {
-                // The active document is read on the worker thread, so the run acts on whichever
-                // drawing is active when the task starts.
+                // The active document is read when the run starts, so the run acts on whichever
+                // drawing is active at that moment.
                 Autodesk.AutoCAD.ApplicationServices.Document doc = AcadApp.DocumentManager.MdiActiveDocument;
                 Autodesk.AutoCAD.DatabaseServices.Database db = doc.Database;
                 Autodesk.Civil.ApplicationServices.CivilDocument civilDoc = Autodesk.Civil.ApplicationServices.CivilApplication.ActiveDocument;
@@ -339,7 +339,7 @@ namespace TordeLor.GeoSticks
                 // "Inserted 4, Updated 3, Skipped 2, Errors 1".
                 InsertionStatusMessage = string.Format("Inserted {0}, Updated {1}, Skipped {2}, Errors {3}", 
                     insertedCount, updatedCount, skippedCount, errorCount);
-            });
+            }))();
         }
         catch (Exception ex)
         {
@@ -364,10 +364,11 @@ namespace TordeLor.GeoSticks
         string rawDescription,
         HashSet<uint> existingPointNumbers)
     {
+        Autodesk.AutoCAD.DatabaseServices.ObjectId pointId = Autodesk.AutoCAD.DatabaseServices.ObjectId.Null;
         try
         {
             // Create the COGO point with specific coordinates
-            Autodesk.AutoCAD.DatabaseServices.ObjectId pointId = civilDoc.CogoPoints.Add(location, true);
+            pointId = civilDoc.CogoPoints.Add(location, true);
             Autodesk.Civil.DatabaseServices.CogoPoint cogoPoint = tr.GetObject(pointId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite) as Autodesk.Civil.DatabaseServices.CogoPoint;
             
             if (cogoPoint != null)
@@ -396,6 +397,10 @@ namespace TordeLor.GeoSticks
         catch (Exception ex)
         {
             WriteErrorToConsole("Error creating COGO point: " + ex.Message, ex);
+            if (!pointId.IsNull)
+            {
+                tr.GetObject(pointId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite).Erase();
+            }
             return Autodesk.AutoCAD.DatabaseServices.ObjectId.Null;
         }
     }
@@ -756,10 +761,11 @@ namespace TordeLor.GeoSticks
               tr.AddNewlyCreatedDBObject(xrDepth, true);
               WriteToConsole("  Saved DepthPatterns");
               
+              int recordCount = subDictWrite.Count;
               tr.Commit();
-              // Count is read after commit from the still-open dictionary; after a full save it is
+              // Count is read before commit from the open dictionary; after a full save it is
               // 5.
-              WriteSuccessToConsole(string.Format("Column matching settings saved successfully ({0} records)", subDictWrite.Count));
+              WriteSuccessToConsole(string.Format("Column matching settings saved successfully ({0} records)", recordCount));
             }
             catch (Autodesk.AutoCAD.Runtime.Exception ex)
             {
