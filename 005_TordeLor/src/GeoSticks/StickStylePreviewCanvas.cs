@@ -78,6 +78,9 @@ namespace TordeLor.GeoSticks
                 UpdateLayout();
             };
             
+            // Re-render when the canvas size changes so the layout stays centred
+            SizeChanged += (s, e) => RenderPreview();
+            
             // Add loaded event to trigger initial render and add refresh button
             Loaded += (s, e) => {
                 RenderPreview();
@@ -382,7 +385,7 @@ namespace TordeLor.GeoSticks
             };
 
             // Position based on attachment point
-            var transform = new RotateTransform(textComp.Rotation);
+            var transform = new RotateTransform(-textComp.Rotation);
             // RenderTransformOrigin is left at its default of 0,0, so the text pivots about its
             // top-left corner, not about the attachment point.
             textBlock.RenderTransform = transform;
