@@ -56,9 +56,9 @@ namespace TordeLor
                             if (entobj.GetType() == typeof(Line))
                             {
                                 Line l = (Line)t.GetObject(obj, OpenMode.ForRead);
-                                lenght2d += l.Length;
+                                lenght2d += Math.Sqrt(l.Delta.X * l.Delta.X + l.Delta.Y * l.Delta.Y);
                                 // For a straight line the start-to-end distance is its true 3D
-                                // length, while Length is what feeds the 2D total.
+                                // length, while its XY extent is what feeds the 2D total.
                                 lenght3d += l.StartPoint.DistanceTo(l.EndPoint);
                                 count += 1;
                             }
@@ -74,9 +74,12 @@ namespace TordeLor
                             if (entobj.GetType() == typeof(Polyline3d))
                             {
                                 Polyline3d l = (Polyline3d)t.GetObject(obj, OpenMode.ForRead);
-                                lenght2d += l.Length;
+                                using (Curve flat = l.GetOrthoProjectedCurve(new Autodesk.AutoCAD.Geometry.Plane()))
+                                {
+                                    lenght2d += flat.GetDistanceAtParameter(flat.EndParam);
+                                }
                                 // The 3D length of a 3D polyline comes from C3Dcalc, while its
-                                // Length property supplies the 2D total.
+                                // projection onto the XY plane supplies the 2D total.
                                 lenght3d += C3Dcalc.Get3DPolylineLength(l);
                                 count += 1;
                             }

@@ -604,6 +604,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public override Point3d EndPoint { get { var p = PathPoints(); return p.Count == 0 ? Point3d.Origin : p[p.Count - 1]; } }
         public override double EndParam => Math.Max(0, PathPoints().Count - 1);
 
+        /// <summary>A copy with each vertex moved straight onto the plane.</summary>
+        public Curve GetOrthoProjectedCurve(Plane plane)
+        {
+            var n = plane.Normal.GetNormal();
+            var pts = (database == null ? pending : Vertices.Select(v => v.Position)).Select(p => p - n * (p - plane.Origin).DotProduct(n));
+            return new Polyline3d(PolyType, new Point3dCollection(pts.ToArray()), closed);
+        }
+
         public override double GetDistanceAtParameter(double param)
         {
             var p = PathPoints(); double d = 0; int i = 0;
