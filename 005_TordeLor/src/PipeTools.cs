@@ -68,10 +68,9 @@ namespace TordeLor
                         var obj = (PartsList)t.GetObject(network.PartsListId, OpenMode.ForRead);
                         if (!partslists.Contains(obj.Id)) partslists.Add(obj.Id);
                     }
-                    // The first selected pipe sets the reference network and parts list, so this
-                    // needs at least one pipe; a selection of structures alone leaves selPipes
-                    // empty and indexing it throws.
-                    var networkId = ((Part)t.GetObject(selPipes[0], OpenMode.ForRead)).NetworkId;
+                    // The first selected pipe sets the reference network and parts list; a
+                    // selection of structures alone uses the first selected structure instead.
+                    var networkId = ((Part)t.GetObject(selPipes.Count > 0 ? selPipes[0] : selStructures[0], OpenMode.ForRead)).NetworkId;
                     int pipecount = 0, structcount = 0;
                     ObjectId partsList = ((Network)t.GetObject(networkId, OpenMode.ForRead)).PartsListId;
                     foreach (var item in selPipes)
@@ -99,7 +98,7 @@ namespace TordeLor
                             structcount += 1;
                         }
                     }
-                    // Both family lists come from the parts list of the first pipe's network.
+                    // Both family lists come from the parts list of the reference network.
                     var partslist = (PartsList)t.GetObject(partsList, OpenMode.ForRead);
                     var PartIDs = partslist.GetPartFamilyIdsByDomain(DomainType.Pipe);
                     var StructID = partslist.GetPartFamilyIdsByDomain(DomainType.Structure);

@@ -430,7 +430,7 @@ namespace CYVOTOR.Tests
         }
 
         [Fact]
-        public void PipeParts_StopOnEscAndMixedPartsLists_AndFailWithNoPipe()
+        public void PipeParts_StopOnEscAndMixedPartsLists_AndTakeAStructuresPartsList()
         {
             Database db = Harness.OpenDrawing(PartsDrawing).Database;
             string line = Harness.Add(db, new Line(new Point3d(0, 0, 0), new Point3d(1, 0, 0)));
@@ -443,10 +443,10 @@ namespace CYVOTOR.Tests
             new PipeTools().SwapMultiplePipeParts();
             Assert.Contains("You must select only pipes and structures that use the same parts list", Harness.Output);
 
-            // A selection with no pipe (a structure and a line) has no first pipe to read.
+            // A selection with no pipe (a structure and a line) takes the structure's parts list.
             Harness.Answer(HandleOf(db, "S1") + " " + line, "");
-            Assert.Throws<ArgumentOutOfRangeException>(() => new PipeTools().SwapMultiplePipeParts());
-            Assert.DoesNotContain("Pipes\n", Harness.Output);
+            new PipeTools().SwapMultiplePipeParts();
+            Assert.Contains("  Structures\n  =====\nDescription: Concentric Cylindrical Structure", Harness.Output);
         }
     }
 }
