@@ -547,7 +547,8 @@ namespace TordeLor
                     tr.AddNewlyCreatedDBObject(rasterImage, true);
 
                     // Associate with raster def
-                    rasterDef.UpgradeOpen();
+                    if (!rasterDef.IsWriteEnabled)
+                        rasterDef.UpgradeOpen();
                     rasterImage.AssociateRasterDef(rasterDef);
                     rasterDef.UpdateEntities();
 
@@ -628,7 +629,8 @@ namespace TordeLor
             tr.AddNewlyCreatedDBObject(rasterDef, true);
 
             // Make sure the image is loaded
-            rasterDef.UpgradeOpen();
+            if (!rasterDef.IsWriteEnabled)
+                rasterDef.UpgradeOpen();
             if (!rasterDef.IsLoaded)
             {
                 rasterDef.Load();
