@@ -1073,7 +1073,7 @@ namespace TordeLor.SectionExporter
                 {
                     if (KeepProfileViewExaggeration)
                     {
-                        if (newpvexport.VerticalExag != 1)
+                        if (newpvexport.VerticalExag != 1 && !KeepProfileViewExaggeration)
                         {
                             TransformObjectsBetweenPoints(polyLinesToExport, 
                             new Point3d(Point3d.Origin.X, newpvexport.ElevationDatum, Point3d.Origin.Z),
