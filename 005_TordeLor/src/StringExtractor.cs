@@ -266,9 +266,10 @@ namespace TordeLor
                                     {
                                         foreach (ObjectId entityId in blockRecord)
                                         {
-                                            Entity entity = tr.GetObject(entityId, OpenMode.ForWrite) as Entity;
+                                            Entity entity = tr.GetObject(entityId, OpenMode.ForRead) as Entity;
                                             if (entity != null && entity.LayerId == layerId)
                                             {
+                                                entity.UpgradeOpen();
                                                 entity.Erase();
                                             }
                                         }
