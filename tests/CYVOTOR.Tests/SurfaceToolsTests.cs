@@ -288,20 +288,39 @@ namespace CYVOTOR.Tests
         }
 
         [Fact]
-        public void SurfaceGrader_ShowsTheDirectionsAtTheGradeAndItsVariation()
+        public void SurfaceGrader_ShowsTheDirectionsAtTheGradeAndItsVariation_AndClearsThem()
         {
             Document doc = Harness.NewDrawing();
             TinSurface slope = Surface(doc.Database, "Slope", (x, y) => x / 5);
             TransientManager.CurrentTransientManager.Shown.Clear();
-            Harness.Answer(slope.Handle.ToString(), "10", "", "", "50,50", "*cancel*");
+            // The default gradient is 10, as typed.
+            foreach (string gradient in new[] { "10", "" })
+            {
+                var answers = new ShownAtDirectionPrompt(slope.Handle.ToString(), gradient, "", "", "50,50", "*cancel*");
+                Autodesk.AutoCAD.EditorInput.Editor.Answers = answers;
 
-            new SurfaceGraderCommand().CreateGradeLine();
+                new SurfaceGraderCommand().CreateGradeLine();
 
-            var lines = TransientManager.CurrentTransientManager.Shown.OfType<TordeLor.Helpers.SelectableTransient>().Select(t => (Line)t._ent).ToList();
-            Assert.Equal(6, lines.Count);
-            Assert.All(lines, l => Assert.Equal(new Point3d(50, 50, 10), l.StartPoint));
-            var grades = lines.Select(l => Math.Round(l.Delta.Z / Math.Sqrt(l.Delta.X * l.Delta.X + l.Delta.Y * l.Delta.Y), 6)).OrderBy(g => g);
-            Assert.Equal(new[] { -0.12, -0.12, -0.1, -0.1, -0.08, -0.08 }, grades);
+                Assert.Equal(6, answers.Lines.Count);
+                Assert.All(answers.Lines, l => Assert.Equal(new Point3d(50, 50, 10), l.StartPoint));
+                var grades = answers.Lines.Select(l => Math.Round(l.Delta.Z / Math.Sqrt(l.Delta.X * l.Delta.X + l.Delta.Y * l.Delta.Y), 6)).OrderBy(g => g);
+                Assert.Equal(new[] { -0.12, -0.12, -0.1, -0.1, -0.08, -0.08 }, grades);
+                Assert.Empty(TransientManager.CurrentTransientManager.Shown);
+            }
+        }
+
+        /// <summary>Queued answers that keep the lines shown when the direction is asked for.</summary>
+        private class ShownAtDirectionPrompt : Autodesk.AutoCAD.EditorInput.IAnswerSource
+        {
+            private readonly Autodesk.AutoCAD.EditorInput.QueuedAnswers answers;
+            public System.Collections.Generic.List<Line> Lines = new System.Collections.Generic.List<Line>();
+            public ShownAtDirectionPrompt(params string[] answers) { this.answers = new Autodesk.AutoCAD.EditorInput.QueuedAnswers(answers); }
+            public string Next(string prompt)
+            {
+                if (prompt.Contains("leading direction"))
+                    Lines = TransientManager.CurrentTransientManager.Shown.OfType<TordeLor.Helpers.SelectableTransient>().Select(t => (Line)t._ent).ToList();
+                return answers.Next(prompt);
+            }
         }
 
         [Fact]

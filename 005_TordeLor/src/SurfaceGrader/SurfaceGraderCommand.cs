@@ -30,6 +30,7 @@ namespace TordeLor.SurfaceGrader
         public void Dispose()
         {
             ClearTransientGraphics();
+            ClearSelectableTransients();
         }
 
 
@@ -72,6 +73,10 @@ namespace TordeLor.SurfaceGrader
                 // The sign is flipped, so entering 10 stores -10 and a steeper downhill gradient
                 // becomes a more negative value.
                 grade = rdgrade.Value * -1;//invert these because higher value means steeper
+            }
+            else
+            {
+                grade *= -1;
             }
 
             PromptDoubleOptions pdvariation = new($"\nEnter the grade variation percentage (, default: {variation}): ");
@@ -143,7 +148,8 @@ namespace TordeLor.SurfaceGrader
                 if (result.Status == Autodesk.AutoCAD.EditorInput.PromptStatus.OK && result.StringResult != null)
                 {
                     // Test cast to Line
-                    Line temp = (Line)result.ObjectId.GetObject(OpenMode.ForRead);
+                    using Transaction tr = db.TransactionManager.StartTransaction();
+                    Line temp = (Line)tr.GetObject(result.ObjectId, OpenMode.ForRead);
                 }
             }
             finally
@@ -152,6 +158,7 @@ namespace TordeLor.SurfaceGrader
             }
 
             ClearTransientGraphics();
+            ClearSelectableTransients();
             tm.Dispose();
 
         }
@@ -221,6 +228,16 @@ namespace TordeLor.SurfaceGrader
                 }
                 _drawables.Clear();
             }
+        }
+
+        private void ClearSelectableTransients()
+        {
+            foreach (Helpers.SelectableTransient selTrans in _selTrans)
+            {
+                tm.EraseTransient(selTrans, new IntegerCollection());
+                selTrans.Dispose();
+            }
+            _selTrans.Clear();
         }
 
         private void HighlightPolyline(ObjectId polyId, Point3d curPt)
