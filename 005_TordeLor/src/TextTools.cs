@@ -211,10 +211,13 @@ namespace TordeLor
                             if (destinationLeader != null)
                             {
                                 Autodesk.AutoCAD.DatabaseServices.MText? destinationMTextFromLeader = destinationLeader.MText;
-                                // As with the source, the leader's MText is a separate object and
-                                // must be assigned back for the change to be stored.
-                                destinationMTextFromLeader.Contents = TextContent;
-                                destinationLeader.MText = destinationMTextFromLeader;
+                                if (destinationMTextFromLeader != null)
+                                {
+                                    // As with the source, the leader's MText is a separate object and
+                                    // must be assigned back for the change to be stored.
+                                    destinationMTextFromLeader.Contents = TextContent;
+                                    destinationLeader.MText = destinationMTextFromLeader;
+                                }
                             }
                         }
                     }
