@@ -898,7 +898,7 @@ namespace TordeLor.ThemeManager
                         // For point groups, the code set slot carries the point label style
                         // handle, as stored in SaveThemeToAllObjects.
                         ObjectId newLabelStyleId = this.ApplyThemeValidateCodeSetStyleId(db, objTheme);
-                        cogoPointGroup.PointLabelStyleId = newLabelStyleId; 
+                        if (newLabelStyleId != ObjectId.Null) { cogoPointGroup.PointLabelStyleId = newLabelStyleId; }
                     }
                 }
             }
@@ -1448,7 +1448,10 @@ namespace TordeLor.ThemeManager
             // The theme's record is removed from each object's extension dictionary. Objects
             // without an extension dictionary, or that cannot be opened, are skipped and return
             // false.
-            curDict.Remove(themeDictName);
+            if (curDict.Contains(themeDictName))
+            {
+                curDict.Remove(themeDictName);
+            }
 
             return true;
         }
@@ -1617,7 +1620,7 @@ namespace TordeLor.ThemeManager
                 objTheme.LayerOff = Convert.ToBoolean(typedValues[4].Value);
                 objTheme.LayerFrozen = Convert.ToBoolean(typedValues[5].Value);
                 objTheme.AutoRebuild = Convert.ToBoolean(typedValues[6].Value);
-                objTheme.CodeSetHandle = typedValues[7].Value.ToString();
+                objTheme.CodeSetHandle = typedValues[7].Value?.ToString();
                 return objTheme;
             }
             return new ObjectTheme(){};
@@ -1657,7 +1660,7 @@ namespace TordeLor.ThemeManager
             else
             {
                 // When not creating a new theme, this needs a selected theme.
-                themeName = SelectedTheme.ThemeName;
+                themeName = SelectedTheme?.ThemeName;
             }
 
             if (themeName == null)
@@ -2211,9 +2214,9 @@ namespace TordeLor.ThemeManager
                     // ACI flag set.
                     values[3] = new TypedValue((int)DxfCode.ExtendedDataAsciiString, "7");
                 }
-                values[4] = new TypedValue((int)DxfCode.ExtendedDataInteger16, objectTheme.LayerOff);
-                values[5] = new TypedValue((int)DxfCode.ExtendedDataInteger16, objectTheme.LayerFrozen);
-                values[6] = new TypedValue((int)DxfCode.ExtendedDataInteger16, objectTheme.AutoRebuild);
+                values[4] = new TypedValue((int)DxfCode.ExtendedDataInteger16, Convert.ToInt16(objectTheme.LayerOff));
+                values[5] = new TypedValue((int)DxfCode.ExtendedDataInteger16, Convert.ToInt16(objectTheme.LayerFrozen));
+                values[6] = new TypedValue((int)DxfCode.ExtendedDataInteger16, Convert.ToInt16(objectTheme.AutoRebuild));
                 values[7] = new TypedValue((int)DxfCode.ExtendedDataHandle, objectTheme.CodeSetHandle);
                 ResultBuffer resultBuffer = new ResultBuffer(values);
                 theme.Data = resultBuffer;
@@ -2263,9 +2266,9 @@ namespace TordeLor.ThemeManager
                     values[2] = new TypedValue((int)DxfCode.ExtendedDataInteger16, Convert.ToInt16(true));
                     values[3] = new TypedValue((int)DxfCode.ExtendedDataAsciiString, "7");
                 }
-                values[4] = new TypedValue((int)DxfCode.ExtendedDataInteger16, objectTheme.LayerOff);
-                values[5] = new TypedValue((int)DxfCode.ExtendedDataInteger16, objectTheme.LayerFrozen);
-                values[6] = new TypedValue((int)DxfCode.ExtendedDataInteger16, objectTheme.AutoRebuild);
+                values[4] = new TypedValue((int)DxfCode.ExtendedDataInteger16, Convert.ToInt16(objectTheme.LayerOff));
+                values[5] = new TypedValue((int)DxfCode.ExtendedDataInteger16, Convert.ToInt16(objectTheme.LayerFrozen));
+                values[6] = new TypedValue((int)DxfCode.ExtendedDataInteger16, Convert.ToInt16(objectTheme.AutoRebuild));
                 values[7] = new TypedValue((int)DxfCode.ExtendedDataHandle, objectTheme.CodeSetHandle);
                 ResultBuffer resultBuffer = new ResultBuffer(values);
                 theme.Data = resultBuffer;
