@@ -28,7 +28,7 @@ namespace TordeLor.XrefRenamer
 
         private void rightclickEditSelectedPaths_Click(object sender, RoutedEventArgs e)
         {
-            // Sets the chosen folder as the path of every reference that has a selected cell.
+            // Moves every reference that has a selected cell into the chosen folder.
             System.Windows.Forms.FolderBrowserDialog openWindow = new System.Windows.Forms.FolderBrowserDialog();
             openWindow.Description = "Choose a Valid Folder Path";
             if (openWindow.ShowDialog() == System.Windows.Forms.DialogResult.OK)
@@ -40,9 +40,9 @@ namespace TordeLor.XrefRenamer
                 foreach (DataGridCellInfo dgci in referenceList.SelectedCells)
                 {
                     DrawingReference drItem = (DrawingReference)dgci.Item;
-                    // This writes DrawingPath rather than DrawingPathNew, so the changed flag,
-                    // validity and pending status are not recomputed.
-                    drItem.DrawingPath = newPath;
+                    // This writes DrawingPathNew, so the changed flag,
+                    // validity and pending status are recomputed.
+                    drItem.DrawingPathNew = System.IO.Path.Combine(newPath, System.IO.Path.GetFileName(drItem.DrawingPath));
                 }
             }
         }
