@@ -38,9 +38,9 @@ namespace EvnoLix.XrefRenamer
             set
             {
                 readStatus = value;
-                // Raises "Status", not "ReadStatus", so bindings on ReadStatus itself are not told
+                // Raises "ReadStatus", so bindings on ReadStatus itself are told
                 // of the change.
-                OnPropertyChanged("Status");
+                OnPropertyChanged("ReadStatus");
             }
         }
         public bool IsSelected
