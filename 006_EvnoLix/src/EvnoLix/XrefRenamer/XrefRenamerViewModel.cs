@@ -458,7 +458,7 @@ namespace EvnoLix.XrefRenamer
                         {
                             // A failure only abandons the current host: no save happens for it,
                             // and the outer loop goes on to the next reference.
-                            statusMessage = "Failed to read xrefs - " + e.Message;
+                            StatusMessage = "Failed to read xrefs - " + e.Message;
                         }
                     }
                 }
@@ -495,7 +495,7 @@ namespace EvnoLix.XrefRenamer
                 }
                 catch (System.Exception e)
                 {
-                    statusMessage = "Failed to read xrefs - " + e.Message;
+                    StatusMessage = "Failed to read xrefs - " + e.Message;
                     return ReadStatus.Error;
                 }
 
@@ -536,7 +536,7 @@ namespace EvnoLix.XrefRenamer
                                         }
                                         // Otherwise the most recently added parent entry is
                                         // reused.
-                                        drawing = dwgsToEditXrefs.Last();
+                                        drawing = dwgsToEditXrefs.Count > 0 ? dwgsToEditXrefs.Last() : file;
                                     }
                                 }
                             }
