@@ -198,13 +198,14 @@ public class ToolsAcad
         try
         {
           Point3d previousPoint = new();
+          var hasPreviousPoint = false;
           // Consecutive vertex pairs become segments. A polyline with n vertices gives n-1
           // segments, or n if it is closed.
           foreach (ObjectId vertexId in polyLineObject)
           {
             var vertex = tr.GetObject(vertexId, OpenMode.ForRead) as PolylineVertex3d;
             var currentPoint = vertex.Position;
-            if (previousPoint != new Point3d())
+            if (hasPreviousPoint)
             {
               var tempSegment = new CYVOTOR_LineSegment3d();
               tempSegment.StartPoint = previousPoint;
@@ -216,6 +217,7 @@ public class ToolsAcad
             }
 
             previousPoint = currentPoint;
+            hasPreviousPoint = true;
           }
 
           // A closed polyline does not repeat its first vertex, so the closing leg from the last
@@ -339,8 +341,8 @@ public class ToolsAcad
     var pfor2dpline = new PromptSelectionOptions();
     pfor2dpline.MessageForAdding = "\n" + requesttext + ": ";
     PromptSelectionResult result = ed.GetSelection(pfor2dpline);
-    // Only Cancel returns null. Other non-OK statuses go on to read result.Value.
-    if (result.Status == PromptStatus.Cancel) return null;
+    // Any status other than OK returns null, so result.Value is only read after a selection.
+    if (result.Status != PromptStatus.OK) return null;
 
     {
       var ids = result.Value.GetObjectIds();
