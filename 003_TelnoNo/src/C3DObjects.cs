@@ -144,7 +144,7 @@ public class C3Dobjects
                         // cast fails, the Handle and Name reads below throw.
                         LabelGroup labelMinor = trans.GetObject(group.MinorContourLabelStyleId, OpenMode.ForRead) as LabelGroup;
                         LabelGroup labelMajor = trans.GetObject(group.MajorContourLabelStyleId, OpenMode.ForRead) as LabelGroup;
-                        SurfaceContourLabelGroupStatic groupData = new SurfaceContourLabelGroupStatic(group.ObjectId, group.Handle, group.StyleId, group.Handle, group.StyleName, layerRec.ObjectId, layerRec.Handle, layerRec.Name, layerRec.Color, layerRec.IsOff, layerRec.IsFrozen, false,
+                        SurfaceContourLabelGroupStatic groupData = new SurfaceContourLabelGroupStatic(group.ObjectId, group.Handle, group.StyleId, group.StyleId.Handle, group.StyleName, layerRec.ObjectId, layerRec.Handle, layerRec.Name, layerRec.Color, layerRec.IsOff, layerRec.IsFrozen, false,
                     group.MinorContourLabelStyleId, labelMinor.Handle, labelMinor.Name, group.MajorContourLabelStyleId, labelMajor.Handle, labelMajor.Name);
                         surfaceContourGroupData.Add(groupData);
                     }
