@@ -127,13 +127,14 @@ namespace DaldaVel
     public class Extensions : Autodesk.AutoCAD.Runtime.IExtensionApplication
     {
         /// <summary>
-        /// Assumes an active document exists at load time; with no open drawing, doc is null and
-        /// reading its Editor throws.
+        /// Attaches the surface menu; the message is written only when a document is open.
         /// </summary>
         public void Initialize()
         {
             TordeLor.SurfaceContextMenu.Attach();
             Autodesk.AutoCAD.ApplicationServices.Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            if (doc == null)
+                return;
             Autodesk.AutoCAD.EditorInput.Editor ed = doc.Editor;
             ed.WriteMessage("\nDaldaVel loaded.");
         }
