@@ -268,25 +268,21 @@ namespace DaldaVel
                 double comparevalue = mtextlistSorted[0].Location.Y;
                 int x2 = 1;
                 string stringtoadd = mtextlistSorted[0].Text;
-                // Rows are grouped by exact equality of Y. A cell that falls outside the expected
-                // column's tolerance is treated as following one empty column, so a non-breaking
-                // space fills the gap and the column index advances by two.
+                // Rows are grouped by exact equality of Y. Each column that a cell lies beyond gets
+                // a non-breaking space, and the cell goes in the column it falls under.
                 for (int x = 1; x < mtextlistSorted.Count; x++)
                 {
                     if (mtextlistSorted[x].Location.Y == comparevalue)
                     {
-                        if ((mtextlistSorted[x].Location.X - x_values[x2]) < offsetdis && (mtextlistSorted[x].Location.X - x_values[x2]) > (-1 * offsetdis))
-                        {
-                            stringtoadd = stringtoadd + "|" + mtextlistSorted[x].Text;
-                            x2++;
-                        }
-                        else
+                        while (x2 < numcol - 1 && (mtextlistSorted[x].Location.X - x_values[x2]) >= offsetdis)
                         {
                             // The non-breaking space keeps the skipped cell from being an empty
                             // field when the string is split.
-                            stringtoadd = stringtoadd + "|" + "\u00a0" + "|" + mtextlistSorted[x].Text;
-                            x2 = x2 + 2;
+                            stringtoadd = stringtoadd + "|" + "\u00a0";
+                            x2++;
                         }
+                        stringtoadd = stringtoadd + "|" + mtextlistSorted[x].Text;
+                        x2++;
                     }
                     else
                     {
@@ -337,12 +333,11 @@ namespace DaldaVel
                 //Rest of columns
                 for (int x = 2; x < datastring.Count; x++)
                 {
-                    // Each data line becomes a new row at the bottom. A line with more fields than
-                    // numcol indexes past the last column.
+                    // Each data line becomes a new row at the bottom, with at most numcol fields.
                     string[] stringlist = datastring[x].Split('|');
                     table.InsertRows(table.Rows.Count, rowheight, 1);
                     int rowcheck = table.Rows.Count - 1;
-                    for (int y = 0; y < stringlist.Length; y++)
+                    for (int y = 0; y < stringlist.Length && y < numcol; y++)
                     {
                         Cell cell2 = table.Cells[rowcheck, y];
                         cell2.Value = stringlist[y];
