@@ -296,8 +296,9 @@ namespace TordeLor.GeoSticks
                             // All six records are committed together, so a failure partway through
                             // aborts the whole write and the earlier definition is removed only if
                             // the new one is saved as well.
+                            int recordCount = dict.Count;
                             tr.Commit();
-                            WriteSuccessToConsole($"? Point table definition saved to XData ({dict.Count} records)");
+                            WriteSuccessToConsole($"? Point table definition saved to XData ({recordCount} records)");
                         }
                         catch (System.Exception ex)
                         {

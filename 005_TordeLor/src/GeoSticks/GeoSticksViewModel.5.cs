@@ -605,8 +605,9 @@ namespace TordeLor.GeoSticks
                             
                             // Nothing is written until this commit; the catch below handles only
                             // AutoCAD runtime exceptions and aborts the transaction.
+                            int recordCount = subDict.Count;
                             tr.Commit();
-                            WriteSuccessToConsole($"StickStyler settings saved successfully ({subDict.Count} records)");
+                            WriteSuccessToConsole($"StickStyler settings saved successfully ({recordCount} records)");
                         }
                         catch (Autodesk.AutoCAD.Runtime.Exception ex)
                         {
