@@ -475,7 +475,7 @@ namespace TordeLor.GeoSticks
             grid.Children.Add(label);
 
             // Apply rotation
-            var transform = new RotateTransform(blockComp.Rotation);
+            var transform = new RotateTransform(-blockComp.Rotation);
             grid.RenderTransform = transform;
             // The 0.5, 0.5 origin rotates the block about its centre, which is also its insertion
             // point.
