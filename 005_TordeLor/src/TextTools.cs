@@ -86,6 +86,8 @@ namespace TordeLor
                             // The leader returns its MText as a separate object, so edits made to
                             // it do not reach the leader until it is assigned back below.
                             Autodesk.AutoCAD.DatabaseServices.MText ml1 = leader.MText;
+                            // A leader whose content is a block or none has no MText to clean.
+                            if (ml1 == null) continue;
 
                             Autodesk.AutoCAD.DatabaseServices.TextEditor editor = Autodesk.AutoCAD.DatabaseServices.TextEditor.CreateTextEditor(ml1);
                             if (editor == null)
