@@ -478,7 +478,14 @@ namespace TordeLor
                 }
                 else if ((segment.faceGrade1 > gradientThreshold && segment.faceGrade2 > gradientThreshold) || (segment.faceGrade1 < gradientThreshold && segment.faceGrade2 < gradientThreshold))
                 {
-                    segment.Category = SegmentCategory.Valley;
+                    if (segment.MidPoint.Z > (segment.centroidZ1 + segment.centroidZ2) / 2) //the edge sits above both faces, then it's a ridge
+                    {
+                        segment.Category = SegmentCategory.Ridge;
+                    }
+                    else
+                    {
+                        segment.Category = SegmentCategory.Valley;
+                    }
                 }
 
                 // This below will check the grade difference and the centroid elevation to determine if it's a top or toe:
