@@ -2067,11 +2067,11 @@ namespace TordeLor.ThemeManager
             {
                 foreach(C3DObjectStatic l in Labels)
                 {
-                    // Labels and tables store no layer colour, so their record gets ACI 7.
                     ObjectTheme objectTheme = new ObjectTheme()
                     {
                         StyleHandle = l.StyleHandle.ToString(),
                         LayerHandle = l.LayerHandle.ToString(),
+                        LayerColor = l.LayerColor,
                         LayerOff = l.LayerOff,
                         LayerFrozen = l.LayerFrozen,
                         AutoRebuild = false
@@ -2084,6 +2084,7 @@ namespace TordeLor.ThemeManager
                     {
                         StyleHandle = labelContour.MinorContourStyleHandle.ToString(),
                         LayerHandle = labelContour.LayerHandle.ToString(),
+                        LayerColor = labelContour.LayerColor,
                         LayerOff = labelContour.LayerOff,
                         LayerFrozen = labelContour.LayerFrozen,
                         AutoRebuild = false,
@@ -2100,6 +2101,7 @@ namespace TordeLor.ThemeManager
                     {
                         StyleHandle = l.StyleHandle.ToString(),
                         LayerHandle = l.LayerHandle.ToString(),
+                        LayerColor = l.LayerColor,
                         LayerOff = l.LayerOff,
                         LayerFrozen = l.LayerFrozen,
                         AutoRebuild = false
@@ -2112,6 +2114,7 @@ namespace TordeLor.ThemeManager
                     {
                         StyleHandle = table.StyleHandle.ToString(),
                         LayerHandle = table.LayerHandle.ToString(),
+                        LayerColor = table.LayerColor,
                         LayerOff = table.LayerOff,
                         LayerFrozen = table.LayerFrozen,
                         AutoRebuild = false
