@@ -2057,7 +2057,7 @@ namespace DaldaVel.ThemeManager
                 objectTheme.AutoRebuild = Convert.ToBoolean(typeValues[6].Value);
 
                 // Try for codeset style Id
-                objectTheme.CodeSetHandle = typeValues[7].Value.ToString();
+                objectTheme.CodeSetHandle = typeValues[7].Value?.ToString();
 
                 return objectTheme;
             }
@@ -2139,7 +2139,7 @@ namespace DaldaVel.ThemeManager
             }
             else
             {
-                themeName = SelectedTheme.ThemeName;
+                themeName = SelectedTheme?.ThemeName;
             }
             if (themeName == null)
             {
@@ -2542,11 +2542,11 @@ namespace DaldaVel.ThemeManager
                     data[3] = new TypedValue((int)1000, "7");
                 }
 
-                data[4] = new TypedValue((int)1070, objectTheme.LayerOff);  // false = ON (visible) = default
+                data[4] = new TypedValue((int)1070, Convert.ToInt16(objectTheme.LayerOff));  // false = ON (visible) = default
 
-                data[5] = new TypedValue((int)1070, objectTheme.LayerFrozen);  // false = THAW (unfrozen) = default
+                data[5] = new TypedValue((int)1070, Convert.ToInt16(objectTheme.LayerFrozen));  // false = THAW (unfrozen) = default
 
-                data[6] = new TypedValue((int)1070, objectTheme.AutoRebuild);  // for corridors and surfaces
+                data[6] = new TypedValue((int)1070, Convert.ToInt16(objectTheme.AutoRebuild));  // for corridors and surfaces
 
                 data[7] = new TypedValue((int)1005, objectTheme.CodeSetHandle);
 
@@ -2600,11 +2600,11 @@ namespace DaldaVel.ThemeManager
                     data[3] = new TypedValue((int)1000, "7");
                 }
 
-                data[4] = new TypedValue((int)1070, objectTheme.LayerOff);  // false = ON (visible) = default
+                data[4] = new TypedValue((int)1070, Convert.ToInt16(objectTheme.LayerOff));  // false = ON (visible) = default
 
-                data[5] = new TypedValue((int)1070, objectTheme.LayerFrozen);  // false = THAW (unfrozen) = default
+                data[5] = new TypedValue((int)1070, Convert.ToInt16(objectTheme.LayerFrozen));  // false = THAW (unfrozen) = default
 
-                data[6] = new TypedValue((int)1070, objectTheme.AutoRebuild);  // for corridors and surfaces
+                data[6] = new TypedValue((int)1070, Convert.ToInt16(objectTheme.AutoRebuild));  // for corridors and surfaces
 
                 data[7] = new TypedValue((int)1005, objectTheme.CodeSetHandle);
 
