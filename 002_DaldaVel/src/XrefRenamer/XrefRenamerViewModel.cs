@@ -649,7 +649,7 @@ namespace DaldaVel.XrefRenamer
                                             // index k - 1. This is why (i - h) - 1 is used.
                                             dwgsToEditXrefs.Add(new DrawingFile(xrefsList[(i - h) - 1].ReferenceName, xrefsList[(i - h) - 1].DrawingPath, true, true));
                                         }
-                                        fileWithXref = dwgsToEditXrefs.Last();
+                                        fileWithXref = dwgsToEditXrefs.Count > 0 ? dwgsToEditXrefs.Last() : file;
                                     }
                                 }
                             }
