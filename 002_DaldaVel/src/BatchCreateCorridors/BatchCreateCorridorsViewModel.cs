@@ -180,6 +180,7 @@ namespace DaldaVel.BatchCreateCorridors
                 if (item.CorridorCodeSetStyle == null) { continue; }
                 // The surface style is required even for rows that do not create a surface.
                 if (item.CorridorSurfaceStyle == null) { continue; }
+                if (item.CorridorSurfaceTarget == null) { continue; }
 
                 item.CorridorLayer = C3Dsettings.GetCorridorLayerFormat(item.CorridorName);
                 ObjectId newLayer = AcadTools.CreateLayer(item.CorridorLayer, (Int16)7);
@@ -189,10 +190,11 @@ namespace DaldaVel.BatchCreateCorridors
                 ObjectIdCollection targetIds = new ObjectIdCollection();
                 targetIds.Add(item.CorridorSurfaceTarget.ObjectId);
 
-                // The lock is released after the transaction block on the normal path; an
-                // exception other than the AutoCAD runtime one leaves the loop before that
-                // happens.
+                // The lock is released after the transaction block, also when an exception other
+                // than the AutoCAD runtime one leaves the loop.
                 Autodesk.AutoCAD.ApplicationServices.DocumentLock documentLock = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.LockDocument();
+                try
+                {
                 using (Transaction tr = database.TransactionManager.StartTransaction())
                 {
                     try
@@ -255,7 +257,11 @@ namespace DaldaVel.BatchCreateCorridors
                     }
                     catch (Autodesk.AutoCAD.Runtime.Exception ex) { ed.WriteMessage("\n Exception message :" + ex.Message); }
                 }
-                documentLock.Dispose();
+                }
+                finally
+                {
+                    documentLock.Dispose();
+                }
             }
             // The count includes only committed rows; skipped and failed rows are not reported
             // separately.
@@ -341,9 +347,9 @@ namespace DaldaVel.BatchCreateCorridors
                                                                 "<UseCorridorName>", "Top", "P2",
                                                                 surfaceStyles[0]);
 
-                // Inserts below the selected row unless the first row is selected. With the last
-                // row selected, the index equals Count, which Insert accepts as an append.
-                if (SelectedIndex <= NewCorridors.Count && selectedIndex != 0) { NewCorridors.Insert(SelectedIndex + 1, newCorridor); }
+                // Inserts below the selected row unless the first row or no row is selected. With
+                // the last row selected, SelectedIndex + 1 equals Count, which Insert accepts as an append.
+                if (SelectedIndex < NewCorridors.Count && selectedIndex > 0) { NewCorridors.Insert(SelectedIndex + 1, newCorridor); }
                 else { NewCorridors.Add(newCorridor); }
             }
         }
