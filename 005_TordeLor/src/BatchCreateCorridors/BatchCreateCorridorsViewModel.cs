@@ -257,13 +257,15 @@ namespace TordeLor.BatchCreateCorridors
                 nc.CorridorLayer = C3Dsettings.GetCorridorLayerFormat(nc.CorridorName);
                 // The layer is created before the transaction starts, so it stays in the drawing
                 // even if the corridor later fails.
-                AcadTools.CreateLayer(nc.CorridorLayer, 7);
+                ObjectId newLayer = AcadTools.CreateLayer(nc.CorridorLayer, 7);
 
                 // Corridor Surface Target
                 ObjectIdCollection surfaceTargetObjectIds = new ObjectIdCollection();
                 surfaceTargetObjectIds.Add(nc.CorridorSurfaceTarget.ObjectId);
 
                 Autodesk.AutoCAD.ApplicationServices.DocumentLock docLock = Application.DocumentManager.MdiActiveDocument.LockDocument();
+                try
+                {
                 using (Transaction trans = db.TransactionManager.StartTransaction())
                 {
                     try
@@ -284,6 +286,9 @@ namespace TordeLor.BatchCreateCorridors
                         // Every surface-type target in the assembly gets the same single ground
                         // surface, including any that had other surfaces.
                         Corridor corridor = (Corridor)trans.GetObject(corrID, OpenMode.ForWrite);
+                        corridor.StyleId = nc.CorridorStyle.ObjectId;
+                        corridor.CodeSetStyleId = nc.CorridorCodeSetStyle.ObjectId;
+                        corridor.LayerId = newLayer;
 
                         // Set Corridor Target
                         SubassemblyTargetInfoCollection targets = corridor.GetTargets();
@@ -324,7 +329,7 @@ namespace TordeLor.BatchCreateCorridors
                             }
 
                             // Add Corridor Surface Define Points
-                            string[] pointcodesstring = nc.CorridorSurfaceDefineStrings.ToString().Split(',');
+                            string[] pointcodesstring = nc.CorridorSurfaceDefineStrings.ToString().Split(',').Select(s => s.Trim()).ToArray();
                             foreach (string pointcode in pointcodesstring)
                             {
                                 if (IsPointCodesValid(pointcode, nc.CorridorAssembly))
@@ -348,7 +353,11 @@ namespace TordeLor.BatchCreateCorridors
                         ed.WriteMessage("\n Exception message :" + ex.Message);
                     }
                 }
-                docLock.Dispose();
+                }
+                finally
+                {
+                    docLock.Dispose();
+                }
             }
             // The row list is reset even when some rows were skipped or failed, so their input is
             // lost.
