@@ -355,6 +355,11 @@ namespace TordeLor.CalcStageStorage
                 // Both generated names are made unique first, so repeated runs with the same
                 // StageStorageName do not collide with surfaces already in the drawing.
                 this.BasinVolumeSurface = CreateVolumeSurface(basinvolsurfacename, this.BasinSurface.ObjectId, this.BasinWaterSurface, surfaceEltableStyleId, this.storageIntervals, this.BasinElevation);
+                if (this.BasinVolumeSurface.IsNull)
+                {
+                    this.StatusMessage = "Failed to create volume surface";
+                    return;
+                }
 
                 // The legend command is queued to run after this command returns, so its table
                 // does not exist yet when this method finishes. The user has to fetch the data in
@@ -538,6 +543,7 @@ namespace TordeLor.CalcStageStorage
             ObjectId legendId = (ObjectId)objIds[listCount];
 
             List<StorageCalc> calcs = new List<StorageCalc>();
+            bool readSucceeded = false;
 
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
@@ -612,6 +618,7 @@ namespace TordeLor.CalcStageStorage
                         Entity toDelete2 = tr.GetObject(this.basinVolumeSurface, OpenMode.ForWrite) as Entity;
                         toDelete2.Erase();
                     }
+                    readSucceeded = true;
                 }
                 catch (System.Exception ex)
                 {
@@ -622,6 +629,7 @@ namespace TordeLor.CalcStageStorage
                 tr.Commit();
             }
             docLock.Dispose();
+            if (!readSucceeded) return;
             StatusMessage = "Place table or copy results to clipboard for excel. Select another polyline to generate another stage storage.";
             this.Step5TableDataNeeded = false;
             this.Step5TableDataAquired = true;
@@ -824,6 +832,7 @@ namespace TordeLor.CalcStageStorage
                 }
                 catch (System.Exception ex)
                 {
+                    volSurfId = ObjectId.Null;
                     ed.WriteMessage("Import failed: {0}", ex.Message);
                 }
                 tr.Commit();
