@@ -348,6 +348,19 @@ namespace CYVOTOR.Tests
             Assert.Equal(new[] { "Road", "Road_1", "Road_2" }, ModelSpace<Alignment>(db).Select(a => a.Name));
         }
 
+        [Fact]
+        public void BatchAlignments_TakeADefaultStyleSetAfterThePaletteOpened()
+        {
+            Database db = Harness.NewDrawing().Database;
+            var viewModel = new BatchCreateAlignmentsViewModel();
+            AddDefaultStyles(db);
+            Harness.Answer(Harness.Add(db, Polyline(0, 0, 100, 0)), "");
+
+            viewModel.GetFeaturesForConverting();
+
+            Assert.Equal("Standard", viewModel.NewAligments.Single().AlignmentStyle.Name);
+        }
+
         // ---- corridors ----
 
         [Fact]
@@ -359,12 +372,16 @@ namespace CYVOTOR.Tests
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
                 Profile.CreateByLayout("Road FG", road, db.Clayer, CivilApplication.ActiveDocument.Styles.ProfileStyles["Standard"], ObjectId.Null);
+                CivilApplication.ActiveDocument.Styles.CorridorStyles.Add("Highway");
+                CivilApplication.ActiveDocument.Styles.CodeSetStyles.Add("Highway");
                 tr.Commit();
             }
 
             var viewModel = new BatchCreateCorridorsViewModel();
             NewCorridor row = viewModel.NewCorridors.Single();
             row.CorridorAssembly = viewModel.Assemblies.Single(a => a.Name == "Road Assembly");
+            row.CorridorStyle = viewModel.CorridorStyles.Single(s => s.Name == "Highway");
+            row.CorridorCodeSetStyle = viewModel.CodeSetStyles.Single(s => s.Name == "Highway");
             row.CorridorNeedsSurface = true;
             viewModel.CreateMultipleCorridors();
 
@@ -373,6 +390,10 @@ namespace CYVOTOR.Tests
             Assert.Equal("NewCorridor_1", corridor.Name);
             Assert.Equal(road, corridor.Baselines[0].AlignmentId);
             Assert.Equal(row.CorridorAssembly.ObjectId, corridor.Baselines[0].BaselineRegions[0].AssemblyId);
+            // The chosen styles, and the row's own layer.
+            Assert.Equal(row.CorridorStyle.ObjectId, corridor.StyleId);
+            Assert.Equal(row.CorridorCodeSetStyle.ObjectId, corridor.CodeSetStyleId);
+            Assert.Equal(row.CorridorLayer, corridor.Layer);
             Assert.Equal(new[] { ground }, corridor.GetTargets().Single().TargetIds.Cast<ObjectId>());
             CorridorSurface surface = corridor.CorridorSurfaces.Single();
             Assert.Equal("NewCorridor_1", surface.Name);

@@ -322,6 +322,18 @@ namespace CYVOTOR.Tests
         }
 
         [Fact]
+        public void FindReplace_APickedPipe_IsRenamedOnce_InADrawingWithTwoNetworks()
+        {
+            Database db = Harness.OpenDrawing("assemblies-pipes.json").Database;
+            Pipe p1 = ModelSpace<Pipe>(db).Single(p => p.Name == "P1");
+
+            int renamed = new FindReplaceViewModel().FindAndReplacePipe("1", "11", false, new ObjectIdCollection { p1.ObjectId }, "", "");
+
+            Assert.Equal(1, renamed);
+            Assert.Equal("P11", Get<Pipe>(p1.ObjectId).Name);
+        }
+
+        [Fact]
         public void FindReplace_EscAtThePick_FallsBackToTheWholeDrawing_AndABadStartNumberRenamesNothing()
         {
             var d = NamesDrawing();
