@@ -64,11 +64,15 @@ namespace CYVOTOR.Tests
         }
 
         [Fact]
-        public void StageStorage_RefusesAMissingSurface_AndAnIntervalOutOfRange()
+        public void StageStorage_RefusesAMissingSurface_AnIntervalOutOfRange_AndAMissingLegendTable()
         {
             Document doc = Harness.NewDrawing();
             var (basin, square) = Basin(doc.Database);
             var vm = new CalcStageStorageViewModel();
+
+            vm.GetElevationTableData();
+            Assert.StartsWith("No Elevation Legend Table found", vm.StatusMessage);
+            Assert.False(vm.Step5TableDataAquired);
 
             Harness.Answer("*cancel*");
             vm.PickBasinSurfaceFromModel();

@@ -226,12 +226,18 @@ namespace CYVOTOR.Tests
         }
 
         [Fact]
-        public void DetectBasin_StopsWhenThePointIsEscaped()
+        public void DetectBasin_StopsWhenThePointOrSurfaceIsEscaped_OrNoBearingFalls()
         {
             Document doc = Harness.NewDrawing();
-            Surface(doc.Database, "Basin", (x, y) => x);
+            // A bowl centred on (50, 50): within 20 of the centre every bearing keeps rising.
+            TinSurface bowl = Surface(doc.Database, "Basin", (x, y) => (x - 50) * (x - 50) + (y - 50) * (y - 50));
             Harness.Answer("*cancel*");
+            new SurfaceTools().DetectBasin();
 
+            Harness.Answer("50,50", "20", "*cancel*");
+            new SurfaceTools().DetectBasin();
+
+            Harness.Answer("50,50", "20", bowl.Handle.ToString());
             new SurfaceTools().DetectBasin();
 
             Assert.Empty(ModelSpace<Polyline>(doc.Database));

@@ -113,6 +113,23 @@ namespace CYVOTOR.Tests
         }
 
         [Fact]
+        public void DeleteTheme_SkipsAnObjectThatHasOnlyAnotherThemesRecord()
+        {
+            NewRoadDrawing();
+            ThemeManagerViewModel vm = SaveNewTheme("Plan");
+            Alignment.Create(CivilApplication.ActiveDocument, "Ramp", ObjectId.Null, layerA, styleA, ObjectId.Null);
+            vm.NewThemeClick();
+            vm.NewThemeName = "Profile";
+            vm.NewTheme();
+
+            vm.SelectedTheme = System.Linq.Enumerable.First(vm.Themes, t => t.ThemeName == "Plan");
+            vm.DeleteTheme();
+
+            Assert.Equal("Theme Plan deleted", vm.StatusMessage);
+            Assert.Equal("Profile", Assert.Single(vm.Themes).ThemeName);
+        }
+
+        [Fact]
         public void ThemeActions_RefuseWithoutAThemeABlankNameOrATakenName()
         {
             NewRoadDrawing();
@@ -122,6 +139,8 @@ namespace CYVOTOR.Tests
             Assert.Equal("Theme does not exist yet, please save it first", vm.StatusMessage);
             vm.DeleteTheme();
             Assert.Equal("Theme does not exist yet, nothing deleted", vm.StatusMessage);
+            vm.SaveTheme();
+            Assert.Equal("Theme Name can not be blank", vm.StatusMessage);
             vm.NewThemeClick();
             vm.NewTheme();
             Assert.Equal("Theme Name can not be blank", vm.StatusMessage);
