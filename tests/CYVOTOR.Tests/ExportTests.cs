@@ -294,6 +294,52 @@ namespace CYVOTOR.Tests
         }
 
         [Fact]
+        public void FinalExporter_ReplacesATextFieldByItsValue()
+        {
+            Database db = Harness.NewDrawing().Database;
+            var layer = new LayerTableRecord { Name = "Kerbs" };
+            using (Transaction tr = db.TransactionManager.StartTransaction())
+            {
+                ((LayerTable)tr.GetObject(db.LayerTableId, OpenMode.ForWrite)).Add(layer);
+                tr.AddNewlyCreatedDBObject(layer, true);
+                tr.Commit();
+            }
+            var text = new DBText { TextString = "Name: %<\\AcObjProp Object(%<\\_ObjId " + layer.Handle.Value + ">%).Name>%" };
+            Harness.Add(db, text);
+
+            FieldConverter.ConvertAllFields(db);
+
+            Assert.Equal("Name: Kerbs", ModelSpace<DBText>(db).Single().TextString);
+        }
+
+        [Fact]
+        public void FinalExporter_CopiesSameNamedImagesOfTwoDrawingsUnderTwoNames()
+        {
+            string a = NewFolder(), b = NewFolder(), export = NewFolder();
+            File.WriteAllText(Path.Combine(a, "logo.png"), "a");
+            File.WriteAllText(Path.Combine(b, "logo.png"), "b");
+            File.SetLastWriteTime(Path.Combine(a, "logo.png"), System.DateTime.Now.AddHours(-1));
+            var copier = new ImageFileCopier(export);
+
+            foreach (string folder in new[] { a, b })
+                using (var db = new Database(true, true))
+                {
+                    using (Transaction tr = db.TransactionManager.StartTransaction())
+                    {
+                        var images = (DBDictionary)tr.GetObject(RasterImageDef.CreateImageDictionary(db), OpenMode.ForWrite);
+                        var def = new RasterImageDef { SourceFileName = Path.Combine(folder, "logo.png") };
+                        images.SetAt("logo", def);
+                        tr.AddNewlyCreatedDBObject(def, true);
+                        tr.Commit();
+                    }
+                    copier.DiscoverAndCopyImages(db, folder);
+                }
+
+            Assert.Equal("a", File.ReadAllText(Path.Combine(export, "logo.png")));
+            Assert.Equal("b", File.ReadAllText(Path.Combine(export, "logo_2.png")));
+        }
+
+        [Fact]
         public void ExportLayouts_WritesEachLayoutOfTheOpenDrawingBesideItAndKeepsTheDrawing()
         {
             Harness.NewDrawing();

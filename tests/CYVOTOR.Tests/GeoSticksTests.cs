@@ -331,6 +331,10 @@ namespace CYVOTOR.Tests
         public async Task Settings_ReloadVerifyAndResetTheStateKeptInTheDrawing()
         {
             Document doc = Harness.NewDrawing();
+            GeoSticksViewModel fresh = New();
+            fresh.VerifyXDataPersistenceCommand.Execute(null);
+            Assert.Contains("ERROR: Master XData dictionary not found!", fresh.ConsoleOutput);
+
             await Confirmed();
             string drawing = Path.Combine(Path.GetTempPath(), "GeoSticksSettings.json");
             doc.Database.SaveAs(drawing, DwgVersion.Current);

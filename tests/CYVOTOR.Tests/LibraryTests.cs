@@ -32,6 +32,26 @@ namespace CYVOTOR.Tests
         }
 
         [Fact]
+        public void WithNoDrawingOpen_AHiddenPaletteReportsItsClose_AndTheExtensionStarts()
+        {
+            Harness.NewDrawing();
+            var palette = new LanleLin.PaletteSetWithCloseEvent("T");
+            bool closed = false;
+            palette.PaletteSetClosed += (s, e) => closed = true;
+            palette.Visible = true;
+            Application.DocumentManager.CloseAll();
+
+            palette.Visible = false;
+            Application.RaiseIdle();
+            new DaldaVel.Extensions().Initialize();
+            // Initialize attached a second surface menu; the one attached at load stays.
+            TordeLor.SurfaceContextMenu.Detach();
+            Harness.NewDrawing();
+
+            Assert.True(closed);
+        }
+
+        [Fact]
         public void PickSurface_ReturnsThePickedTinSurface()
         {
             Document doc = Harness.NewDrawing();
