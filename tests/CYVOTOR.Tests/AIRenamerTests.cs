@@ -114,6 +114,19 @@ namespace CYVOTOR.Tests
         }
 
         [Fact]
+        public void StartNewSession_ReloadsTheLists_WithNamesChangedInTheDrawing()
+        {
+            Drawing();
+            var vm = new AIRenamerViewModel();
+            var surface = (Autodesk.Civil.DatabaseServices.Entity)new ObjectId(new IntPtr(long.Parse(vm.Surfaces[0].ObjectId.Trim('(', ')')))).Open(OpenMode.ForWrite);
+            surface.Name = "EG-existing";
+
+            vm.StartNewSessionCommand.Execute(null);
+
+            Assert.Equal(new[] { "EG-existing" }, vm.Surfaces.Select(s => s.Name));
+        }
+
+        [Fact]
         public void Settings_KeyIsStoredEncrypted_AndTheConventionFileShapesTheTestCall()
         {
             string file = Path.GetTempFileName();

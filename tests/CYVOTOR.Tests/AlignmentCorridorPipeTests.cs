@@ -236,6 +236,28 @@ namespace CYVOTOR.Tests
         }
 
         [Fact]
+        public void Relationship_KeepsDecimalCommasWhole_UnderAGermanCulture()
+        {
+            Database db = Harness.NewDrawing().Database;
+            ObjectId main = AddAlignment(db, "Main", 0, 0, 100, 0);
+            ObjectId side = AddAlignment(db, "Side", 0, 2.5, 100, 2.5);
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                Harness.Answer(main.Handle.ToString(), side.Handle.ToString(), "50", "200,0");
+                new AlignmentTools().AlignmentHorizontalRelationship();
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+
+            Table table = ModelSpace<Table>(db).Single();
+            Assert.Equal(new[] { "50", "50", "2,5" }, Enumerable.Range(0, 3).Select(c => table.Cells[3, c].Value));
+        }
+
+        [Fact]
         public void Relationship_ReportsAlignmentsWithNoOffset_AndStopsOnEsc()
         {
             Database db = Harness.NewDrawing().Database;

@@ -33,8 +33,10 @@ namespace CYVOTOR.Tests
             Document doc = Harness.NewDrawing();
             var text = new MText { Contents = "{\\fArial|b1;Road} \\C1;edge" };
             var leader = new MLeader { MText = new MText { Contents = "{\\H2x;Pipe}" } };
-            string t = Harness.Add(doc.Database, text), l = Harness.Add(doc.Database, leader);
-            Harness.Answer(t + " " + l, "");
+            // A leader whose content is a block has no text and is passed over.
+            var blockLeader = new MLeader { ContentType = ContentType.BlockContent, MText = null };
+            string t = Harness.Add(doc.Database, text), l = Harness.Add(doc.Database, leader), b = Harness.Add(doc.Database, blockLeader);
+            Harness.Answer(t + " " + b + " " + l, "");
 
             new TextTools().RemoveMTextFormatting();
 
@@ -50,7 +52,10 @@ namespace CYVOTOR.Tests
             var target = new MText { Contents = "old" };
             var leader = new MLeader { MText = new MText { Contents = "old" } };
             var line = new Line(new Point3d(1, 1, 0), new Point3d(2, 2, 0));
-            Harness.Answer(Harness.Add(doc.Database, source), Harness.Add(doc.Database, line), Harness.Add(doc.Database, target), Harness.Add(doc.Database, leader), "");
+            // A leader whose content is a block has no text to receive the copy and is passed over.
+            var blockLeader = new MLeader { ContentType = ContentType.BlockContent, MText = null };
+            Harness.Answer(Harness.Add(doc.Database, source), Harness.Add(doc.Database, line), Harness.Add(doc.Database, blockLeader),
+                Harness.Add(doc.Database, target), Harness.Add(doc.Database, leader), "");
 
             new TextTools().CopyTextToAnotherText();
 
@@ -133,6 +138,27 @@ namespace CYVOTOR.Tests
             Harness.Answer(merged.Handle.ToString(), "");
             new GeometryTools().MergePolygons();
             Assert.Equal(merged.ObjectId, Assert.Single(ModelSpace<Polyline3d>(doc.Database)).ObjectId);
+        }
+
+        [Fact]
+        public void MergePolygons_KeepsTheLegFromAVertexAtTheOrigin_AndReportsAnEmptySelection()
+        {
+            Document doc = Harness.NewDrawing();
+            Polyline3d left = Polyline3d(new Point3d(0, 0, 0), new Point3d(10, 0, 0), new Point3d(10, 10, 0), new Point3d(0, 10, 0));
+            left.Closed = true;
+            Polyline3d right = Polyline3d(new Point3d(10, 0, 0), new Point3d(20, 0, 0), new Point3d(20, 10, 0), new Point3d(10, 10, 0));
+            right.Closed = true;
+            Harness.Answer(Harness.Add(doc.Database, left) + " " + Harness.Add(doc.Database, right), "");
+
+            new GeometryTools().MergePolygons();
+
+            Polyline3d merged = Assert.Single(ModelSpace<Polyline3d>(doc.Database));
+            Assert.Equal(60, C3Dcalc.Get3DPolylineLength(merged), 6);
+
+            // Enter with nothing picked selects nothing and the command says so.
+            Harness.Answer("");
+            new GeometryTools().MergePolygons();
+            Assert.Contains("No polylines selected", Harness.Output);
         }
 
         [Fact]
