@@ -19,7 +19,7 @@ using TableStyle = Autodesk.Civil.DatabaseServices.Styles.TableStyle;
 
 namespace CYVOTOR.Tests
 {
-    /// <summary>The drawing management jobs (issue 10): annotation scales, wblock clean, legend table conversion, drawing
+    /// <summary>The drawing management jobs: annotation scales, wblock clean, legend table conversion, drawing
     /// settings, find and replace, id swap, xref references, rebuild states.</summary>
     public class DrawingManagementTests
     {

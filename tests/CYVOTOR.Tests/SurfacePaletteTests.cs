@@ -15,7 +15,7 @@ using static CYVOTOR.Tests.SurfaceToolsTests;
 
 namespace CYVOTOR.Tests
 {
-    /// <summary>The surface palettes' jobs (issue 5), driven through their view models as the palettes create them.</summary>
+    /// <summary>The surface palettes' jobs, driven through their view models as the palettes create them.</summary>
     public class SurfacePaletteTests
     {
         /// <summary>A bowl 0 deep at (50, 50), rising r²/250, and a square polyline at elevation 5 around it (40 from the centre).</summary>

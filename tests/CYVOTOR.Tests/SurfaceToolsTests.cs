@@ -16,7 +16,7 @@ using Entity = Autodesk.AutoCAD.DatabaseServices.Entity;
 
 namespace CYVOTOR.Tests
 {
-    /// <summary>The surface command jobs (issue 4), called as their command handlers call them.</summary>
+    /// <summary>The surface command jobs, called as their command handlers call them.</summary>
     public class SurfaceToolsTests
     {
         /// <summary>A surface style of the drawing by name, made when missing.</summary>
