@@ -5,9 +5,9 @@ namespace TelnoNo.Dialogs.StyleSelect
     /// <summary>
     /// Interaction logic for ComboSelectDialogControl.xaml
     /// </summary>
-    public partial class UserControl1 : UserControl
+    public partial class ComboSelectDialogControl : UserControl
     {
-        public UserControl1()
+        public ComboSelectDialogControl()
         {
             // Loads the paired XAML markup, which holds only an empty Grid.
             InitializeComponent();
