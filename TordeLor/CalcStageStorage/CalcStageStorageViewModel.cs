@@ -564,8 +564,8 @@ namespace TordeLor.CalcStageStorage
                         .ToList();
 
                     //set cumulative variables
-                    double cumFlowArea = 0;
-                    double cumVol = 0;
+                    double cumulativeArea = 0;
+                    double cumulativeVolume = 0;
 
                     //divide the number of items in the collection by 5 (# of columns in table) minus 2 rows (header row and row after last) to get number of items to look for
                     int numberContours = (texts.Count - (1 + 5)) / 5;
@@ -583,23 +583,22 @@ namespace TordeLor.CalcStageStorage
                     for (int i = 0; i < numberContours; i++)
                     {
                         //ranges
-                        double depthRangeTop = Math.Round(BasinElevation - Convert.ToDouble(texts[numberContours + 2 + numberContours - i].Text), elevdecimal);
-                        double depthRangeBottom = Math.Round(BasinElevation - Convert.ToDouble(texts[numberContours * 2 + 3 + numberContours - i].Text), elevdecimal);
+                        double elevationTop = Math.Round(BasinElevation - Convert.ToDouble(texts[numberContours + 2 + numberContours - i].Text), elevdecimal);
+                        double elevationBottom = Math.Round(BasinElevation - Convert.ToDouble(texts[numberContours * 2 + 3 + numberContours - i].Text), elevdecimal);
 
                         //results
-                        double FlowAreaCumul = Math.Round(Convert.ToDouble(texts[numberContours + 2 + numberContours - i].Text), areaAccumdecimal);
-                        double FlowArea = Math.Round(Convert.ToDouble(texts[numberContours * 2 + 3 + numberContours - i].Text), areaAccumdecimal);
-                        double volume = Math.Round(Convert.ToDouble(texts[numberContours * 3 + 4 + numberContours - i].Text), volIncdecimal);
-                        // This adds incremental volume to a running total rounded to the
-                        // incremental precision, so each row's sum matches the rounding shown for
-                        // the increments.
-                        cumFlowArea = Math.Round(cumFlowArea + volume, volIncdecimal); //recalulating because precsion of volume may differ from precision of vol accum
-                        double volCumul = Math.Round(Convert.ToDouble(texts[numberContours * 4 + 5 + numberContours - i].Text), volAccumdecimal);
-                        // This adds the table's cumulative value to a running total, rounded to
-                        // the cumulative column's precision.
-                        cumVol = Math.Round(cumVol + volCumul, volAccumdecimal); //recalulating because precsion of volume may differ from precision of vol accum
+                        double depthTop = Math.Round(Convert.ToDouble(texts[numberContours + 2 + numberContours - i].Text), areaAccumdecimal);
+                        double depthBottom = Math.Round(Convert.ToDouble(texts[numberContours * 2 + 3 + numberContours - i].Text), areaAccumdecimal);
+                        double area = Math.Round(Convert.ToDouble(texts[numberContours * 3 + 4 + numberContours - i].Text), volIncdecimal);
+                        // This adds the band's area to a running total rounded to the same
+                        // precision, so each row's sum matches the rounding shown for the bands.
+                        cumulativeArea = Math.Round(cumulativeArea + area, volIncdecimal); //recalulating because precsion of volume may differ from precision of vol accum
+                        double volume = Math.Round(Convert.ToDouble(texts[numberContours * 4 + 5 + numberContours - i].Text), volAccumdecimal);
+                        // This adds the band's volume to a running total, rounded to the
+                        // cumulative column's precision.
+                        cumulativeVolume = Math.Round(cumulativeVolume + volume, volAccumdecimal); //recalulating because precsion of volume may differ from precision of vol accum
 
-                        StorageCalc calc = new StorageCalc(depthRangeTop, depthRangeBottom, FlowAreaCumul, FlowArea, volume, cumFlowArea, volCumul, cumVol);
+                        StorageCalc calc = new StorageCalc(elevationTop, elevationBottom, depthTop, depthBottom, area, cumulativeArea, volume, cumulativeVolume);
                         calcs.Add(calc);
                     }
 
