@@ -184,7 +184,7 @@ namespace TordeLor.GeoSticks
     /// Every row runs in one transaction: a row that fails is counted as an error and skipped, but
     /// an exception outside the row loop aborts the whole run, so no points from that run are kept.
     /// </summary>
-    private async void InsertPointsToDrawing()
+    private void InsertPointsToDrawing()
     {
         try
         {
@@ -194,7 +194,6 @@ namespace TordeLor.GeoSticks
             InsertionStatusMessage = "Inserting points...";
             WriteToConsole("=== Inserting Points to Drawing ===");
             
-            ((Action)(() =>
             {
                 // The active document is read when the run starts, so the run acts on whichever
                 // drawing is active at that moment.
@@ -339,7 +338,7 @@ namespace TordeLor.GeoSticks
                 // "Inserted 4, Updated 3, Skipped 2, Errors 1".
                 InsertionStatusMessage = string.Format("Inserted {0}, Updated {1}, Skipped {2}, Errors {3}", 
                     insertedCount, updatedCount, skippedCount, errorCount);
-            }))();
+            }
         }
         catch (Exception ex)
         {
