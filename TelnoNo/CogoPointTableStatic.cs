@@ -13,7 +13,7 @@ public class CogoPointTableStatic : C3DObjectStatic, INotifyPropertyChanged
     public CogoPointTableStatic (ObjectId objectId_, Handle handle_, string pointName_, 
     ObjectId styleId_, Handle styleHandle_, string styleName_, 
     ObjectId layerId_, Handle layerHandle_, string layerName_,  
-    ACadColor layerColor_, bool layerOff_, bool layerFrozen_,
+    Color layerColor_, bool layerOff_, bool layerFrozen_,
     bool isSelected_) : 
     
     base (objectId_, handle_, pointName_, 

@@ -15,7 +15,7 @@ public class IntersectionStatic : C3DObjectStatic, INotifyPropertyChanged
     public IntersectionStatic (ObjectId objectId_, Handle handle_, string name_, 
     ObjectId styleId_, Handle styleHandle_, string styleName_, 
     ObjectId layerId_, Handle layerHandle_, string layerName_, 
-    ACadColor layerColor_, bool layerOff_, bool layerFrozen_, 
+    Color layerColor_, bool layerOff_, bool layerFrozen_, 
     bool isSelected_ ) :
     
     base (objectId_, handle_, name_, 
