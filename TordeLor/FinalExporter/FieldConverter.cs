@@ -139,16 +139,13 @@ namespace TordeLor.FinalExporter
                                             {
                                                 text = mtextAttribute.Text;
                                             }
-                                        }
 
-                                        // Convert field codes to their displayed values as plain text
-                                        if (att.IsMTextAttribute)
-                                        {
                                             // Set the plain text back
                                             att.TextString = text;
                                         }
                                         else
                                         {
+                                            // Convert field codes to their displayed values as plain text
                                             att.ConvertFieldToText();
                                         }
 
@@ -165,41 +162,6 @@ namespace TordeLor.FinalExporter
             }
 
             return convertedCount;
-        }
-
-        /// <summary>
-        /// Remove field codes from the text, keeping the text around them
-        /// </summary>
-        private static string StripFieldCodes(string text)
-        {
-            // Null or empty input is returned as is.
-            if (string.IsNullOrEmpty(text))
-                return text;
-
-            // Keep removing field codes until none remain
-            while (text.Contains("%<") && text.Contains(">%"))
-            {
-                // Find the FIRST occurrence of field code
-                var startIdx = text.IndexOf("%<");
-
-                // Find the FIRST closing marker AFTER the opening
-                var endIdx = text.IndexOf(">%", startIdx);
-
-                // Removes from the first %< to the next >%, e.g. "A%<x>%B" becomes "AB". Nested
-                // fields can leave trailing pieces, and a lone marker stops the loop.
-                if (startIdx >= 0 && endIdx > startIdx)
-                {
-                    // Remove the entire field code including delimiters
-                    text = text.Remove(startIdx, endIdx - startIdx + 2);
-                }
-                else
-                {
-                    // Malformed field code, break to avoid infinite loop
-                    break;
-                }
-            }
-
-            return text;
         }
     }
 }
