@@ -1071,36 +1071,13 @@ namespace TordeLor.SectionExporter
                 }
                 else
                 {
-                    if (KeepProfileViewExaggeration)
-                    {
-                        if (newpvexport.VerticalExag != 1 && !KeepProfileViewExaggeration)
-                        {
-                            TransformObjectsBetweenPoints(polyLinesToExport, 
-                            new Point3d(Point3d.Origin.X, newpvexport.ElevationDatum, Point3d.Origin.Z),
-                            Point3d.Origin);
-                            docLock = doc.LockDocument();
-                            AcadTools.ScalePolylinesInYAxis(polyLinesToExport,
-                                Point3d.Origin, newpvexport.VerticalExag / 1);
-                            docLock.Dispose();
-                            TransformObjectsBetweenPoints(polyLinesToExport, Point3d.Origin, basePoint);
-                        }
-                        else
-                        {
-                            TransformObjectsBetweenPoints(polyLinesToExport,
-                            new Point3d(Point3d.Origin.X, newpvexport.ElevationDatum, Point3d.Origin.Z),
-                            Point3d.Origin);
-                            TransformObjectsBetweenPoints(polyLinesToExport, Point3d.Origin, basePoint);
-                        }
-                    }
-                    else
-                    {
-                        // Reverses the lift and then the move to the origin. The Y scale applied
-                        // earlier is not reversed here, so kept geometry stays at true scale.
-                        TransformObjectsBetweenPoints(polyLinesToExport,
-                            new Point3d(Point3d.Origin.X, newpvexport.ElevationDatum, Point3d.Origin.Z),
-                            Point3d.Origin);
-                        TransformObjectsBetweenPoints(polyLinesToExport, Point3d.Origin, basePoint);
-                    }
+                    // Reverses the lift and then the move to the origin. The Y scale applied
+                    // earlier is not reversed here, so kept geometry stays at true scale, and
+                    // geometry whose exaggeration was kept is not scaled again.
+                    TransformObjectsBetweenPoints(polyLinesToExport,
+                        new Point3d(Point3d.Origin.X, newpvexport.ElevationDatum, Point3d.Origin.Z),
+                        Point3d.Origin);
+                    TransformObjectsBetweenPoints(polyLinesToExport, Point3d.Origin, basePoint);
                 }
 
                 // Written after each view, so the count is a running total. The total is every
