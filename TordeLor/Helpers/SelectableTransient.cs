@@ -29,7 +29,7 @@ namespace TordeLor.Helpers
 
         public Entity _ent;
 
-        private bool _Highlighted;
+        public bool _Highlighted;
         public bool _clicked;
 
         public SelectableTransient(Entity ent)

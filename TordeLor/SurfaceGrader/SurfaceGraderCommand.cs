@@ -242,6 +242,14 @@ namespace TordeLor.SurfaceGrader
 
         private void HighlightPolyline(ObjectId polyId, Point3d curPt)
         {
+            // Only the direction line nearest the cursor is highlighted, so a press on it marks it
+            // clicked.
+            Line closestLine = GetClosestLineAtPoint(curPt);
+            foreach (Helpers.SelectableTransient selTrans in _selTrans)
+            {
+                selTrans._Highlighted = selTrans._ent == closestLine;
+                tm.UpdateTransient(selTrans, new IntegerCollection());
+            }
         }
 
     }

@@ -315,17 +315,42 @@ namespace CYVOTOR.Tests
             }
         }
 
+        [Fact]
+        public void SurfaceGrader_HighlightsTheDirectionNearestTheCursor_AndAPressThereClicksIt()
+        {
+            Document doc = Harness.NewDrawing();
+            TinSurface slope = Surface(doc.Database, "Slope", (x, y) => x / 5);
+            var answers = new ShownAtDirectionPrompt(slope.Handle.ToString(), "", "", "", "50,50", "cursor", "press");
+            Autodesk.AutoCAD.EditorInput.Editor.Answers = answers;
+
+            new SurfaceGraderCommand().CreateGradeLine();
+
+            Assert.Equal(new[] { true, false, false, false, false, false }, answers.Highlighted);
+            Assert.Equal(answers.Highlighted, answers.Clicked);
+        }
+
         /// <summary>Queued answers that keep the lines shown when the direction is asked for.</summary>
         private class ShownAtDirectionPrompt : Autodesk.AutoCAD.EditorInput.IAnswerSource
         {
             private readonly Autodesk.AutoCAD.EditorInput.QueuedAnswers answers;
             public System.Collections.Generic.List<Line> Lines = new System.Collections.Generic.List<Line>();
             public ShownAtDirectionPrompt(params string[] answers) { this.answers = new Autodesk.AutoCAD.EditorInput.QueuedAnswers(answers); }
+            public bool[] Highlighted, Clicked;
+            /// <summary>"cursor" moves the cursor onto the end of the first line; "press" records the highlighted lines and presses the button.</summary>
             public string Next(string prompt)
             {
+                var shown = TransientManager.CurrentTransientManager.Shown.OfType<TordeLor.Helpers.SelectableTransient>().ToList();
                 if (prompt.Contains("leading direction"))
-                    Lines = TransientManager.CurrentTransientManager.Shown.OfType<TordeLor.Helpers.SelectableTransient>().Select(t => (Line)t._ent).ToList();
-                return answers.Next(prompt);
+                    Lines = shown.Select(t => (Line)t._ent).ToList();
+                string answer = answers.Next(prompt);
+                if (answer == "cursor")
+                    return FormattableString.Invariant($"{Lines[0].EndPoint.X},{Lines[0].EndPoint.Y},{Lines[0].EndPoint.Z}");
+                if (answer != "press")
+                    return answer;
+                Highlighted = shown.Select(t => t._Highlighted).ToArray();
+                shown.ForEach(t => t.RaiseDeviceInput(new DeviceInputEventArgs(0x0201)));
+                Clicked = shown.Select(t => t._clicked).ToArray();
+                return "";
             }
         }
 

@@ -558,6 +558,8 @@ namespace Autodesk.AutoCAD.EditorInput
                 }
                 var k = options.Keywords.Match(a.Trim());
                 if (k != null) return new PromptEntityResult(PromptStatus.Keyword, k.GlobalName);
+                // A point picks nothing, but the cursor has moved there.
+                if (TryParsePoint(a, out var cursor)) PointMonitor?.Invoke(this, new PointMonitorEventArgs(new InputPointContext(cursor)));
                 Write("No object found.\n");
             }
         }
