@@ -108,13 +108,9 @@ namespace LanleLin
             // return instead of an exception.
             try
             {
-                using (Transaction trans = db.TransactionManager.StartTransaction())
-                {
-                    // The style is opened inside a transaction that is disposed before return, so
-                    // callers should only use the returned object while that is still valid, or
-                    // reopen it by id.
-                    profVwstyle = trans.GetObject(styleId, OpenMode.ForRead) as ProfileViewStyle;
-                }
+                // The style is opened in the caller's transaction, so it stays open as long as
+                // that transaction does; with none active the read fails and null is returned.
+                profVwstyle = db.TransactionManager.GetObject(styleId, OpenMode.ForRead) as ProfileViewStyle;
             }
             catch (Exception ex)
             {
@@ -151,13 +147,10 @@ namespace LanleLin
             ObjectId styleId = settingsProfView.Styles.ProfileViewBandStyleId.Value;
             try
             {
-                using (Transaction trans = db.TransactionManager.StartTransaction())
-                {
-                    // The cast with "as" yields null when the id does not point to a
-                    // ProfileViewBandSetStyle, so callers must handle null here as well as after
-                    // the catch.
-                    bandSetStyle = trans.GetObject(styleId, OpenMode.ForRead) as ProfileViewBandSetStyle;
-                }
+                // Opened in the caller's transaction, as the profile view style above. The cast
+                // with "as" yields null when the id does not point to a ProfileViewBandSetStyle,
+                // so callers must handle null here as well as after the catch.
+                bandSetStyle = db.TransactionManager.GetObject(styleId, OpenMode.ForRead) as ProfileViewBandSetStyle;
             }
             catch (Exception ex)
             {

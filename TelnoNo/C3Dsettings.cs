@@ -117,12 +117,10 @@ public class C3Dsettings
         // caller.
         try
         {
-            // Start the transaction
-            using (Transaction tr = db.TransactionManager.StartTransaction())
-            {
-                // The as-cast yields null on a type mismatch instead of throwing.
-                mProfileViewStyle = tr.GetObject(mProfileViewStyleId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Styles.ProfileViewStyle;
-            }
+            // Opened in the caller's transaction, so the style stays open as long as that
+            // transaction does; with none active the read fails and null is returned. The as-cast
+            // yields null on a type mismatch instead of throwing.
+            mProfileViewStyle = db.TransactionManager.GetObject(mProfileViewStyleId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Styles.ProfileViewStyle;
         }
         catch (System.Exception es)
         {
@@ -171,11 +169,8 @@ public class C3Dsettings
         // Exceptions from the settings reads above are not caught here.
         try
         {
-            // Start the transaction
-            using (Transaction tr = db.TransactionManager.StartTransaction())
-            {
-                mProfileViewBandSetStyle = tr.GetObject(mProfileViewBandStyleId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Styles.ProfileViewBandSetStyle;
-            }
+            // Opened in the caller's transaction, as the profile view style above.
+            mProfileViewBandSetStyle = db.TransactionManager.GetObject(mProfileViewBandStyleId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Styles.ProfileViewBandSetStyle;
         }
         catch (System.Exception es)
         {
